@@ -1,0 +1,16 @@
+using Android.Media;
+
+namespace App.Background.Work.Views.Controls
+{
+    /// <summary>
+    /// Picture handling modes for the publisher view. The stored order defines the numeric values,
+    /// so reordering changes any persisted ints.
+    /// </summary>
+    public enum ImageMode
+    {
+        Unchanged,
+        Square,
+        Horizontal,
+        Adjusted
+    }
+}

@@ -1,0 +1,52 @@
+using App.Helpers.Objects;
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace App.Helpers.Helper.Crypto
+{
+	public class AesCryptoStreamHandler
+	{
+        public AesCryptoStreamHandler()
+        {
+
+        }
+
+		public static Stream CreateCryptoStreamAESWrite(Func<int, byte[]> generator, Stream stream)
+		{
+			// Uses the default key size, so the generator is asked for KeySize/8 bytes.
+			var alg = new RijndaelManaged();
+
+			alg.Key = generator(alg.KeySize / 8);
+			alg.GenerateIV();
+
+			var enc = alg.CreateEncryptor(alg.Key, alg.IV);
+			return new CryptoStream(stream, enc, CryptoStreamMode.Write);
+		}
+
+		public static Stream CreateCryptoStreamAESRead(Func<int, byte[]> generator, Stream stream)
+		{
+			var alg = new RijndaelManaged();
+
+			alg.Key = generator(alg.KeySize / 8);
+			// The read side also generates a random IV and does not read one from the stream, so
+			// it only matches data written with that same IV.
+			alg.GenerateIV();
+
+			var enc = alg.CreateDecryptor(alg.Key, alg.IV);
+			return new CryptoStream(stream, enc, CryptoStreamMode.Read);
+		}
+
+		/// <summary>
+		/// Derives keySize bytes from the user's Created ticks, Id and Exid together with the file
+		/// name, so each user and file gets its own key.
+		/// </summary>
+		public static byte[] GenerateKey(User user, string fileName, int keySize)
+		{
+            decimal helper = (decimal)user.Created.Ticks * user.Id * keySize;
+			var helper2 = new Rfc2898DeriveBytes(fileName + helper.ToString(), Encoding.UTF8.GetBytes(user.Exid));
+			return helper2.GetBytes(keySize);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace App.Helpers.Objects.ExecutionInterfaces
+{
+	public interface IExecutableResult
+    {
+        bool Execute();
+    }
+}

@@ -1,0 +1,17 @@
+namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs;
+
+using System.Threading.Tasks;
+
+/// <summary>
+/// Queued download unit; progress, failure and completion arrive as events.
+/// </summary>
+public interface IDownloadJob
+{
+    Task Execute();
+
+    event BE.JobStatus UpdateProgressEvent;
+
+    event BE.JobFailed JobFailedEvent;
+
+    event BE.JobStatusCompleted JobCompleted;
+}

@@ -1,0 +1,54 @@
+using System.Net;
+using System;
+using System.Threading.Tasks;
+using System.Net.Http;
+
+namespace App.Helpers.Worker.HttpHandler {
+    using System.Collections.Generic;
+    using System.Net.Http.Headers;
+
+    public class DeleteHtpHandler : BaseHttpHandler, IHttpRequestHandler {
+
+        public DeleteHtpHandler(Action<Exception> handler, string authToken, string authenticatedDeviceToken) : base(handler, authToken, authenticatedDeviceToken) { }
+
+        #region IHttpRequestHandler implementation
+        public async Task Request(HttpQueueObject toProcess) {
+            await HandleExceptionCascade(async () => {
+                await CheckIfHostNeeded(toProcess);
+
+                var result = await DeleteRequest(toProcess.Host, toProcess.Url);
+
+                // DELETE responses often have no body. Empty is replaced with "Ok" so the OK path
+                // does not treat it as EmptyResultException.
+                if (string.IsNullOrWhiteSpace(result.Value)) { result = KeyValuePair.Create(result.Key, "Ok"); }
+
+                ProcessHttpResult(result, toProcess);
+            }, toProcess);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// A new client is built per call. The bearer and device headers are sent only when
+        /// non-blank. Only 200 returns the body, and every other status returns an empty string.
+        /// </summary>
+        protected async Task<KeyValuePair<HttpStatusCode, string>> DeleteRequest(string host, string url) {
+            using (HttpClient client = new HttpClient()) {
+                client.BaseAddress = new Uri(host);
+
+                if (!string.IsNullOrWhiteSpace(AuthToken)) { client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", AuthToken); }
+
+                if (!string.IsNullOrWhiteSpace(AuthenticatedDeviceToken)) { client.DefaultRequestHeaders.Add("authenticatedDevice", AuthenticatedDeviceToken); }
+
+                var result = await client.DeleteAsync(url);
+
+                if (result.IsSuccessStatusCode && result.StatusCode == HttpStatusCode.OK) {
+                    var content = await result.Content.ReadAsStringAsync();
+
+                    return KeyValuePair.Create(result.StatusCode, content);
+                }
+                return KeyValuePair.Create(result.StatusCode, "");
+            }
+        }
+    }
+}
