@@ -26,7 +26,7 @@ namespace App.Helpers.Portals
             HttpConductor.Instance.AddToQueue(obj);
         }
 
-        public static void Delete(Action<string> callback, IBaseView ba, long subsId, Action<HttpStatusCode, string> requestFailed)
+        public static void Delete(Action<string> callback, IBaseView ba, long subsId, Action<HttpStatusCode, string> requestFailed = null)
         {
             var obj = new HttpQueueObject();
             // The raw response body is passed on unchanged, because the delete result is not

@@ -21,7 +21,7 @@ namespace App.Helpers.Portals
             }, ba);
 
         }
-        public static void Details(Action<Training> callback, IBaseView ba, long id,Action<HttpStatusCode, string > requestFailed)
+        public static void Details(Action<Training> callback, IBaseView ba, long id,Action<HttpStatusCode, string > requestFailed = null)
         {
             var obj = new HttpQueueObject();
             obj.Ba = ba;

@@ -20,6 +20,8 @@ namespace App.Helpers.Helper.Crypto
 
 			alg.Key = generator(alg.KeySize / 8);
 			alg.GenerateIV();
+			// The IV leads the cipher text, so the read side can take it back.
+			stream.Write(alg.IV, 0, alg.IV.Length);
 
 			var enc = alg.CreateEncryptor(alg.Key, alg.IV);
 			return new CryptoStream(stream, enc, CryptoStreamMode.Write);
@@ -30,9 +32,9 @@ namespace App.Helpers.Helper.Crypto
 			var alg = new RijndaelManaged();
 
 			alg.Key = generator(alg.KeySize / 8);
-			// The read side also generates a random IV and does not read one from the stream, so
-			// it only matches data written with that same IV.
-			alg.GenerateIV();
+			var iv = new byte[alg.BlockSize / 8];
+			stream.ReadExactly(iv);
+			alg.IV = iv;
 
 			var enc = alg.CreateDecryptor(alg.Key, alg.IV);
 			return new CryptoStream(stream, enc, CryptoStreamMode.Read);

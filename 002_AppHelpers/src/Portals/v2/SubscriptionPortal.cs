@@ -62,7 +62,7 @@ namespace App.Helpers.Portals.v2
         /// <summary>
         /// Async version of <see cref="SaveAndroidReceipt(SubscriptionInfo, IBaseView, Action{SubscriptionInfo}, Action{HttpStatusCode, string})  " />
         /// </summary>
-        public static async Task<SubscriptionInfo> SaveAsync(SubscriptionInfo info, IBaseView ba)
+        public static async Task<SubscriptionInfo> SaveAsync(SubscriptionInfo info, IBaseView ba = null)
         {
 
             // This bypasses the queue and builds its own handler. When ba is null, errors have no

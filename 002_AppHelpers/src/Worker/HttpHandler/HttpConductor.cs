@@ -91,7 +91,7 @@ namespace App.Helpers.Worker.HttpHandler
         /// <param name="method">Http method flag</param>
         /// <param name="callBack">Call back method</param>
         /// <param name="ba">View the request belongs to</param>
-        public void AddToQueue(string url, string content, string method, Action<string> callBack, IBaseView ba) {
+        public void AddToQueue(string url, string content, string method, Action<string> callBack, IBaseView ba = null) {
             AddToQueue(
                 new HttpQueueObject() {
                     Url = url,

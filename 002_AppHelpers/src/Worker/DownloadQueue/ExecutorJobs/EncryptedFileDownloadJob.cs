@@ -47,8 +47,7 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
 
 					using (FileStream file = new FileStream(Target.OutputFile, FileMode.Create))
 					{
-						// A new IV is generated for every write stream and is not stored in the
-						// file.
+						// A new IV is generated for every write stream and leads the file.
 						using (var stream = App.Helpers.Helper.Crypto.AesCryptoStreamHandler.CreateCryptoStreamAESWrite((size) => Target.Generator(size), file))
 						{
 							do
