@@ -42,7 +42,7 @@ namespace App.Helpers.Portals
         {
             // ba must not be null, since its HandleError is read before the request is sent.
             GetHttpHandler h = new GetHttpHandler(HttpConductor.Instance.Token, ba.HandleError, HttpConductor.Instance.AuthenticatedDeviceToken);
-            var result = await h.GetRequest("https://portal-api.example/", "api/Utilities/Config");
+            var result = await h.GetRequest(Settings.GlobalSettings.HostSetting("https://portal-api.example/"), "api/Utilities/Config");
             // Only 200 counts as success; any other status, including other 2xx codes, throws.
             if(result.Key == System.Net.HttpStatusCode.OK)
             {

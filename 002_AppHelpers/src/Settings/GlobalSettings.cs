@@ -9,6 +9,17 @@ namespace App.Helpers.Settings
     public class GlobalSettings
     {
         public const string ServerHost = "https://api-server.example/";
+
+        /// <summary>
+        /// The setting that points the named hosts at this machine: a host the code names is
+        /// returned unchanged unless MINDFULLNESS_CDN_HOST (for the CDN host) or
+        /// MINDFULLNESS_API_HOST (for an API host) is set, in which case that value is used.
+        /// </summary>
+        public static string HostSetting(string namedHost, bool cdn = false)
+        {
+            var local = System.Environment.GetEnvironmentVariable(cdn ? "MINDFULLNESS_CDN_HOST" : "MINDFULLNESS_API_HOST");
+            return string.IsNullOrWhiteSpace(local) ? namedHost : local;
+        }
         private static GlobalSettings _settigns;
 
         private Dictionary<string, object> _store;

@@ -43,7 +43,7 @@ namespace App.Helpers.Worker.HttpHandler {
         protected async Task<KeyValuePair<HttpStatusCode, string>> ReadHost() {
             try {
                 GetHttpHandler getter = new GetHttpHandler(HttpConductor.Instance.Token, HttpConductor.Instance.HandleError, AuthenticatedDeviceToken);
-                var result = await getter.GetRequest("https://cdn.example", "files/Common/Host/host.file");
+                var result = await getter.GetRequest(Settings.GlobalSettings.HostSetting("https://cdn.example", true), "files/Common/Host/host.file");
                 return result;
             }
             catch {
@@ -92,7 +92,7 @@ namespace App.Helpers.Worker.HttpHandler {
                 else {
                     hostReadCount = 0;
                     //If every try to get a host fails, use the default prod host
-                    HttpConductor.Instance.Host = "https://api.example/";
+                    HttpConductor.Instance.Host = Settings.GlobalSettings.HostSetting("https://api.example/");
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace App.Helpers.Worker.HttpHandler {
             await HandleExceptionCascade(async () => {
                 await CheckIfHostNeeded(toProcess);
 
-                var result = await DeleteRequest(toProcess.Host, toProcess.Url);
+                var result = await DeleteRequest(toProcess.Host, toProcess.Url, toProcess.Content);
 
                 // DELETE responses often have no body. Empty is replaced with "Ok" so the OK path
                 // does not treat it as EmptyResultException.
@@ -30,9 +30,10 @@ namespace App.Helpers.Worker.HttpHandler {
 
         /// <summary>
         /// A new client is built per call. The bearer and device headers are sent only when
-        /// non-blank. Only 200 returns the body, and every other status returns an empty string.
+        /// non-blank, and a non-blank body is sent as JSON. Only 200 returns the body,
+        /// and every other status returns an empty string.
         /// </summary>
-        protected async Task<KeyValuePair<HttpStatusCode, string>> DeleteRequest(string host, string url) {
+        protected async Task<KeyValuePair<HttpStatusCode, string>> DeleteRequest(string host, string url, string body = null) {
             using (HttpClient client = new HttpClient()) {
                 client.BaseAddress = new Uri(host);
 
@@ -40,7 +41,7 @@ namespace App.Helpers.Worker.HttpHandler {
 
                 if (!string.IsNullOrWhiteSpace(AuthenticatedDeviceToken)) { client.DefaultRequestHeaders.Add("authenticatedDevice", AuthenticatedDeviceToken); }
 
-                var result = await client.DeleteAsync(url);
+                var result = string.IsNullOrWhiteSpace(body) ? await client.DeleteAsync(url) : await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, url) { Content = new StringContent(body, System.Text.Encoding.UTF8, "application/json") });
 
                 if (result.IsSuccessStatusCode && result.StatusCode == HttpStatusCode.OK) {
                     var content = await result.Content.ReadAsStringAsync();
