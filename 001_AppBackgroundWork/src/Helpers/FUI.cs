@@ -96,7 +96,7 @@ namespace App.Background.Work.Helpers
                 }
                 catch (Exception e)
                 {
-                    ErrorHandler.HandleBaseError(e, null);
+                    ErrorHandler.HandleBaseError(e);
                     return GetIconPrivate(ba, resource, scale);
                 }
             }

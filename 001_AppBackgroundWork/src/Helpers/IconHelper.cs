@@ -1,6 +1,5 @@
 using Android.Graphics;
 using Android.Util;
-using Resource = Resource;
 using App.Background.Work.Views;
 
 namespace App.Background.Work.Helpers

@@ -3,7 +3,6 @@ using Android.Content.PM;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;
 using App.Background.Work.Views;
-using Resource = Resource;
 
 namespace App.Background.Work.Helpers
 {
@@ -41,13 +40,9 @@ namespace App.Background.Work.Helpers
 
         public const int ReadExternalStorage = 128;
 
-        /// <summary>
-        /// This raises CameraPermissionChanged, not InternetPermissionChanged, so internet
-        /// listeners are never notified through it.
-        /// </summary>
         public static void TriggerInternetPermissionChanged(Permission pm)
         {
-            CameraPermissionChanged?.Invoke(pm);
+            InternetPermissionChanged?.Invoke(pm);
         }
 
         public static void TriggerLibraryPermissionChanged(Permission pm)

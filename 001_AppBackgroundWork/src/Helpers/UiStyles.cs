@@ -5,7 +5,6 @@ using Android.Widget;
 using Android.Content;
 using Android.Views;
 using Color = Android.Graphics.Color;
-using Resource = Resource;
 using Android.Content.Res;
 
 namespace App.Background.Work.Helpers

@@ -22,7 +22,7 @@ namespace App.Background.Work.Views
     /// Root activity for the app's screens. It holds the picker callbacks, permission routing,
     /// connectivity check and logout.
     /// </summary>
-    public class BaseActivity : AppCompatActivity, SwipeRefreshLayout.IOnRefreshListener
+    public partial class BaseActivity : AppCompatActivity, SwipeRefreshLayout.IOnRefreshListener
     {
 		public static Type AuthenticateActivity { get; set; }
 		public Action<int, string> MediaAdded { get; set; }

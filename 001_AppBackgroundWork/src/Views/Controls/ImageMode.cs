@@ -11,6 +11,8 @@ namespace App.Background.Work.Views.Controls
         Unchanged,
         Square,
         Horizontal,
-        Adjusted
+        Adjusted,
+        Brand,
+        Stretch
     }
 }

@@ -1,0 +1,26 @@
+// Stand-in machinery behind CheckSelfPermission and RequestPermissions: install-time permissions are granted, the others when the device's user allows them.
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+
+namespace AndroidStandIn
+{
+    internal static class Permissions
+    {
+        static readonly HashSet<string> Granted = new HashSet<string> { Android.Manifest.Permission.Internet, Android.Manifest.Permission.AccessNetworkState };
+
+        public static Permission Check(string permission) { lock (Granted) return Granted.Contains(permission) ? Permission.Granted : Permission.Denied; }
+
+        public static void Request(Activity activity, string[] permissions, int requestCode) => Looper.MainLooper.Post(() =>
+        {
+            var results = permissions.Select(p =>
+            {
+                lock (Granted) if (Device.AllowPermissions) Granted.Add(p);
+                return Check(p);
+            }).ToArray();
+            activity.OnRequestPermissionsResult(requestCode, permissions, results);
+        });
+    }
+}
