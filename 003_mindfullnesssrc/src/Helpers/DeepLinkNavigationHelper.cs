@@ -238,7 +238,7 @@ namespace mindfullness.src.Helpers
                 de.AddData("url", url);
                 de.AddData("item id", itemId.ToString());
                 de.AddData("typeid", deepTypeId.ToString());
-                ba.HandleBaseError(de, ba.Resources.GetString(Mindfullness.Resource.String.cantfindmedia)); // message for the media not found
+                ba.HandleBaseError(de, ba.Resources.GetString(mindfullness.Resource.String.cantfindmedia)); // message for the media not found
             }
         }
 

@@ -37,7 +37,7 @@ namespace mindfullness.src.Helpers
 
                 // The items and actions are paired by index: copy, then share. Keep both in the
                 // same order.
-                string[] items = new[] { activity.Resources.GetString(Mindfullness.Resource.String.share_copy), activity.Resources.GetString(Mindfullness.Resource.String.share_url) };
+                string[] items = new[] { activity.Resources.GetString(mindfullness.Resource.String.share_copy), activity.Resources.GetString(mindfullness.Resource.String.share_url) };
 
                 actions.Add(() =>
                 {

@@ -27,6 +27,7 @@ namespace Android.App
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnStop() { }
+        public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
         public void Create() { if (_created) return; _created = true; OnCreate(null); }
         public void Show()
@@ -36,7 +37,10 @@ namespace Android.App
             OnStart();
             IsShowing = true;
             Device.Shown(this);
+            OnWindowFocusChanged(true);
         }
+        /// <summary>Hidden but not dismissed: off the screen until shown again.</summary>
+        public void Hide() { if (!IsShowing) return; IsShowing = false; Device.Hidden(this); }
         public void Dismiss()
         {
             if (!IsShowing) return;
@@ -69,10 +73,13 @@ namespace Android.App
 
         public override void SetTitle(string title) { base.SetTitle(title); _title.Text = title; }
         public void SetMessage(string message) => _message.Text = message;
-        public void SetButton(string text, EventHandler<DialogClickEventArgs> handler)
+        public void SetView(View view) => _panel.AddView(view, 2);
+        public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(Android.Resource.Id.Button1, -1, text, handler);
+        public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => AddButton(Android.Resource.Id.Button2, -2, text, handler);
+        void AddButton(int id, int which, string text, EventHandler<DialogClickEventArgs> handler)
         {
-            var button = new Button(Context) { Id = Android.Resource.Id.Button1, Text = text };
-            button.Click += (s, e) => { handler?.Invoke(this, new DialogClickEventArgs(-1)); Dismiss(); };
+            var button = new Button(Context) { Id = id, Text = text };
+            button.Click += (s, e) => { handler?.Invoke(this, new DialogClickEventArgs(which)); Dismiss(); };
             _panel.AddView(button);
         }
 

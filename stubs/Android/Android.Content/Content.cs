@@ -1,5 +1,8 @@
-// Stand-in for Android.Content's small types (Mono.Android): preferences interfaces, content resolver (no providers on this device), dialog interfaces, Android.Content.PM.Permission.
+// Stand-in for Android.Content's small types (Mono.Android): preferences interfaces, content resolver (files only; no providers on this device), broadcast receivers and filters, the clipboard, dialog interfaces, Android.Content.PM.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Android.Database;
 
 namespace Android.Content
@@ -26,6 +29,9 @@ namespace Android.Content
     public class ContentResolver : Java.Lang.Object
     {
         public ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) => null;
+        public Stream OpenInputStream(Android.Net.Uri uri) => uri.Scheme == "file" ? File.OpenRead(uri.Path) : throw new Java.IO.FileNotFoundException("No content provider: " + uri);
+        /// <summary>The MIME type of a content URI; null for file URIs, as on a phone.</summary>
+        public string GetType(Android.Net.Uri url) => null;
     }
 
     public static class ContentUris
@@ -33,8 +39,57 @@ namespace Android.Content
         public static Android.Net.Uri WithAppendedId(Android.Net.Uri contentUri, long id) => Android.Net.Uri.WithAppendedPath(contentUri, id.ToString());
     }
 
+    public sealed class ComponentName : Java.Lang.Object
+    {
+        internal ComponentName(Type type) { ClassName = type.FullName; }
+        public string ClassName { get; }
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        protected BroadcastReceiver() { }
+        protected BroadcastReceiver(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        readonly List<string> _actions = new List<string>();
+        public IntentFilter() { }
+        public IntentFilter(string action) { _actions.Add(action); }
+        public void AddAction(string action) => _actions.Add(action);
+        public bool HasAction(string action) => _actions.Contains(action);
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; }
+        public bool Exported { get; set; }
+        public string Name { get; set; }
+        public string Label { get; set; }
+    }
+
+    public class ClipData : Java.Lang.Object
+    {
+        ClipData(string label, string text) { Label = label; Text = text; }
+        internal string Label { get; }
+        internal string Text { get; }
+        public static ClipData NewPlainText(string label, string text) => new ClipData(label, text);
+    }
+
+    /// <summary>The device's one clipboard; AndroidStandIn.Device.Clipboard reads it.</summary>
+    public class ClipboardManager : Java.Lang.Object
+    {
+        internal static readonly ClipboardManager Instance = new ClipboardManager();
+        public ClipData PrimaryClip { get; set; }
+    }
+
+    public class ActivityNotFoundException : Java.Lang.RuntimeException { public ActivityNotFoundException(string message) : base(message) { } }
+
     public interface IDialogInterface { void Cancel(); void Dismiss(); }
     public interface IDialogInterfaceOnCancelListener { void OnCancel(IDialogInterface dialog); }
+    public interface IDialogInterfaceOnClickListener { void OnClick(IDialogInterface dialog, int which); }
 
     public class DialogClickEventArgs : EventArgs
     {
@@ -46,6 +101,26 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
+    [Flags] public enum PackageInfoFlags { Activities = 1 }
+
+    /// <summary>Knows the one installed app: its package and version come from the manifest in AndroidRes/.</summary>
+    public class PackageManager : Java.Lang.Object
+    {
+        internal static readonly PackageManager Instance = new PackageManager();
+        public PackageInfo GetPackageInfo(string packageName, Android.Content.PM.PackageInfoFlags flags) => GetPackageInfo(packageName, (PackageInfoFlags)null);
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
+            packageName == AndroidStandIn.ResourceFiles.PackageName ? new PackageInfo(packageName, AndroidStandIn.ResourceFiles.VersionName) : throw new NameNotFoundException(packageName);
+
+        public sealed class PackageInfoFlags : Java.Lang.Object { public static PackageInfoFlags Of(long value) => new PackageInfoFlags(); }
+        public class NameNotFoundException : Java.Lang.Exception { public NameNotFoundException(string name) : base(name) { } }
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        internal PackageInfo(string packageName, string versionName) { PackageName = packageName; VersionName = versionName; }
+        public string PackageName { get; }
+        public string VersionName { get; }
+    }
 }
 
 namespace Android.Database

@@ -69,6 +69,7 @@ namespace Android.Graphics
     public static class BitmapFactory
     {
         public static Bitmap DecodeFile(string pathName) => File.Exists(pathName) ? Decode(SKBitmap.Decode(pathName)) : null;
+        public static System.Threading.Tasks.Task<Bitmap> DecodeFileAsync(string pathName) => System.Threading.Tasks.Task.Run(() => DecodeFile(pathName));
         public static Bitmap DecodeStream(Stream stream) => Decode(SKBitmap.Decode(stream));
         /// <summary>Drawables of this build are placeholders: a file that does not decode gives a blank 1x1 bitmap.</summary>
         public static Bitmap DecodeResource(Resources res, int id) => Decode(SKBitmap.Decode(AndroidStandIn.ResourceFiles.FilePath(id))) ?? new Bitmap(Bitmap.New(1, 1));

@@ -18,6 +18,7 @@ namespace Android.Graphics
 
         public static Color Black => new Color(unchecked((int)0xff000000));
         public static Color White => new Color(unchecked((int)0xffffffff));
+        public static Color Gray => new Color(unchecked((int)0xff888888));
         public static Color Transparent => new Color(0);
 
         public static Color ParseColor(string colorString)

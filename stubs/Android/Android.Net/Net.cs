@@ -1,4 +1,4 @@
-// Stand-in for Android.Net (Mono.Android): Uri, and connectivity that follows AndroidStandIn.Device.Online (connected by default).
+// Stand-in for Android.Net (Mono.Android): Uri, connectivity that follows AndroidStandIn.Device.Online (connected by default), and Wi-Fi locks.
 using System;
 using System.Linq;
 using AndroidStandIn;
@@ -23,6 +23,8 @@ namespace Android.Net
         public override string ToString() => _text;
 
         public static Uri Parse(string uriString) => new StringUri(uriString);
+        public static Uri FromFile(Java.IO.File file) => Parse("file://" + file.AbsolutePath);
+        public static Uri Empty { get; } = Parse("");
         public static Uri WithAppendedPath(Uri baseUri, string pathSegment) => Parse(baseUri._text.TrimEnd('/') + "/" + System.Uri.EscapeDataString(pathSegment));
 
         sealed class StringUri : Uri { public StringUri(string text) : base(text) { } }
@@ -38,9 +40,28 @@ namespace Android.Net
     public class NetworkInfo : Java.Lang.Object { public bool IsConnected => Device.Online; }
     public sealed class Network : Java.Lang.Object { }
     public enum NetCapability { Internet = 12, Validated = 16 }
+    public enum WifiMode { Full = 1, ScanOnly = 2, FullHighPerf = 3 }
 
     public sealed class NetworkCapabilities : Java.Lang.Object
     {
         public bool HasCapability(NetCapability capability) => Device.Online;
+    }
+}
+
+namespace Android.Net.Wifi
+{
+    public class WifiManager : Java.Lang.Object
+    {
+        internal WifiManager() { }
+        public WifiLock CreateWifiLock(WifiMode lockType, string tag) => new WifiLock();
+
+        /// <summary>Reference-counted, as by default on a phone: held while acquired more often than released.</summary>
+        public class WifiLock : Java.Lang.Object
+        {
+            int _count;
+            public bool IsHeld { get { lock (this) return _count > 0; } }
+            public void Acquire() { lock (this) _count++; }
+            public void Release() { lock (this) { if (_count == 0) throw new Java.Lang.RuntimeException("WifiLock under-locked"); _count--; } }
+        }
     }
 }

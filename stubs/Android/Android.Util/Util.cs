@@ -29,4 +29,11 @@ namespace Android.Util
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) =>
             unit == ComplexUnitType.Dip ? value * metrics.Density : unit == ComplexUnitType.Sp ? value * metrics.ScaledDensity : value;
     }
+
+    public sealed class Size : Java.Lang.Object
+    {
+        public Size(int width, int height) { Width = width; Height = height; }
+        public int Width { get; }
+        public int Height { get; }
+    }
 }

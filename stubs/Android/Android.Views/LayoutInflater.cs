@@ -65,7 +65,7 @@ namespace Android.Views
             }
         }
 
-        /// <summary>A framework tag (TextView), a Java class name (androidx.recyclerview.widget.RecyclerView) or a project class, its namespace lower-cased or as written.</summary>
+        /// <summary>A framework tag (TextView), a Java class name (androidx.recyclerview.widget.RecyclerView; com.facebook.* and com.google.android.gms.* as Xamarin names them) or a project class, its namespace lower-cased or as written.</summary>
         static Type Find(string tag)
         {
             lock (Types)
@@ -79,7 +79,8 @@ namespace Android.Views
                         Types[t.FullName] = t;
                 }
                 var names = tag.Contains('.')
-                    ? new[] { tag, tag.StartsWith("com.") ? tag.Substring(4) : tag, tag.Replace("android.view.", "android.views.") }
+                    ? new[] { tag, tag.StartsWith("com.") ? tag.Substring(4) : tag, tag.Replace("android.view.", "android.views."),
+                              tag.Replace("com.facebook.", "Xamarin.Facebook.").Replace("com.google.android.gms.", "Android.Gms.") }
                     : new[] { "Android.Widget." + tag, "Android.Views." + tag, "Android.Webkit." + tag };
                 return names.Select(n => Types.TryGetValue(n, out var t) ? t : null).FirstOrDefault(t => t != null);
             }

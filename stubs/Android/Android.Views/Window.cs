@@ -17,6 +17,15 @@ namespace Android.Views
         public View DecorView { get; }
         internal FrameLayout Content { get; }
         internal bool ContentSet { get; set; }
+        internal WindowManagerFlags Flags { get; private set; }
+        internal (int Width, int Height) Layout { get; private set; } = (WindowManagerLayoutParams.MatchParent, WindowManagerLayoutParams.MatchParent);
+        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void SetLayout(int width, int height) => Layout = (width, height);
+    }
+
+    public class WindowManagerLayoutParams : ViewGroup.LayoutParams
+    {
+        public WindowManagerLayoutParams() : base(MatchParent, MatchParent) { }
     }
 
     public interface IWindowManager

@@ -1,7 +1,8 @@
-// Stand-in for Android.Widget.TextView, EditText, Button and CompoundButton (Mono.Android): text, hint, typeface, colour, input options, editor actions and checked state.
+// Stand-in for Android.Widget.TextView, EditText, Button, CompoundButton and Switch (Mono.Android): text, hint, typeface, colour, size, input options, editor actions and checked state.
 using System;
 using System.Linq;
 using Android.Content;
+using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
@@ -41,7 +42,14 @@ namespace Android.Widget
             }
         }
         public string Hint { get; set; }
+        /// <summary>In sp, as the setter takes it.</summary>
         public float TextSize { get; set; } = 14;
+        public GravityFlags Gravity { get; set; }
+        public float LetterSpacing { get; set; }
+        internal bool AllCaps { get; private set; }
+        internal int MinWidth { get; private set; }
+        internal int MinHeight { get; private set; }
+        internal int CurrentHintTextColor { get; private set; }
         public Typeface Typeface { get; private set; }
         public int CurrentTextColor { get; private set; } = Color.Black.ToArgb();
         public ImeAction ImeOptions { get; set; }
@@ -55,6 +63,21 @@ namespace Android.Widget
 
         public virtual void SetTypeface(Typeface tf, [GeneratedEnum] TypefaceStyle style) => Typeface = style == TypefaceStyle.Normal || tf == null ? tf : Typeface.Create(tf, style);
         public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb();
+        /// <summary>The colour of the list's default state (the entry with no state), else its first.</summary>
+        public void SetTextColor(ColorStateList colors) => CurrentTextColor = colors.Colors[Math.Max(0, Array.FindIndex(colors.States, st => st.Length == 0))];
+        public void SetHintTextColor(Color color) => CurrentHintTextColor = color.ToArgb();
+        public void SetText(int resid) => Text = Context.GetString(resid);
+        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = unit == ComplexUnitType.Sp ? size : TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics) / Resources.DisplayMetrics.ScaledDensity;
+        public void SetAllCaps(bool allCaps) => AllCaps = allCaps;
+        public void SetMinWidth(int minPixels) => MinWidth = minPixels;
+        public void SetMinHeight(int minPixels) => MinHeight = minPixels;
+        /// <summary>About half an em per character on one line, plus padding.</summary>
+        internal override (int, int) MeasureContent()
+        {
+            var px = TextSize * (Resources?.DisplayMetrics.ScaledDensity ?? 1);
+            return (Math.Max(Math.Max(MinimumWidth, MinWidth), PaddingLeft + PaddingRight + (int)Math.Ceiling(Text.Length * px * 0.55f)),
+                    Math.Max(Math.Max(MinimumHeight, MinHeight), PaddingTop + PaddingBottom + (int)Math.Ceiling(px * 1.2f)));
+        }
         public void SetImeActionLabel(string label, ImeAction actionId) => ImeActionLabel = label;
         public void SetSingleLine(bool singleLine) => MaxLines = singleLine ? 1 : -1;
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
@@ -122,5 +145,14 @@ namespace Android.Widget
             public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
             public bool IsChecked { get; }
         }
+    }
+
+    public class Switch : CompoundButton
+    {
+        public Switch(Context context) : base(context) { }
+        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public Switch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public Switch(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+        protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }

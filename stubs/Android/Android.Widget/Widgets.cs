@@ -1,7 +1,8 @@
-// Stand-in for Android.Widget's images, layouts and Toast (Mono.Android): ImageView/ImageButton, FrameLayout, LinearLayout, RelativeLayout with their layout params, ScrollView, ProgressBar.
+// Stand-in for Android.Widget's images and layouts (Mono.Android): ImageView/ImageButton, FrameLayout, LinearLayout, RelativeLayout with their layout params, ScrollView/HorizontalScrollView, ProgressBar.
 using System;
 using System.Collections.Generic;
 using Android.Content;
+using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
@@ -23,7 +24,19 @@ namespace Android.Widget
         protected ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Drawable Drawable { get; private set; }
+        public ColorStateList ImageTintList { get; set; }
+        internal ColorFilter ColorFilter { get; private set; }
+        internal ScaleType Scale { get; private set; } = ScaleType.FitCenter;
         public virtual void SetImageDrawable(Drawable drawable) => Drawable = drawable;
+        public void SetColorFilter(ColorFilter cf) => ColorFilter = cf;
+        public void SetColorFilter(Color color) => ColorFilter = new PorterDuffColorFilter(color, PorterDuff.Mode.SrcAtop);
+        public void SetScaleType(ScaleType scaleType) => Scale = scaleType;
+
+        public sealed class ScaleType : Java.Lang.Object
+        {
+            ScaleType() { }
+            public static ScaleType FitCenter { get; } = new ScaleType();
+        }
         public virtual void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(Resources, bm);
         public virtual void SetImageResource(int resId) => Drawable = Resources.GetDrawable(resId, null);
     }
@@ -46,8 +59,13 @@ namespace Android.Widget
         protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
+    /// <summary>No layout here: a full scroll to the end moves the scroll offset past the content.</summary>
     public class ScrollView : FrameLayout
     {
+        public int ScrollY { get; private set; }
+        public void ScrollTo(int x, int y) => ScrollY = y;
+        public bool FullScroll(FocusSearchDirection direction) { ScrollY = direction == FocusSearchDirection.Down ? int.MaxValue : 0; return true; }
+
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
@@ -55,8 +73,25 @@ namespace Android.Widget
         protected ScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
+    public class HorizontalScrollView : FrameLayout
+    {
+        public HorizontalScrollView(Context context) : base(context) { }
+        public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public HorizontalScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected HorizontalScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public int ScrollX { get; private set; }
+        public void ScrollTo(int x, int y) => ScrollX = x;
+        public bool FullScroll(FocusSearchDirection direction) { ScrollX = direction == FocusSearchDirection.Right ? int.MaxValue : 0; return true; }
+    }
+
     public class ProgressBar : View
     {
+        int _progress;
+        public int Max { get; set; } = 100;
+        public int Progress { get => _progress; set => _progress = Math.Max(0, Math.Min(value, Max)); }
+        public Drawable ProgressDrawable { get; set; } = new ColorDrawable(Color.Transparent);
+        public void SetProgress(int progress, bool animate) => Progress = progress;
+
         public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
@@ -78,6 +113,8 @@ namespace Android.Widget
         protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Orientation Orientation { get; set; }
+        internal GravityFlags HorizontalGravity { get; private set; }
+        public void SetHorizontalGravity(GravityFlags horizontalGravity) => HorizontalGravity = horizontalGravity;
         public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
 
         public new class LayoutParams : MarginLayoutParams
@@ -105,6 +142,7 @@ namespace Android.Widget
             public LayoutParams(int width, int height) : base(width, height) { }
             public LayoutParams(Context c, IAttributeSet attrs) : base(c, attrs) { }
             public void AddRule(LayoutRules verb) => _rules[verb] = -1;
+            public void AddRule(LayoutRules verb, int subject) => _rules[verb] = subject;
         }
     }
 }

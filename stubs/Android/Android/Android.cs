@@ -8,6 +8,7 @@ namespace Android
             public const string AccessNetworkState = "android.permission.ACCESS_NETWORK_STATE";
             public const string Camera = "android.permission.CAMERA";
             public const string Internet = "android.permission.INTERNET";
+            public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
         }
@@ -19,6 +20,7 @@ namespace Android
         {
             public const int Button1 = 0x01020019, Button2 = 0x0102001a, Button3 = 0x0102001b;
             public const int Content = 0x01020002, Message = 0x0102000b, Title = 0x01020016;
+            internal const int Hour = 0x0102030b, Minute = 0x0102030c; // framework-internal: the wheels of a spinner-mode TimePicker
         }
 
         public sealed class Attribute

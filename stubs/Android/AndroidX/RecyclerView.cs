@@ -1,4 +1,4 @@
-// Stand-in for AndroidX.RecyclerView (Xamarin.AndroidX.RecyclerView): every position is created and bound at once (no recycling), the holders' views become the list's children; scrolling is driven by ScrollToPosition.
+// Stand-in for AndroidX.RecyclerView (Xamarin.AndroidX.RecyclerView): every position is created and bound at once (no recycling), the holders' views become the list's children; scrolling is driven by ScrollToPosition and the device's scroll to the end.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -11,9 +11,11 @@ namespace AndroidX.RecyclerView.Widget
 {
     public class RecyclerView : ViewGroup
     {
+        public const int ScrollStateIdle = 0, ScrollStateDragging = 1, ScrollStateSettling = 2;
         Adapter _adapter;
         LayoutManager _layout;
         readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
+        readonly List<OnScrollListener> _listeners = new List<OnScrollListener>();
 
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -30,13 +32,31 @@ namespace AndroidX.RecyclerView.Widget
         }
         public void SetLayoutManager(LayoutManager layout) { _layout = layout; if (layout != null) layout.List = this; }
         public void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
+        public int ItemDecorationCount => _decorations.Count;
+        public void AddOnScrollListener(OnScrollListener listener) => _listeners.Add(listener);
+        public void ClearOnScrollListeners() => _listeners.Clear();
 
         public virtual void OnScrolled(int dx, int dy) { }
         /// <summary>Makes the position the first visible one; like a layout pass that changes the visible range, it reports OnScrolled(0, 0).</summary>
         public void ScrollToPosition(int position)
         {
             if (_layout is LinearLayoutManager lm) lm.First = Math.Max(0, Math.Min(position, (_adapter?.ItemCount ?? 0) - 1));
-            OnScrolled(0, 0);
+            Scrolled(0, 0);
+        }
+
+        /// <summary>A user's drag to the last item: dragging, scrolled down, idle.</summary>
+        internal void ScrollToEnd()
+        {
+            foreach (var l in _listeners.ToArray()) l.OnScrollStateChanged(this, ScrollStateDragging);
+            if (_layout is LinearLayoutManager lm) lm.First = Math.Max(0, (_adapter?.ItemCount ?? 0) - 1);
+            Scrolled(0, 1);
+            foreach (var l in _listeners.ToArray()) l.OnScrollStateChanged(this, ScrollStateIdle);
+        }
+
+        void Scrolled(int dx, int dy)
+        {
+            OnScrolled(dx, dy);
+            foreach (var l in _listeners.ToArray()) l.OnScrolled(this, dx, dy);
         }
 
         internal void Bind()
@@ -77,6 +97,12 @@ namespace AndroidX.RecyclerView.Widget
         }
 
         public class State : Java.Lang.Object { }
+
+        public abstract class OnScrollListener : Java.Lang.Object
+        {
+            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
+            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
+        }
 
         public abstract class LayoutManager : Java.Lang.Object
         {

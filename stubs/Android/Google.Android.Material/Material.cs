@@ -1,4 +1,4 @@
-// Stand-in for Google.Android.Material (Xamarin.Google.Android.Material): MaterialButton, TextInputLayout and Snackbar, whose action is a button a device can tap.
+// Stand-in for Google.Android.Material (Xamarin.Google.Android.Material): MaterialButton, TextInputLayout/TextInputEditText, SwitchMaterial and Snackbar, whose action is a button a device can tap.
 using System;
 using Android.Content;
 using Android.Content.Res;
@@ -20,6 +20,9 @@ namespace Google.Android.Material.Button
 
         public ColorStateList IconTint { get; set; }
         public ColorStateList StrokeColor { get; set; }
+        public global::Android.Graphics.Drawables.Drawable Icon { get; set; }
+        public int CornerRadius { get; set; }
+        public int StrokeWidth { get; set; }
         public void SetIconTintResource(int iconTintResourceId) => IconTint = Tint(iconTintResourceId);
         public void SetStrokeColorResource(int strokeColorResourceId) => StrokeColor = Tint(strokeColorResourceId);
         ColorStateList Tint(int colorId) => new ColorStateList(new[] { new int[0] }, new[] { Resources.GetColor(colorId, null).ToArgb() });
@@ -38,6 +41,7 @@ namespace Google.Android.Material.TextField
         public TextInputLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Orientation = Orientation.Vertical; }
         protected TextInputLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        public string Hint { get; set; }
         public bool ErrorEnabled { get => _errorEnabled; set { _errorEnabled = value; if (!value) _error = null; } }
         public string Error
         {
@@ -50,6 +54,25 @@ namespace Google.Android.Material.TextField
             get => _helperTextEnabled ? _helperText : null;
             set { if (string.IsNullOrEmpty(value)) { HelperTextEnabled = false; return; } _helperTextEnabled = true; _helperText = value; }
         }
+    }
+
+    public class TextInputEditText : AndroidX.AppCompat.Widget.AppCompatEditText
+    {
+        public TextInputEditText(Context context) : base(context) { }
+        public TextInputEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public TextInputEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected TextInputEditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+}
+
+namespace Google.Android.Material.SwitchMaterial
+{
+    public class SwitchMaterial : AndroidX.AppCompat.Widget.SwitchCompat
+    {
+        public SwitchMaterial(Context context) : base(context) { }
+        public SwitchMaterial(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public SwitchMaterial(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected SwitchMaterial(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }
 

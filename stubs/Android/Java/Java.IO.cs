@@ -1,4 +1,4 @@
-// Stand-in for Java.IO.File (Mono.Android): a path on the device's data folder.
+// Stand-in for Java.IO (Mono.Android): File, a path on the device's data folder, and the IO exceptions.
 namespace Java.IO
 {
     public class File : Java.Lang.Object
@@ -8,4 +8,7 @@ namespace Java.IO
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public override string ToString() => Path;
     }
+
+    public class IOException : Java.Lang.Exception { public IOException(string message) : base(message) { } }
+    public class FileNotFoundException : IOException { public FileNotFoundException(string message) : base(message) { } }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Java.Lang (Mono.Android): the peer base Object, Throwable and the few boxed types the code calls.
+// Stand-in for Java.Lang (Mono.Android): the peer base Object, Throwable and its exceptions, and the few boxed types the code calls.
 using System;
 using Android.Runtime;
 
@@ -10,6 +10,7 @@ namespace Java.Lang
         internal bool Disposed { get; private set; }
         public Object() { }
         public Object(IntPtr handle, JniHandleOwnership transfer) { }
+        private protected Object(object boxed) { _boxed = boxed; }
         public void Dispose() { if (Disposed) return; Dispose(true); Disposed = true; GC.SuppressFinalize(this); }
         protected virtual void Dispose(bool disposing) { }
         public override string ToString() => _boxed?.ToString() ?? base.ToString();
@@ -32,6 +33,26 @@ namespace Java.Lang
 
     public class Exception : Throwable { public Exception(string message, System.Exception cause = null) : base(message, cause) { } }
     public class RuntimeException : Exception { public RuntimeException(string message, System.Exception cause = null) : base(message, cause) { } }
+    public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
+    public class IllegalArgumentException : RuntimeException { public IllegalArgumentException(string message) : base(message) { } }
+
+    public sealed class Boolean : Object
+    {
+        readonly bool _value;
+        public Boolean(bool value) : base(value) { _value = value; }
+        public static Boolean True { get; } = new Boolean(true);
+        public static Boolean False { get; } = new Boolean(false);
+        public bool BooleanValue() => _value;
+        public static implicit operator Boolean(bool value) => value ? True : False;
+        public static explicit operator bool(Boolean value) => value._value;
+    }
+
+    public sealed class Integer : Object
+    {
+        readonly int _value;
+        public Integer(int value) : base(value) { _value = value; }
+        public int IntValue() => _value;
+    }
 
     public sealed class Long : Object
     {

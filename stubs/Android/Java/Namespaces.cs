@@ -1,15 +1,41 @@
-// Stand-in for namespaces the code imports where no type of theirs is used yet (Mono.Android, AndroidX, Material, Facebook); later issues add their types.
+// Stand-in for namespaces the code imports where no type of theirs is used (Mono.Android, the old support library, AndroidX, Material, Xamarin, Java, Org.Json); the types that `using static` and aliases name.
 namespace Java.Net { internal static class NamespaceAnchor { } }
 namespace Java.Nio { internal static class NamespaceAnchor { } }
 namespace Java.Security { internal static class NamespaceAnchor { } }
+namespace Java.Sql { internal static class NamespaceAnchor { } }
 namespace Java.Util { internal static class NamespaceAnchor { } }
+namespace Java.Util.Concurrent.Atomic { internal static class NamespaceAnchor { } }
+namespace Java.Lang.Reflect { internal static class NamespaceAnchor { } }
 namespace Java.Interop { internal static class NamespaceAnchor { } }
+namespace Org.Json { internal static class NamespaceAnchor { } }
+namespace Android.Bluetooth { internal static class NamespaceAnchor { } }
+namespace Android.Drm { internal static class NamespaceAnchor { } }
 namespace Android.Hardware { internal static class NamespaceAnchor { } }
 namespace Android.Telephony { internal static class NamespaceAnchor { } }
+namespace Android.Text.Format { internal static class NamespaceAnchor { } }
 namespace Android.Text.Method { internal static class NamespaceAnchor { } }
 namespace Android.Text.Style { internal static class NamespaceAnchor { } }
+namespace Android.Graphics.Drawables.Shapes { internal static class NamespaceAnchor { } }
+namespace Android.Icu.Text { public sealed class CaseMap : Java.Lang.Object { CaseMap() { } } }
+namespace Android.InputMethodServices { public class Keyboard : Java.Lang.Object { Keyboard() { } } }
+namespace Android.Support.Annotation { internal static class NamespaceAnchor { } }
+namespace Android.Support.Design.Widget { internal static class NamespaceAnchor { } }
+namespace Android.Support.V4.App { internal static class NamespaceAnchor { } }
+namespace Android.Support.V4.Content { internal static class NamespaceAnchor { } }
+namespace Android.Support.V4.Media.Session { internal static class NamespaceAnchor { } }
+namespace Android.Support.V4.View { internal static class NamespaceAnchor { } }
+namespace Android.Support.V7.App { internal static class NamespaceAnchor { } }
+namespace AndroidX.Biometric { internal static class NamespaceAnchor { } }
+namespace AndroidX.ConstraintLayout.Core.Motion.Parse { internal static class NamespaceAnchor { } }
+namespace AndroidX.ConstraintLayout.Core.Motion.Utils { internal static class NamespaceAnchor { } }
+namespace AndroidX.Core.Content.Resources { internal static class NamespaceAnchor { } }
+namespace AndroidX.ViewPager.Widget { internal static class NamespaceAnchor { } }
+namespace Google.Android.Material.BottomNavigation { internal static class NamespaceAnchor { } }
+namespace Google.Android.Material.BottomSheet { internal static class NamespaceAnchor { } }
+namespace Google.Android.Material.Card { internal static class NamespaceAnchor { } }
 namespace Google.Android.Material.Dialog { internal static class NamespaceAnchor { } }
-namespace Android.Media { internal static class NamespaceAnchor { } }
-namespace Android.Webkit { internal static class NamespaceAnchor { } }
-namespace AndroidX.CardView.Widget { internal static class NamespaceAnchor { } }
-namespace Xamarin.Facebook.Login.Widget { internal static class NamespaceAnchor { } }
+namespace Google.Android.Material.FloatingActionButton { internal static class NamespaceAnchor { } }
+namespace Google.Android.Material.Shape { internal static class NamespaceAnchor { } }
+namespace Google.Android.Material.Tabs { internal static class NamespaceAnchor { } }
+namespace Xamarin.Android { internal static class NamespaceAnchor { } }
+namespace Xamarin.Essentials { internal static class NamespaceAnchor { } }

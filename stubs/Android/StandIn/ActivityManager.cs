@@ -1,4 +1,4 @@
-// Stand-in machinery behind Context.StartActivity and Activity.Finish: the back stack, run on the main thread with the activity lifecycle.
+// Stand-in machinery behind Context.StartActivity and Activity.Finish: the back stack, run on the main thread with the activity lifecycle; intents for other apps go to AndroidStandIn.OutsideApps.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +12,11 @@ namespace AndroidStandIn
     {
         internal static readonly List<Activity> Stack = new List<Activity>();
 
-        public static void Start(Context from, Intent intent, int requestCode) => Looper.MainLooper.Post(() =>
+        /// <summary>requestCode >= 0 delivers the result to the caller's OnActivityResult; onResult, when given, receives it instead.</summary>
+        public static void Start(Context from, Intent intent, int requestCode, Action<Result, Intent> onResult = null) => Looper.MainLooper.Post(() =>
         {
             var target = intent.Target;
-            if (target == null) { Device.OutsideIntents.Add(intent); return; }
+            if (target == null) { OutsideApps.Start(from as Activity, intent, requestCode, onResult); return; }
             if (intent.Flags.HasFlag(ActivityFlags.NewTask) && intent.Flags.HasFlag(ActivityFlags.ClearTask))
                 foreach (var a in Stack.ToArray()) Destroy(a);
             else if (intent.Flags.HasFlag(ActivityFlags.ClearTop) && Stack.FindLastIndex(a => a.GetType() == target) is var i && i >= 0)
@@ -24,7 +25,7 @@ namespace AndroidStandIn
             previous?.PerformPause();
             var activity = (Activity)Activator.CreateInstance(target, true);
             activity.Intent = intent;
-            if (requestCode >= 0) { activity.Caller = from as Activity; activity.RequestCode = requestCode; }
+            if (requestCode >= 0 || onResult != null) { activity.Caller = from as Activity; activity.RequestCode = requestCode; activity.ResultCallback = onResult; }
             Stack.Add(activity);
             activity.PerformCreate();
             activity.PerformStart();
@@ -39,7 +40,9 @@ namespace AndroidStandIn
             activity.PerformPause();
             var wasTop = Stack.LastOrDefault() == activity;
             Stack.Remove(activity);
-            if (activity.Caller is Activity caller && Stack.Contains(caller)) caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
+            if (activity.Caller is Activity caller && Stack.Contains(caller))
+                if (activity.ResultCallback != null) activity.ResultCallback(activity.ResultCode, activity.ResultData);
+                else caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             if (wasTop && Stack.LastOrDefault() is Activity below && !below.Resumed)
             {
                 if (!below.Started) { below.PerformRestart(); below.PerformStart(); }

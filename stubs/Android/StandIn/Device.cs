@@ -1,4 +1,4 @@
-// The host side of the Android stand-in (no Android counterpart): boots the app on a main looper, launches activities and lets a device program or a test read the screen and wait for it.
+// The host side of the Android stand-in (no Android counterpart): boots the app on a main looper, launches activities, lets a device program or a test read the screen and wait for it, and does what a phone's user and its outside world do (notifications, pushes, connectivity, pulls, picks, typing).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +8,10 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Views;
 using Android.Widget;
+using AndroidX.RecyclerView.Widget;
+using AndroidX.SwipeRefreshLayout.Widget;
 using Google.Android.Material.Snackbar;
 
 namespace AndroidStandIn
@@ -19,8 +22,14 @@ namespace AndroidStandIn
 
         public static Application Application { get; private set; }
         public static string DataDir { get; private set; }
-        /// <summary>Connectivity the app sees (ConnectivityManager); the device's offline/online switch.</summary>
-        public static bool Online { get; set; } = true;
+        static bool _online = true;
+
+        /// <summary>Connectivity the app sees (ConnectivityManager); the device's offline/online switch: a change is broadcast as android.net.conn.CONNECTIVITY_CHANGE.</summary>
+        public static bool Online
+        {
+            get => _online;
+            set { if (_online == value) return; _online = value; if (Looper.MainLooper != null) Services.Send(new Intent("android.net.conn.CONNECTIVITY_CHANGE")); }
+        }
         /// <summary>What the device's user answers to a runtime permission request.</summary>
         public static bool AllowPermissions { get; set; } = true;
         /// <summary>Intents for other apps (pickers, choosers, links): nothing on this device handles them.</summary>
@@ -42,6 +51,7 @@ namespace AndroidStandIn
                     : Activator.CreateInstance(application, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
                 Application.OnCreate();
             });
+            Firebase.Messaging.FirebaseMessagingService.Boot();
         }
 
         /// <summary>What a launcher icon or a link does: an intent to that activity with string extras; returns the top activity once the main queue is idle.</summary>
@@ -61,6 +71,58 @@ namespace AndroidStandIn
         public static IReadOnlyList<Snackbar> Snackbars => Shown<Snackbar>();
         public static IReadOnlyList<Toast> Toasts => Shown<Toast>();
         static IReadOnlyList<T> Shown<T>() { lock (Windows) return Windows.OfType<T>().ToList(); }
+
+        /// <summary>What the user sees on top: the last dialog or snackbar shown over the top activity, else that activity.</summary>
+        public static Java.Lang.Object TopWindow => RunOnMain(() =>
+        {
+            var top = ActivityManager.Stack.LastOrDefault();
+            lock (Windows) return Windows.LastOrDefault(w => (w as Dialog)?.Context == top || (w as Snackbar)?.View.Context == top) ?? top;
+        });
+
+        /// <summary>The root view of an activity, dialog, snackbar or toast.</summary>
+        public static View ViewOf(Java.Lang.Object window) => window switch
+        {
+            Activity a => a.Window.DecorView, Dialog d => d.Window.DecorView, Snackbar s => s.View, Toast t => t.View, _ => null
+        };
+
+        /// <summary>The notification shade, oldest first.</summary>
+        public static IReadOnlyList<ShownNotification> Notifications =>
+            NotificationManager.Instance.Shown.Select(n => new ShownNotification(n.Key, n.Value.Title, n.Value.Text, n.Value.Actions.Select(a => a.Title).ToList())).ToList();
+
+        /// <summary>A tap on notification id: its content (action -1) or its action button at that index; returns once the main thread is idle.</summary>
+        public static void OpenNotification(int id, int action = -1)
+        {
+            var n = NotificationManager.Instance.Shown.FirstOrDefault(s => s.Key == id).Value ?? throw new ArgumentException("No notification " + id);
+            var intent = action < 0 ? n.ContentIntent : action < n.Actions.Length ? n.Actions[action].ActionIntent : throw new ArgumentException($"Notification {id} has no action {action}");
+            intent?.Send();
+            WaitIdle();
+        }
+
+        /// <summary>An FCM message to the app's FirebaseMessagingService: data key/values and, when title or body is given, a notification part.</summary>
+        public static void Push(IDictionary<string, string> data, string title = null, string body = null)
+        {
+            Firebase.Messaging.FirebaseMessagingService.Deliver(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string>(data ?? new Dictionary<string, string>()),
+                title == null && body == null ? null : new Firebase.Messaging.RemoteMessage.Notification(title, body)));
+            WaitIdle();
+        }
+
+        /// <summary>The text on the device's clipboard.</summary>
+        public static string Clipboard => ClipboardManager.Instance.PrimaryClip?.Text;
+
+        /// <summary>A pull down on the list: the layout starts refreshing and tells its listener.</summary>
+        public static void PullToRefresh(SwipeRefreshLayout layout) { RunOnMain(layout.Pull); WaitIdle(); }
+        /// <summary>A pick in the spinner's drop-down.</summary>
+        public static void SelectItem(AdapterView spinner, int position) { RunOnMain(() => spinner.Select(position)); WaitIdle(); }
+        /// <summary>A tap on the switch or check box when it is not yet in that state.</summary>
+        public static void Check(CompoundButton button, bool isChecked) { RunOnMain(() => { if (button.Checked != isChecked) button.PerformClick(); }); WaitIdle(); }
+        /// <summary>Typing into the field replaces its text (raising its text events) and gives it the focus.</summary>
+        public static void TypeText(TextView field, string text)
+        {
+            RunOnMain(() => { if (field.Context is Activity a) a.CurrentFocus = field; field.Text = text; });
+            WaitIdle();
+        }
+        /// <summary>A drag of the list to its last item.</summary>
+        public static void ScrollToEnd(RecyclerView list) { RunOnMain(list.ScrollToEnd); WaitIdle(); }
 
         public static void RunOnMain(Action action) => RunOnMain<object>(() => { action(); return null; });
         public static T RunOnMain<T>(Func<T> func)
@@ -106,4 +168,6 @@ namespace AndroidStandIn
             lock (Windows) Windows.RemoveAll(w => (w as Dialog)?.Context == activity || (w as Snackbar)?.View.Context == activity);
         }
     }
+
+    public sealed record ShownNotification(int Id, string Title, string Text, IReadOnlyList<string> Actions);
 }

@@ -13,6 +13,13 @@ namespace AndroidStandIn
 
         public static Permission Check(string permission) { lock (Granted) return Granted.Contains(permission) ? Permission.Granted : Permission.Denied; }
 
+        /// <summary>The answer to one runtime permission request, on the main thread.</summary>
+        public static void Ask(string permission, System.Action<bool> answer) => Looper.MainLooper.Post(() =>
+        {
+            lock (Granted) if (Device.AllowPermissions) Granted.Add(permission);
+            answer(Check(permission) == Permission.Granted);
+        });
+
         public static void Request(Activity activity, string[] permissions, int requestCode) => Looper.MainLooper.Post(() =>
         {
             var results = permissions.Select(p =>

@@ -18,11 +18,12 @@ namespace AndroidStandIn
         static readonly Dictionary<int, (string Type, string Name)> ById = new Dictionary<int, (string, string)>();
         static readonly Dictionary<(string, string), int> ByName = new Dictionary<(string, string), int>();
         static readonly Dictionary<(string, string), string> Values = new Dictionary<(string, string), string>();
-        static readonly Dictionary<string, int> Framework = typeof(Android.Resource.Id).GetFields().ToDictionary(f => "id/" + f.Name.ToLowerInvariant(), f => (int)f.GetValue(null));
+        static readonly Dictionary<string, int> Framework = typeof(Android.Resource.Id).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).ToDictionary(f => "id/" + f.Name.ToLowerInvariant(), f => (int)f.GetValue(null));
         static string[] _resDirs = new string[0];
 
         public static string Dir { get; private set; }
         public static string PackageName { get; private set; }
+        public static string VersionName { get; private set; }
         public static Resources Resources { get; } = new Resources();
         public static AssetManager Assets { get; } = new AssetManager();
 
@@ -43,7 +44,9 @@ namespace AndroidStandIn
                     var key = (type, ((string)e.Attribute("name"))?.Replace('.', '_'));
                     if (!Values.ContainsKey(key)) Values[key] = e.Value;
                 }
-            PackageName = (string)XDocument.Load(System.IO.Path.Combine(dir, "AndroidManifest.xml")).Root.Attribute("package");
+            var manifest = XDocument.Load(System.IO.Path.Combine(dir, "AndroidManifest.xml")).Root;
+            PackageName = (string)manifest.Attribute("package");
+            VersionName = (string)manifest.Attribute(AndroidNs + "versionName");
         }
 
         public static (string Type, string Name) Entry(int id)

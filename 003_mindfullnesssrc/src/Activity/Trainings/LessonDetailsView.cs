@@ -131,8 +131,8 @@ namespace mindfullness.src.Activity.Trainings
             // GetDimension returns pixels and TextSize takes scaled pixels, so dividing by Density
             // converts the header size back. For example, 18dp at density 2 gives 36px, then 18.
             // The two lines below pass raw pixels without this division.
-            TaskLabel.TextSize = LessonName.TextSize = Context.Resources.GetDimension(Resource.Dimen.sub_header_text_size) / Context.Resources.DisplayMetrics.Density;
-            LessonDescription.TextSize = TaskText.TextSize = Context.Resources.GetDimension(Resource.Dimen.default_text_size);
+            TaskLabel.TextSize = LessonName.TextSize = Context.Resources.GetDimension(Resource.Dimension.sub_header_text_size) / Context.Resources.DisplayMetrics.Density;
+            LessonDescription.TextSize = TaskText.TextSize = Context.Resources.GetDimension(Resource.Dimension.default_text_size);
 
             LessonName.SetTypeface(LessonName.Typeface, TypefaceStyle.Bold);
             TaskLabel.SetTypeface(TaskLabel.Typeface, TypefaceStyle.Bold);
@@ -140,14 +140,14 @@ namespace mindfullness.src.Activity.Trainings
             IntroPlayPause = view.FindViewById<ImageButton>(Resource.Id.playButton);
             IntroTime = view.FindViewById<TextView>(Resource.Id.timeLabel);
             IntroName = view.FindViewById<TextView>(Resource.Id.introTextBody);
-            IntroTime.TextSize = Context.Resources.GetDimension(Resource.Dimen.lesson_intro_text_size);
+            IntroTime.TextSize = Context.Resources.GetDimension(Resource.Dimension.lesson_intro_text_size);
 
             MediaPlayPause = view.FindViewById<ImageButton>(Resource.Id.playMediaButton);
             MediaPlayPause.ImageTintList = UiStyles.Instance.GetColorStateList(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Activity), Activity);
             IntroPlayPause.ImageTintList = UiStyles.Instance.GetColorStateList(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Activity), Activity);
             MediaTime = view.FindViewById<TextView>(Resource.Id.mediatimeLabel);
             MediaName = view.FindViewById<TextView>(Resource.Id.mediaTextBody);
-            MediaTime.TextSize = Context.Resources.GetDimension(Resource.Dimen.lesson_intro_text_size);
+            MediaTime.TextSize = Context.Resources.GetDimension(Resource.Dimension.lesson_intro_text_size);
 
             IntroLoading = view.FindViewById<ProgressBar>(Resource.Id.introLoading);
             MediaLoading = view.FindViewById<ProgressBar>(Resource.Id.mediaLoading);

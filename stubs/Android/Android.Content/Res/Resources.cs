@@ -20,7 +20,7 @@ namespace Android.Content.Res
         public Color GetColor(int id, Theme theme) => ResourceFiles.ParseColor(ResourceFiles.Value(id, "color"));
         public float GetDimension(int id) => ResourceFiles.Dimension(ResourceFiles.Value(id, "dimen"), DisplayMetrics);
         public Drawable GetDrawable(int id, Theme theme) => new BitmapDrawable(this, BitmapFactory.DecodeResource(this, id));
-        public int GetIdentifier(string name, string defType, string defPackage) => ResourceFiles.Identifier(name, defType);
+        public int GetIdentifier(string name, string defType, string defPackage) => defPackage == "android" ? ResourceFiles.Reference($"@android:{defType}/{name}") : ResourceFiles.Identifier(name, defType);
         public string GetResourceEntryName(int resid) => ResourceFiles.Entry(resid).Name;
 
         public sealed class Theme : Java.Lang.Object { }
