@@ -8,7 +8,7 @@ namespace App.Background.Work.Helpers
     /// <summary>
     /// Writes the exception to the console and records a non-fatal exception in Crashlytics.
     /// </summary>
-    public class ErrorHandler
+    public static class ErrorHandler
     {
         public static void AddKey(string key, string value) {
             FirebaseCrashlytics.Instance.SetCustomKey( key, value );
@@ -19,7 +19,7 @@ namespace App.Background.Work.Helpers
             FirebaseCrashlytics.Instance.Log(message);
         }
 
-		public static void HandleBaseError(Exception ex, string str = null)
+		public static void HandleBaseError(this Exception ex, string str = null)
 		{
 			System.Console.WriteLine(ex.Message);
 			System.Console.WriteLine(ex.StackTrace);
@@ -43,7 +43,7 @@ namespace App.Background.Work.Helpers
 		/// <summary>
 		/// dict must not be null, because it is enumerated without a check.
 		/// </summary>
-		public static void HandleBaseError(Exception ex, IDictionary<string, string> dict)
+		public static void HandleBaseError(this Exception ex, IDictionary<string, string> dict)
 		{
 			System.Console.WriteLine(ex.Message);
 			System.Console.WriteLine(ex.StackTrace);			

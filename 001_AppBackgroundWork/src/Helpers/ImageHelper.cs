@@ -31,7 +31,7 @@ namespace App.Background.Work.Helpers
     /// recycle it, so callers must not use the argument after the call unless it is the returned
     /// object.
     /// </summary>
-    public class ImageHelper
+    public static class ImageHelper
     {        
         /// <summary>
         /// Resizing bitmap to dimensions where the maxsize is the smaller dimension
@@ -340,7 +340,7 @@ namespace App.Background.Work.Helpers
         /// Encodes as PNG. The quality value 100 is ignored for this lossless format. The bitmap is
         /// disposed only when disposeBitmap is true.
         /// </summary>
-        public static byte[] GetBytesFromBitmap(Bitmap file, bool disposeBitmap = true)
+        public static byte[] GetBytesFromBitmap(this Bitmap file, bool disposeBitmap = true)
         {
 			byte[] fileByte = null;
 			using (var stream = new System.IO.MemoryStream()) {                				

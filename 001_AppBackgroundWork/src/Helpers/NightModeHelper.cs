@@ -2,13 +2,13 @@ using System;
 using Android.Content;
 namespace App.Background.Work.Helpers
 {
-    public class NightModeHelper
+    public static class NightModeHelper
     {
         /// <summary>
         /// An explicit night or day setting takes precedence. When undefined, the local clock
         /// decides: after 21:00 or before 07:00 counts as night.
         /// </summary>
-        public static bool ShouldShowNightMode(Context activity) {
+        public static bool ShouldShowNightMode(this Context activity) {
             var value = activity.Resources.Configuration.UiMode & Android.Content.Res.UiMode.NightMask;
 
             switch (value) {

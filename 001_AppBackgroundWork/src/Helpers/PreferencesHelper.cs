@@ -7,7 +7,7 @@ namespace App.Background.Work.Helpers
     /// Wrapper over one private SharedPreferences file. Every write uses Commit, so it blocks the
     /// calling thread until the write reaches the disk.
     /// </summary>
-    public class PreferencesHelper
+    public static class PreferencesHelper
     {
         /// <summary>
         /// Renaming this file loses every stored value.
@@ -47,7 +47,7 @@ namespace App.Background.Work.Helpers
         public const string NextCheckForDemographicsData = "NextCheckForDemographicsData";
         public const string UserInputName = "UserInputName";
         
-        public static void SaveValue(Context context, string key, string value)
+        public static void SaveValue(this Context context, string key, string value)
         {
             ISharedPreferencesEditor editor = context.GetSharedPreferences(PreferencesName, FileCreationMode.Private).Edit();
             // The remove and the put are applied in the same commit, so the new value is the one
@@ -88,7 +88,7 @@ namespace App.Background.Work.Helpers
         /// <summary>
         /// A missing key returns an empty string, never null.
         /// </summary>
-        public static string GetValue(Context context, string key)
+        public static string GetValue(this Context context, string key)
         {
 			var str = context.GetSharedPreferences(PreferencesName, FileCreationMode.Private).GetString(key, "");
             return str;

@@ -23,7 +23,7 @@ namespace mindfullness.src.DataLoad
 
         public override void LoadData()
         {
-            Portals.v2.AuthenticationPortal.Authenticate(Token,
+            App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Token,
                 Provider,
                 (string result) =>
                 {
@@ -39,7 +39,7 @@ namespace mindfullness.src.DataLoad
                     var r = JsonConvert.DeserializeObject<JWTToken>(result);
                     Succeded(new DataLoadResult() { Value = r});
                 },
-                null);
+                View, (code, message) => Failed(new Exception("Authenticate failed: " + code)));
         }
     }
 }

@@ -62,6 +62,8 @@ namespace mindfullness.src.DataLoad
             // activity.
             View.ExecuteOnUIThread(() =>
             {
+                // The message takes the place of the loading screen, which nothing else would hide.
+                View.HideLoading();
                 View.HandleBaseError(ex, Ctx.Resources.GetString(Resource.String.no_server_connection));
             });
         }

@@ -5,13 +5,9 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using App.Background.Work.Views.Base;
-using App.Background.Work.Views.MyCampaings;
-using App.Helpers.Worker.BE;
 using App.Helpers.Worker.DownloadQueue;
 using AndroidX.AppCompat.App;
-using ClientClientsAll.Droid.Views;
 using mindfullness.src.Helpers;
-using mindfullness.src.Views;
 
 namespace mindfullness.src.Dialogs
 {

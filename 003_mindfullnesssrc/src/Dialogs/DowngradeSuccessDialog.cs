@@ -10,17 +10,11 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using App.Background.Work.Controls.Loaders;
-using App.Background.Work.Exceptions;
 using App.Background.Work.Helpers;
 using App.Background.Work.Views.Base;
-using App.Background.Work.Views.IdentityView;
-using App.Helpers.Client;
 using App.Helpers.Objects;
-using ClientClientsAll.Droid.Views;
 using mindfullness.src.Adapters;
 using mindfullness.src.Helpers;
-using Net = App.Helpers.Network;
 
 namespace mindfullness.src.Dialogs
 {

@@ -21,8 +21,6 @@ using Android.Content.PM;
 using AndroidX.Core.Content;
 using App.Background.Work.Views.Controls.MenuViewObjects;
 using Newtonsoft.Json;
-using App.Helpers.Network.Data;
-using mindfullness.src.Models.App;
 using Android.OS;
 using Google.Android.Material.Dialog;
 

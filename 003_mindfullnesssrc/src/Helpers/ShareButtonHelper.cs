@@ -67,7 +67,7 @@ namespace mindfullness.src.Helpers
             }
             catch (Exception e)
             {
-                App.Background.Work.Helpers.ErrorHandler.HandleBaseError(e, null);
+                App.Background.Work.Helpers.ErrorHandler.HandleBaseError(e);
             }
         }
     }

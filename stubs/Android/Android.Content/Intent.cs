@@ -12,6 +12,7 @@ namespace Android.Content
         public const string ActionChooser = "android.intent.action.CHOOSER", ActionGetContent = "android.intent.action.GET_CONTENT", ActionPick = "android.intent.action.PICK";
         public const string ActionMain = "android.intent.action.MAIN", ActionView = "android.intent.action.VIEW", ActionSend = "android.intent.action.SEND";
         public const string CategoryOpenable = "android.intent.category.OPENABLE", CategoryLauncher = "android.intent.category.LAUNCHER";
+        public const string CategoryDefault = "android.intent.category.DEFAULT", CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string ExtraIntent = "android.intent.extra.INTENT", ExtraMimeTypes = "android.intent.extra.MIME_TYPES", ExtraText = "android.intent.extra.TEXT";
 
         readonly Dictionary<string, object> _extras = new Dictionary<string, object>();

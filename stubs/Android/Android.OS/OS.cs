@@ -3,7 +3,13 @@ using System.Collections.Generic;
 
 namespace Android.OS
 {
-    public sealed class Bundle : Java.Lang.Object { internal readonly Dictionary<string, object> Values = new Dictionary<string, object>(); }
+    public sealed class Bundle : Java.Lang.Object
+    {
+        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+        public void PutString(string key, string value) => Values[key] = value;
+        public void PutInt(string key, int value) => Values[key] = value;
+        public void PutLong(string key, long value) => Values[key] = value;
+    }
 
     public enum BuildVersionCodes { M = 23, O = 26, Q = 29, R = 30, Tiramisu = 33 }
 

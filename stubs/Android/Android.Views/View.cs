@@ -31,6 +31,11 @@ namespace Android.Views
             Visibility = attrs.Android("visibility") switch { "invisible" => ViewStates.Invisible, "gone" => ViewStates.Gone, _ => ViewStates.Visible };
             Enabled = attrs.Android("enabled") != "false";
             if (attrs.Android("tag") is string tag) Tag = ResourceFiles.Resolve(tag);
+            // android:background: a drawable of the app, a colour of the app or a colour literal.
+            if (attrs.Android("background") is string bg)
+                Background = bg.StartsWith("@drawable/") ? Resources.GetDrawable(ResourceFiles.Reference(bg), null)
+                    : bg.StartsWith("@color/") ? new ColorDrawable(Resources.GetColor(ResourceFiles.Reference(bg), null))
+                    : bg.StartsWith("#") ? new ColorDrawable(ResourceFiles.ParseColor(bg)) : Background;
         }
         protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 

@@ -104,12 +104,13 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>Starts with the platform's field background (a plain drawable here), as a phone's EditText does.</summary>
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
+        public EditText(Context context) : base(context) { Background = new ColorDrawable(Color.Transparent); }
+        public EditText(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs, defStyleAttr, 0) { }
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { Background = new ColorDrawable(Color.Transparent); }
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 

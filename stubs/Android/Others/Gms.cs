@@ -173,5 +173,6 @@ namespace Android.Gms.Ads.Interstitial
     {
         public static void Load(Context context, string adUnitId, AdRequest adRequest, InterstitialAdLoadCallback loadCallback) =>
             Looper.MainLooper.Post(() => loadCallback.OnAdFailedToLoad(new LoadAdError(3, "No fill.")));
+        public abstract void Show(Activity activity);
     }
 }

@@ -12,10 +12,11 @@ namespace AndroidStandIn
         readonly string _file;
         readonly Dictionary<string, object> _values;
 
+        /// <summary>Stored text comes back as text, also when it reads as a date.</summary>
         Prefs(string file)
         {
             _file = file;
-            _values = File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(file)) : new Dictionary<string, object>();
+            _values = File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(file), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) : new Dictionary<string, object>();
         }
 
         public static Prefs Get(string name)

@@ -13,11 +13,11 @@ namespace App.Helpers.Portals.v2
     public class AuthenticationPortal
     {
         protected static string ServiceBasePath = "api/v2/Account/";
-        public static void Authenticate(string token, string provider, Action<string> callback, IBaseView ba)
+        public static void Authenticate(string token, string provider, Action<string> callback, IBaseView ba, Action<HttpStatusCode, string> requestFailed = null)
         {
             // Provider and token are joined with >>> inside one quoted JSON string; neither is
             // escaped, so a quote in either breaks the body.
-            HttpConductor.Instance.AddToQueue(ServiceBasePath + "signin", "\"" + provider + ">>>" + token + "\"", "post", callback, ba);
+            HttpConductor.Instance.AddToQueue(new HttpQueueObject { Url = ServiceBasePath + "signin", Content = "\"" + provider + ">>>" + token + "\"", Method = "post", CallBack = callback, Ba = ba, RequestFailed = requestFailed });
         }
         public static void ReSignIn(string token, Action<string> callback, IBaseView ba)
         {

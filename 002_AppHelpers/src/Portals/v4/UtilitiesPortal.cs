@@ -26,12 +26,12 @@ namespace App.Helpers.Portals.v4
             }, ba);
         }
 
-        public static void GetAllImages(Action<List<string>> callback, IBaseView ba)
+        public static void GetAllImages(Action<List<string>> callback, IBaseView ba, Action<System.Net.HttpStatusCode, string> requestFailed = null)
         {
-            HttpConductor.Instance.AddToQueue(ServiceBasePath+"Images", string.Empty, "get", (str) =>
+            HttpConductor.Instance.AddToQueue(new HttpQueueObject { Url = ServiceBasePath + "Images", Content = string.Empty, Method = "get", Ba = ba, RequestFailed = requestFailed, CallBack = (str) =>
             {
                 callback(JsonConvert.DeserializeObject<List<string>>(str));
-            }, ba);
+            } });
         }
     }
 }

@@ -35,16 +35,19 @@ namespace App.Helpers.Worker.DownloadQueue
 		/// </summary>
 		private List<string> TargetUrls { get; set; }
 
+		private Timer _timer;
+
         protected DownloadQueue()
         {
             _queue = new Queue<DownloadTarget>();
             TargetUrls = new List<string>();
             Status = QueueDownloaderStatusEnum.Available;
             EngineStatus = InternalDownloadStatus.Idle;
-            // The timer starts at once (due time 0) and fires every 300 ms.
+            // The timer starts at once (due time 0) and fires every 300 ms. It is kept in a field:
+            // an unreferenced timer is collected and stops firing.
             Action t = () =>
             {
-                var test = new Timer(HandleTimerCallback, null, 0, 300);
+                _timer = new Timer(HandleTimerCallback, null, 0, 300);
             };
             ThreadPool.QueueUserWorkItem((object state) => { t(); });
         }

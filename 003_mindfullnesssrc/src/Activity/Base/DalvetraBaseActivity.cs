@@ -297,7 +297,7 @@ namespace mindfullness.src.Activity.Base
 						try
 						{
 							var purchaseHelper = new GooglePurchaseHelper();
-							var info = await purchaseHelper.FetchPurchasesAsync(this, false);
+							var info = await purchaseHelper.FetchPurchasesAsync(this, false, subscription);
 							//if suscription is valid acctualize preference
 
 							if (info != null)

@@ -9,7 +9,6 @@ using Android.Widget;
 using App.Helpers.Entities;
 using App.Helpers.Objects.Organization;
 using App.Helpers.Portals;
-using App.Helpers.Types.Components;
 using AndroidX.AppCompat.Widget;
 using App.Background.Work.Views.Base;
 using App.Background.Work.Views.Controls.List;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using AndroidX.AppCompat.Widget;
 using AndroidX.ViewPager.Widget;
 using App.Background.Work.Helpers;
-using App.Background.Work.Rest;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -15,7 +14,6 @@ using App.Background.Work.Views;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.BottomNavigation;
 using mindfullness.src.Dialogs;
-using mindfullness.src.Rest;
 using mindfullness.src.Activity.Base;
 using Android.BillingClient.Api;
 using mindfullness.src.Helpers.Billing;
@@ -55,7 +53,7 @@ namespace mindfullness.src.Activity.Subscription
                     // unavailable billing service again.
                     btnSubscribePremium.Enabled = btnSubscribePlus.Enabled = false;
                     GeneralDialog.CreateInfoDialog(this, GetString(Resource.String.c_billing_unavailable_title),
-                        GetString(Resource.String.c_billing_unavailable_description)).Show();
+                        GetString(Resource.String.c_billing_unavailable_description), null).Show();
                 }
             }
             catch (Exception exception)

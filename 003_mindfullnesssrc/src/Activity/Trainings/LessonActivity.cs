@@ -33,7 +33,6 @@ using File = Java.IO.File;
 using Task = Android.OS.AsyncTask;
 using App.Helpers.Objects;
 using App.Helpers.Entities;
-using mindfullness.src.Activity.Filters;
 using Org.Json;
 using Newtonsoft.Json;
 using App.Helpers.Portals;

@@ -22,15 +22,12 @@ using Android.Graphics.Drawables;
 using App.Helpers.Objects;
 using App.Helpers.Entities;
 using mindfullness.src.Activity.Base;
-using mindfullness.src.Helpers.Test;
-using mindfullness.src.ExpourableModels;
 using AndroidX.ConstraintLayout.Core.Motion.Parse;
 using mindfullness.src.Adapters;
 using static Android.InputMethodServices.Keyboard;
 using mindfullness.src.Helpers.IntentWork;
 using mindfullness.src.BroadcaseReceivers;
 using mindfullness.src.Helpers.PlayerSimplified;
-using mindfullness.src.Helpers.IntentWork.Actions;
 using mindfullness.src.Services;
 
 namespace mindfullness.src.Activity.Trainings
@@ -260,26 +257,20 @@ namespace mindfullness.src.Activity.Trainings
 
         /// <summary>
         /// At the end of playback the label is reset to the recording's full duration instead of
-        /// the last elapsed tick.
+        /// the last elapsed tick, and its button to Play. The service stops when a recording ends,
+        /// so the finished recording is known only by the broadcast's media id.
         /// </summary>
         private void Receiver_PlayerPlaybackFinished(long mediaId)
         {
-            if (MediaPlaybackServicePicker.GetServiceInfo != null)
+            if (mediaId == CurrentLesson.IntroRecordId)
             {
-                if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == 4)
-                {
-                    if(MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaId == CurrentLesson.Id)
-                    {
-                        if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.IntroRecordId)
-                        {
-                            SetIntroTime(DateTimeUtilities.GetTimeString(CurrentLesson.IntroDuration));
-                        }
-                        if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.MediaRecordId)
-                        {
-                            SetMediaTime(DateTimeUtilities.GetTimeString(CurrentLesson.MediaDuration));
-                        }
-                    }
-                }
+                SetIntroTime(DateTimeUtilities.GetTimeString(CurrentLesson.IntroDuration));
+                SetCorrectDrawable(IntroPlayPause, false);
+            }
+            if (mediaId == CurrentLesson.MediaRecordId)
+            {
+                SetMediaTime(DateTimeUtilities.GetTimeString(CurrentLesson.MediaDuration));
+                SetCorrectDrawable(MediaPlayPause, false);
             }
         }
 

@@ -23,7 +23,7 @@ namespace mindfullness.src.Activity.Trainings
         protected override void PopulateTraining(long trainingId, long lessonId)
         {
             TrainingPortal.Details(
-                successCallback: training =>
+                callback: training =>
                 {
                     // The token is added on the UI thread, before Lessons is replaced and the
                     // steps are built, so the built steps use the adjusted URLs.
@@ -35,9 +35,9 @@ namespace mindfullness.src.Activity.Trainings
                         BuildLessons(stepNum);
                     });
                 },
-                activity: (IBaseView)this,
-                trainingId: trainingId,
-                rawMessageErrorCallback: (code, result) =>
+                ba: (IBaseView)this,
+                id: trainingId,
+                requestFailed: (code, result) =>
                 {
                     // Only a Forbidden response is handled here. It opens the subscription offer
                     // instead of the training.

@@ -19,8 +19,6 @@ using AndroidX.AppCompat.Widget;
 using Android.Views.InputMethods;
 using App.Helpers.Objects;
 using static mindfullness.src.Activity.Trainings.TrainingDetailsActivity;
-using App.Helpers.Helpers;
-using mindfullness.src.Activity.Profile;
 using App.Helpers.Portals;
 using mindfullness.src.Activity.Base;
 using App.Helpers.Entities;

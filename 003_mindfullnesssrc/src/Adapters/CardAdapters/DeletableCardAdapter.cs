@@ -17,7 +17,6 @@ using App.Background.Work.Views.Controls.MenuViewObjects;
 using Android.Content;
 using Java.Lang.Reflect;
 using Java.Util.Concurrent.Atomic;
-using App.Background.Work.Views.Controls.AdvRecyclerView;
 using Android.Views;
 
 namespace mindfullness.src.Adapters.CardAdapters

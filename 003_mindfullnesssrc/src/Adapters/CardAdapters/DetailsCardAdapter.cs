@@ -20,7 +20,6 @@ using App.Background.Work.Views.Controls.MenuViewObjects;
 using App.Helpers.Entities;
 using Google.Android.Material.Card;
 using mindfullness;
-using mindfullness.src.Activities;
 using mindfullness.src.Controls;
 using mindfullness.src.Helpers;
 using mindfullness.src.Permissions;

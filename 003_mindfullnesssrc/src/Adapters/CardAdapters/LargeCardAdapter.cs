@@ -20,9 +20,7 @@ using mindfullness;
 using mindfullness.src.Controls;
 using mindfullness.src.Helpers;
 using AndroidX.Core.Content;
-using App.Helpers.Helpers;
 using AndroidX.Core.Content.Resources;
-using App.Background.Work.Views.SwipeMenue;
 
 namespace mindfullness.src.Adapters.CardAdapters
 {

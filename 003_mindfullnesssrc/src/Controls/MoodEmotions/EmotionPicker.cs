@@ -6,7 +6,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using App.Background.Work.Helpers;
-using App.Background.Work.iOS.Controls;
 using App.Background.Work.Views;
 using App.Background.Work.Views.Controls;
 using mindfullness.src.Activity.Base;
@@ -152,7 +151,7 @@ namespace mindfullness.src.Controls.MoodEmotions {
                 }
             } catch (Exception ex) {
                 // The error is reported first and then still propagates to the caller.
-                ex.HandleBaseError(null);
+                ex.HandleBaseError();
                 throw ex;
             }
         }

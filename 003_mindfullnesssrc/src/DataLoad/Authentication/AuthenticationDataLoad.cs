@@ -4,7 +4,6 @@ using App.Helpers.Portals;
 using App.Helpers.Settings;
 using mindfullness.src.Activity.Authentication;
 using mindfullness.src.Activity.Base;
-using mindfullness.src.DataLoad.Base;
 using mindfullness.src.DataLoad.Interfaces;
 using mindfullness.src.Objects.Internal;
 using System;
@@ -109,7 +108,7 @@ namespace mindfullness.src.DataLoad.Authentication
 
 		public override void LoadData()
 		{
-			RegisteredDevicePortal.Get(info => { }, View, (c, r) => { });
+			SaveDevice(GenerateNewRegistrationInfo());
 		}
 	}
 
@@ -129,7 +128,7 @@ namespace mindfullness.src.DataLoad.Authentication
 				result.Value = res;
 				Succeded(result);
 
-			}, null);
+			}, View, (code, message) => Failed(new Exception("GetAllImages failed: " + code)));
 		}
 	}
 }

@@ -21,7 +21,7 @@ namespace mindfullness.src.DataLoad.Authentication
 
         public override void LoadData()
         {
-            Portals.v2.AuthenticationPortal.ReSignIn(Token,
+            App.Helpers.Portals.v2.AuthenticationPortal.ReSignIn(Token,
                     (string newToken) =>
                     {
                         // The response body is parsed as a JWT token without a status check,

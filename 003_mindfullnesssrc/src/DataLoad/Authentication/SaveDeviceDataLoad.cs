@@ -8,7 +8,6 @@ using App.Helpers.Portals.UserAuthentication;
 using App.Helpers.Settings;
 using App.Helpers.Worker.HttpHandler;
 using mindfullness.src.Activity.Base;
-using mindfullness.src.DataLoad.Base;
 using mindfullness.src.DataLoad.Interfaces;
 using mindfullness.src.Helpers;
 using mindfullness.src.Objects.Internal;

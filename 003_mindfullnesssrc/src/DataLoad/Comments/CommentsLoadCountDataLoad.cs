@@ -1,7 +1,6 @@
 using App.Helpers.Objects;
 using App.Helpers.Portals;
 using mindfullness.src.Activity.Base;
-using mindfullness.src.DataLoad.Base;
 using Android.Content;
 
 namespace mindfullness.src.DataLoad.Comments

@@ -25,7 +25,7 @@ namespace mindfullness.src.DataLoad.Subscription
             // the v2 portal.
             if (string.IsNullOrWhiteSpace(PreferencesHelper.GetValue((Android.Content.Context)View, "DeviceAuthenticationToken")))
             {
-                Portals.SubscriptionPortal.Get((SubscriptionInfo info) =>
+                App.Helpers.Portals.SubscriptionPortal.Get((SubscriptionInfo info) =>
                 {
                     if (info is not null)
                     {
@@ -49,7 +49,7 @@ namespace mindfullness.src.DataLoad.Subscription
             else
             {
 
-                Portals.v2.SubscriptionPortal.Get((SubscriptionInfo info) =>
+                App.Helpers.Portals.v2.SubscriptionPortal.Get((SubscriptionInfo info) =>
                 {
                     if (info is not null)
                     {

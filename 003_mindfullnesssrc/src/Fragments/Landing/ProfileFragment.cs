@@ -412,7 +412,7 @@ namespace mindfullness.src.Fragments.Landing
         return;
       // The presenting view is taken from the first available media type for the CDN. At least one
       // media type must exist, or ElementAt(0) throws.
-      List<MenueItem> items = MenueItem.FromWatchedMediaWithTrainings(res, (BaseActivity) this.Ctx, new Action<long>(this.HandleTrainingAsMenuItem), ((IEnumerable<MediaTypeGenerator.AvailableMediaTypes>) MediaTypeGenerator.GetExistingMediaTypes(str)).ElementAt<MediaTypeGenerator.AvailableMediaTypes>(0).GetPresentingViewByTypeId((Context) this.Ctx), this.GetType());
+      List<MenueItem> items = MenueItem.FromWatchedMediaWithTrainings(res, (BaseActivity) this.Ctx, new Action<long>(this.HandleTrainingAsMenuItem), ((IEnumerable<MediaTypeDecoration>) MediaTypeGenerator.GetExistingMediaTypes(str)).ElementAt<MediaTypeDecoration>(0).GetPresentingViewByTypeId((Context) this.Ctx), this.GetType());
       MeditationListDialog meditationListDialog = new MeditationListDialog((Context) this.Ctx);
       meditationListDialog.SelectedDate = dt;
       meditationListDialog.Create();
@@ -446,7 +446,7 @@ namespace mindfullness.src.Fragments.Landing
     protected void CheckPermissions(ViewGroup root)
     {
       AdvButton advButton = ((View) root).FindViewById<AdvButton>(2131230860);
-      if (ContextCompat.CheckSelfPermission((Context) this.Ctx, "android.permission.READ_EXTERNAL_STORAGE") != Permission.Granted)
+      if (ContextCompat.CheckSelfPermission((Context) this.Ctx, "android.permission.READ_EXTERNAL_STORAGE") != Android.Content.PM.Permission.Granted)
       {
         // The photo button is disabled until the permission prompt returns. It is then re-enabled
         // whatever the user chose.

@@ -14,7 +14,6 @@ using App.Helpers.Objects.Survey;
 using App.Helpers.Portals;
 using AndroidX.RecyclerView.Widget;
 using Google.Android.Material.SwitchMaterial;
-using mindfullness.src.Activity.Tabf;
 using mindfullness.src.Adapters.CardAdapters;
 using mindfullness.src.Helpers;
 using mindfullness.src.Permissions;
@@ -22,7 +21,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using static App.Background.Work.Views.Controls.MainMenuButtonHorizontalScroll;
 
 namespace mindfullness.src.Fragments.Landing
 {
@@ -154,7 +152,7 @@ namespace mindfullness.src.Fragments.Landing
         {
             // Gives the listed containers the dark text-field background. The first id is used as
             // a raw literal.
-            SetProperBackgroundForTextFields(MainActivity, isDark: true, new int[] { 2131231265, Resource.Id.noQuestionaryResultsContainer, Resource.Id.questionaryResultsContainer, Resource.Id.meditationRecomendationListContainer, Resource.Id.courcesRecomendationListContainer });
+            SetProperBackgroundForTextFields(MainActivity, semitransparent: true, new int[] { 2131231265, Resource.Id.noQuestionaryResultsContainer, Resource.Id.questionaryResultsContainer, Resource.Id.meditationRecomendationListContainer, Resource.Id.courcesRecomendationListContainer });
             TextResultsHeader.SetTypeface(TextResultsHeader.Typeface, Android.Graphics.TypefaceStyle.Bold);
             MeditationRecomendation.SetTypeface(MeditationRecomendation.Typeface, Android.Graphics.TypefaceStyle.Bold);
             CourcesRecomendation.SetTypeface(CourcesRecomendation.Typeface, Android.Graphics.TypefaceStyle.Bold);
@@ -357,7 +355,7 @@ namespace mindfullness.src.Fragments.Landing
                         build.Append(item.Key);
                         build.Append(": ");
                         build.Append(item.Value);
-                        build.Append(Environment.NewLine);
+                        build.Append(System.Environment.NewLine);
                         i++;
                     }
                     Results.Text = build.ToString();

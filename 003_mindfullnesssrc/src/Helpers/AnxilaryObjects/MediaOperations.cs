@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using App.Background.Work.Views;
-using App.Helpers.APIHelpers;
 using App.Helpers.Entities;
 using App.Helpers.Objects;
 using App.Helpers.Portals;

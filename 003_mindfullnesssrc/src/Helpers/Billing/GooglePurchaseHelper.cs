@@ -11,7 +11,6 @@ using App.Helpers.Enums;
 using App.Helpers.Settings;
 using App.Helpers.Portals;
 using App.Helpers.Portals.v2;
-using App.Helpers.APIHelpers;
 using App.Helpers.Entities;
 using Xamarin.Essentials;
 using mindfullness.src.Exceptions;
@@ -110,7 +109,7 @@ namespace mindfullness.src.Helpers.Billing
 		{
 			la.ExecuteOnUIThread(() =>
 			{
-				mindfullness.src.Dialogs.GeneralDialog.CreateInfoDialog(la, la.Resources.GetString(Resource.String.stove_login_register_fail_title), la.Resources.GetString(Resource.String.stove_login_register_fail_message)).Show();
+				mindfullness.src.Dialogs.GeneralDialog.CreateInfoDialog(la, la.Resources.GetString(Resource.String.stove_login_register_fail_title), la.Resources.GetString(Resource.String.stove_login_register_fail_message), null).Show();
 			});
 		}
 

@@ -6,7 +6,6 @@ using System.Linq;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using mindfullness.src.Helpers.AnxilaryObjects;
-using mindfullness.Resources;
 using App.Background.Work.Helpers;
 using App.Background.Work.Views.Base;
 using App.Helpers.Helper;

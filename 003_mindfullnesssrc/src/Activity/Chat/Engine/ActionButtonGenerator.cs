@@ -3,17 +3,14 @@ using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using App.Background.Work.Application;
 using App.Background.Work.Helpers;
 using App.Background.Work.Views;
 using App.Background.Work.Views.Controls;
 using mindfullness.src.Activity.Base;
 using Google.Android.Material.Button;
 using System.Collections.Generic;
-using App.Helpers.Enumerables;
 using App.Helpers.Objects.ExecutionInterfaces;
 using App.Helpers.SharedLogic.Chat;
-using App.Helpers.ViewModels;
 using Google.Android.Material.Shape;
 
 namespace mindfullness.src.Activity.Chat.Engine

@@ -50,8 +50,8 @@ namespace mindfullness.src.Activity.Chat.Engine
             Source = cs;
         }
 
-        public event MessagedAdded ViewNeedResize;
-        public event PermissionRequest NeedPermissionRequest;
+        public event IChatContext.MessagedAdded ViewNeedResize;
+        public event IChatContext.PermissionRequest NeedPermissionRequest;
 
         public void PushLeftMessage(string message, string userName)
         {

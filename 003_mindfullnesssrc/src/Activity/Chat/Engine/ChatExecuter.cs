@@ -12,7 +12,6 @@ using Java.Sql;
 using mindfullness.src.Activity.Chat.Actions;
 using mindfullness.src.Activity.Chat.Actions.ButtonAction;
 using App.Helpers.SharedLogic.Chat.Objects;
-using mindfullness.src.Activity.Chat.Actions.ButtonAction.Requests;
 
 namespace mindfullness.src.Activity.Chat.Engine
 {
