@@ -7,7 +7,9 @@
 //   tap ID | tap "text"    a tap on the view          type ID text   typing into a field
 //   item LIST N            a tap on item N (from 0)   check ID       a tap on a switch/check box
 //   pick SPINNER N         a pick in a drop-down      back           the back key
-//   notifications          the shade                  open N         a tap on notification N (from 1)
+//   notifications          the shade                  open N [ACTION]  a tap on notification N (from 1),
+//                                                      or on its action button (by its title)
+//   pull ID                a pull-to-refresh on the list
 //   push key=value ...     an FCM message (title=/body= make its notification part)
 //   start ACTIVITY key=value ...   an intent to the activity with string extras
 //   offline | online       connectivity               wait SECONDS   time passes
@@ -88,10 +90,10 @@ public static class Program
                 Out.Write(Phone.RunOnMain(Screen));
                 return;
             case "tap":
-                Do(() => { if (!Find(Arg(1)).PerformClick()) Out.WriteLine($"(nothing happens on {a[1]})"); });
+                Do(() => { if (!Click(Find(Arg(1)))) Out.WriteLine($"(nothing happens on {a[1]})"); });
                 return;
             case "type":
-                var field = Phone.RunOnMain(() => Find(Arg(1))) as TextView ?? throw new ArgumentException($"{a[1]} is not a text field");
+                var field = Phone.RunOnMain(() => Shown(Find(Arg(1))).OfType<EditText>().FirstOrDefault()) ?? throw new ArgumentException($"{a[1]} is not a text field");
                 Phone.TypeText(field, line.Trim().Substring(4).Trim().Substring(a[1].Length).Trim().Trim('"'));
                 return;
             case "item":
@@ -125,7 +127,14 @@ public static class Program
                 return;
             case "open":
                 var n = Number(1);
-                Phone.OpenNotification(Phone.Notifications.ElementAtOrDefault(n - 1)?.Id ?? throw new ArgumentException($"no notification {n}"));
+                var shown = Phone.Notifications.ElementAtOrDefault(n - 1) ?? throw new ArgumentException($"no notification {n}");
+                var button = string.Join(" ", a.Skip(2)).Trim('"');
+                var action = button == "" ? -1 : shown.Actions.ToList().FindIndex(t => t.Equals(button, StringComparison.OrdinalIgnoreCase));
+                Phone.OpenNotification(shown.Id, button == "" || action >= 0 ? action : throw new ArgumentException($"notification {n} has no action {button}"));
+                Settle();
+                return;
+            case "pull":
+                Phone.PullToRefresh(Phone.RunOnMain(() => Find(Arg(1))) as AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout ?? throw new ArgumentException($"{a[1]} can't be pulled to refresh"));
                 return;
             case "push":
                 var push = Pairs(a.Skip(1));
@@ -173,6 +182,9 @@ public static class Program
         }
     }
 
+    /// <summary>A tap on a view that doesn't react goes to the nearest parent that does.</summary>
+    static bool Click(View view) => view != null && (view.PerformClick() || Click(view.Parent as View));
+
     /// <summary>A tap lands on the innermost view that reacts to it.</summary>
     static bool Tap(View view) =>
         view is ViewGroup g && Enumerable.Range(0, g.ChildCount).Select(g.GetChildAt).Any(c => c.Visibility == ViewStates.Visible && Tap(c)) || view.PerformClick();
@@ -195,6 +207,7 @@ public static class Program
             var text = target.Trim('"');
             return shown.FirstOrDefault(v => (v as TextView)?.Text?.Equals(text, StringComparison.OrdinalIgnoreCase) == true)
                 ?? shown.FirstOrDefault(v => (v as TextView)?.Text?.Contains(text, StringComparison.OrdinalIgnoreCase) == true)
+                ?? shown.FirstOrDefault(v => (v as TextView)?.Hint?.Contains(text, StringComparison.OrdinalIgnoreCase) == true)
                 ?? throw new ArgumentException($"no view with the text \"{text}\"");
         }
         return shown.FirstOrDefault(v => IdName(v) == target) ?? throw new ArgumentException($"no view {target} on the screen");
