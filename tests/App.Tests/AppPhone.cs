@@ -24,8 +24,8 @@ static class AppPhone
         var home = Path.Combine(Path.GetTempPath(), "app-tests-" + Environment.ProcessId);
         Directory.CreateDirectory(Path.Combine(home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("MINDFULLNESS_SERVER_PORT", "5191");
-        Environment.SetEnvironmentVariable("MINDFULLNESS_BLOB_PORT", "10191");
+        Environment.SetEnvironmentVariable("MINDFULLNESS_SERVER_PORT", Environment.GetEnvironmentVariable("MINDFULLNESS_SERVER_PORT") ?? "5191");
+        Environment.SetEnvironmentVariable("MINDFULLNESS_BLOB_PORT", Environment.GetEnvironmentVariable("MINDFULLNESS_BLOB_PORT") ?? "10191");
         LocalBackend.EnsureStarted();
         Device.Boot(typeof(mindfullness.src.MainApplication), dataDir: Path.Combine(home, "device"));
     }
