@@ -53,7 +53,7 @@ public static class Auth
     {
         var claims = new JObject
         {
-            ["id"] = u.Id, ["exid"] = u.Exid, ["name"] = u.Name, ["email"] = u.Email, ["pick"] = u.AuthorPick,
+            ["id"] = u.Id, ["exid"] = u.Exid, ["name"] = u.Name, ["email"] = u.Email, ["pick"] = Cdn.Url(u.AuthorPick),
             ["created"] = u.Created.ToString("o"), ["exp"] = DateTimeOffset.UtcNow.Add(Lifetime).ToUnixTimeSeconds()
         };
         var body = B64(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}")) + "." + B64(Encoding.UTF8.GetBytes(claims.ToString(Formatting.None)));

@@ -184,7 +184,7 @@ namespace mindfullness.src.Services {
 
         Android.App.PendingIntent BuildNewContentIntent(int typeid, int contentid) {
             try {
-                var linkstart = "https://dalvetra.example/media/";
+                var linkstart = "https://dalvetra.app/media/";
 
                 // The link carries "typeid.contentid" in Base64; e.g. 3 and 42 give "3.42" before
                 // encoding.

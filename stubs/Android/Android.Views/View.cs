@@ -236,7 +236,8 @@ namespace Android.Views.Animations
             if (RepeatCount < 0) return;
             new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(() =>
             {
-                if (run != _runs || view.Animation != this) return;
+                // A closed screen is no longer drawn, so its animations never end.
+                if (run != _runs || view.Animation != this || view.Context is Android.App.Activity { IsDestroyed: true }) return;
                 if (!FillAfter) view.ClearAnimation();
                 AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this));
             }, Duration * (RepeatCount + 1));

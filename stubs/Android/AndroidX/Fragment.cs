@@ -129,8 +129,8 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
 
-        /// <summary>No permission was denied before on this device's record, so no rationale is due.</summary>
-        public bool ShouldShowRequestPermissionRationale(string permission) => false;
+        /// <summary>True once the user has refused the permission and it is still not granted.</summary>
+        public bool ShouldShowRequestPermissionRationale(string permission) => AndroidStandIn.Permissions.Rationale(permission);
         public ActivityResultLauncher RegisterForActivityResult(ActivityResultContract contract, IActivityResultCallback callback) => new Launcher(() => Activity, contract, callback);
 
         /// <summary>Steps through the lifecycle one state at a time, up (create, view, start, resume) or down (pause, stop, destroy view, destroy).</summary>
@@ -259,7 +259,7 @@ namespace AndroidX.ViewPager2.Adapter
 
 namespace AndroidX.ViewPager2.Widget
 {
-    /// <summary>Holds a RecyclerView that binds every page; CurrentItem changes raise OnPageSelected on the registered callbacks (the first page's once the pager is laid out).</summary>
+    /// <summary>Holds a RecyclerView that binds every page and shows the current one; CurrentItem changes raise OnPageSelected on the registered callbacks (the first page's once the pager is laid out).</summary>
     public sealed class ViewPager2 : ViewGroup
     {
         public const int ScrollStateIdle = 0, ScrollStateDragging = 1, ScrollStateSettling = 2;
@@ -272,7 +272,7 @@ namespace AndroidX.ViewPager2.Widget
         public ViewPager2(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
         public ViewPager2(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
-            _list = new RecyclerView.Widget.RecyclerView(context) { LayoutParameters = new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent) };
+            _list = new RecyclerView.Widget.RecyclerView(context) { LayoutParameters = new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent), Page = 0 };
             _list.SetLayoutManager(new RecyclerView.Widget.LinearLayoutManager(context, RecyclerView.Widget.LinearLayoutManager.Horizontal, false));
             AddView(_list);
         }
@@ -282,8 +282,8 @@ namespace AndroidX.ViewPager2.Widget
             get => _list.GetAdapter();
             set
             {
+                (_current, _laidOut, _list.Page) = (0, false, 0);
                 _list.SetAdapter(value);
-                (_current, _laidOut) = (0, false);
                 Post(() => { if (_laidOut || Adapter != value) return; _laidOut = true; if ((value?.ItemCount ?? 0) > 0) Selected(_current); });
             }
         }
@@ -296,6 +296,7 @@ namespace AndroidX.ViewPager2.Widget
             item = Math.Max(0, Math.Min(item, count - 1));
             if (item == _current) return;
             _current = item;
+            _list.ShowPage(item);
             _list.ScrollToPosition(item);
             if (_laidOut) Selected(item);
         }

@@ -1,4 +1,4 @@
-// Stand-in for AndroidX.RecyclerView (Xamarin.AndroidX.RecyclerView): every position is created and bound at once (no recycling), the holders' views become the list's children; scrolling is driven by ScrollToPosition and the device's scroll to the end.
+// Stand-in for AndroidX.RecyclerView (Xamarin.AndroidX.RecyclerView): every position is created and bound at once (no recycling), the holders' views become the list's children (a ViewPager2's list: only its current page's); scrolling is driven by ScrollToPosition and the device's scroll to the end.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -62,14 +62,26 @@ namespace AndroidX.RecyclerView.Widget
         internal void Bind()
         {
             RemoveAllViews();
+            _items.Clear();
             if (_adapter == null) return;
             for (var position = 0; position < _adapter.ItemCount; position++)
             {
                 var holder = _adapter.OnCreateViewHolder(this, _adapter.GetItemViewType(position));
                 _adapter.OnBindViewHolder(holder, position);
-                AddView(holder.ItemView);
+                _items.Add(holder.ItemView);
+                if (Page == null || Page == position) AddView(holder.ItemView);
                 foreach (var decor in _decorations) decor.GetItemOffsets(new Rect(0, 0, 0, 0), holder.ItemView, this, new State());
             }
+        }
+
+        /// <summary>A ViewPager2's list: every page is bound, only the page at this position is on screen (a child).</summary>
+        internal int? Page;
+        readonly List<View> _items = new List<View>();
+        internal void ShowPage(int position)
+        {
+            Page = position;
+            RemoveAllViews();
+            if (position < _items.Count) AddView(_items[position]);
         }
 
         public abstract class Adapter : Java.Lang.Object

@@ -1,4 +1,4 @@
-// Stand-in for Google Play Billing (Xamarin.Android.Google.BillingClient 6/7, Android.BillingClient.Api): connects at once, answers from AndroidStandIn.Billing (the catalogue file; unpaid: no purchases, a billing flow ends as cancelled); listeners are called on the main thread.
+// Stand-in for Google Play Billing (Xamarin.Android.Google.BillingClient 6/7, Android.BillingClient.Api): connects at once (unless AndroidStandIn.Billing.Unavailable), answers from AndroidStandIn.Billing (the catalogue file; unpaid: no purchases, a billing flow ends as cancelled); listeners are called on the main thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,8 +33,9 @@ namespace Android.BillingClient.Api
         public bool IsReady { get; private set; }
         public static Builder NewBuilder(Context context) => new Builder();
 
-        public void StartConnection(IBillingClientStateListener listener) => Looper.MainLooper.Post(() => { IsReady = true; listener.OnBillingSetupFinished(Ok); });
-        public void StartConnection(Action<BillingResult> setupFinished, Action onDisconnected) => Looper.MainLooper.Post(() => { IsReady = true; setupFinished(Ok); });
+        public void StartConnection(IBillingClientStateListener listener) => StartConnection(listener.OnBillingSetupFinished, listener.OnBillingServiceDisconnected);
+        public void StartConnection(Action<BillingResult> setupFinished, Action onDisconnected) =>
+            Looper.MainLooper.Post(() => { IsReady = !Store.Unavailable; setupFinished(IsReady ? Ok : new BillingResult(BillingResponseCode.BillingUnavailable, "Billing is unavailable on this device")); });
         public void EndConnection() => IsReady = false;
 
         public Task<QueryProductDetailsResult> QueryProductDetailsAsync(QueryProductDetailsParams @params) =>

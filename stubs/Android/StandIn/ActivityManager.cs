@@ -17,6 +17,8 @@ namespace AndroidStandIn
         {
             var target = intent.Target;
             if (target == null) { OutsideApps.Start(from as Activity, intent, requestCode, onResult); return; }
+            // A launcher's intent (main action, launcher category) to a running app only brings its task to the front.
+            if (intent.Action == Intent.ActionMain && intent.Categories.Contains(Intent.CategoryLauncher) && Stack.Count > 0) return;
             if (intent.Flags.HasFlag(ActivityFlags.NewTask) && intent.Flags.HasFlag(ActivityFlags.ClearTask))
                 foreach (var a in Stack.ToArray()) Destroy(a);
             else if (intent.Flags.HasFlag(ActivityFlags.ClearTop) && Stack.FindLastIndex(a => a.GetType() == target) is var i && i >= 0)

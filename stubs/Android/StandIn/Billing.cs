@@ -26,6 +26,9 @@ namespace AndroidStandIn
             return purchase;
         }
 
+        /// <summary>For tests only: Google Play Billing is unavailable on this device (a connection answers BillingUnavailable).</summary>
+        public static bool Unavailable { get; set; }
+
         /// <summary>For tests only: the device owns nothing again.</summary>
         public static void ClearTestPurchases() { lock (Purchases) Purchases.Clear(); }
 

@@ -32,6 +32,8 @@ namespace AndroidStandIn
         }
         /// <summary>What the device's user answers to a runtime permission request.</summary>
         public static bool AllowPermissions { get; set; } = true;
+        /// <summary>The user resets a runtime permission in the system settings: not granted, and asked again as the first time.</summary>
+        public static void ResetPermission(string permission) => Permissions.Reset(permission);
         /// <summary>Intents for other apps (pickers, choosers, links): nothing on this device handles them.</summary>
         public static List<Intent> OutsideIntents { get; } = new List<Intent>();
         public static Exception LastCrash { get; private set; }

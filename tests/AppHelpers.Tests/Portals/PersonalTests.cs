@@ -47,7 +47,7 @@ public class PersonalTests(Backend b)
         var request = await Portal.Call<UserDemRequest>((ok, fail) => DemographicsDataPortal.GetDemoRequest(ok, null, fail));
         await Portal.Call<string>((ok, fail) => DemographicsDataPortal.PutDemoRequest(new UserDemographics { AgeGroupStart = 25, AgeGroupEnd = 34 }, ok, null, fail));
         var again = await Portal.Call<UserDemRequest>((ok, fail) => DemographicsDataPortal.GetDemoRequest(ok, null, fail));
-        Assert.Equal(4, request.RequestData.Count);
+        Assert.Equal(10, request.RequestData.Count);
         Assert.Equal("-1", again.TypeOfRequest);
     }
 

@@ -135,7 +135,7 @@ namespace mindfullness.src.Activity.Base
 			if (v != null)
 			{
 				v.Visibility = ViewStates.Gone;
-				RootView.RemoveView(v);
+				(v.Parent as ViewGroup)?.RemoveView(v);
 			}
 		}
 

@@ -3,10 +3,12 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using App.Background.Work.Helpers;
 using App.Helpers.Portals;
 using mindfullness.src.Activity.Base;
 using mindfullness.src.Controls.DemographicsDataCollector;
 using mindfullness.src.Fragments.Landing;
+using mindfullness.src.Helpers;
 
 namespace mindfullness.src.Activity.Landing
 {
@@ -29,6 +31,20 @@ namespace mindfullness.src.Activity.Landing
                 FindViewById<Button>(tab).Click += (sender, e) => ShowTab(((View)sender).Id);
             ShowTab(Resource.Id.navHome);
             AskDemographics();
+            FollowSavedLink();
+        }
+
+        /// <summary>
+        /// A link that opened the app (kept by DeepLinkNavigationHelper.SaveDeepUrl until signed in)
+        /// is followed once.
+        /// </summary>
+        protected void FollowSavedLink()
+        {
+            var link = PreferencesHelper.GetValue(this, PreferencesHelper.DeepLinkId);
+            if (string.IsNullOrWhiteSpace(link))
+                return;
+            PreferencesHelper.RemoveValue(this, PreferencesHelper.DeepLinkId);
+            DeepLinkNavigationHelper.NavigateToLink(link, this);
         }
 
         /// <summary>

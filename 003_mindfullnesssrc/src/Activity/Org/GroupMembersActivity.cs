@@ -198,9 +198,9 @@ public class GroupMembersActivity: MelveNexActivity
 
     private void ChangeSwitcherAvailability(bool enable)
     {
-        // The bound Count - 1 skips the last member. Only members without the benefit are touched,
-        // so switches that are on stay usable for revoking.
-        for (var i = 0; i < _members.Count - 1; i++)
+        // Only members without the benefit are touched, so switches that are on stay usable for
+        // revoking.
+        for (var i = 0; i < _members.Count; i++)
         {
             if (!_members[i].InheritBenefits)
             {

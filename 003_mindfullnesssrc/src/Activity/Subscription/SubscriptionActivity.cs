@@ -34,10 +34,6 @@ namespace mindfullness.src.Activity.Subscription
                 SetContentView(Resource.Layout.subscription_new);
                 Initialize();
 
-
-                SetProperBackgroundForTextFields(true, Resource.Drawable.input_black_background,
-                    Resource.Drawable.input_dark_black_background);
-
                 // The inner try catches only the billing-unavailable case, so the screen stays
                 // open with buttons disabled; every other exception reaches the outer catch, which
                 // logs it and closes the screen.

@@ -94,7 +94,7 @@ namespace mindfullness.src.Fragments.Landing
                     {
                         if (shouldProvideRationale)
                         {
-                            mindfullness.src.Dialogs.GeneralDialog.CreateDualOptionsInfoDialog(Ctx, this.Resources.GetString(Resource.String.NeedsNotificationPermission), this.Resources.GetString(Resource.String.EnableNotificationPermission), Resource.String.Cancel, Resource.String.Ok, () =>
+                            mindfullness.src.Dialogs.GeneralDialog.CreateDualOptionsInfoDialog(Ctx, this.Resources.GetString(Resource.String.NeedsNotificationPermission), this.Resources.GetString(Resource.String.EnableNotificationPermission), Resource.String.Ok, Resource.String.Cancel, () =>
                             {
                                 (Ctx as Android.App.Activity).RequestPermissions((new string[] { Android.Manifest.Permission.PostNotifications }), 97663);
                             }, null).Show();

@@ -1,0 +1,100 @@
+using Android.Widget;
+using AndroidStandIn;
+using App.Helpers.Objects;
+using App.Helpers.Portals;
+using mindfullness.src.Activity.Landing;
+using mindfullness.src.Activity.MeditationDetails;
+using mindfullness.src.Helpers;
+using mindfullness.src.Services;
+using R = mindfullness.Resource;
+
+namespace App.Tests;
+
+/// <summary>The meditation screen (issue 8): what it shows, rewind and the cached copy, the notification's tap, sharing.</summary>
+public class MeditationScreenTests
+{
+    static T Open<T>(string id, string typeId) where T : SoundActivity
+    {
+        var screen = Assert.IsType<T>(Device.Launch(typeof(T), new Dictionary<string, string> { ["id"] = id, ["typeid"] = typeId }));
+        AppPhone.Until(() => Device.RunOnMain(() => screen.FindViewById(R.Id.brnPlayPause)) != null && !AppPhone.Loading(screen), 20, "the media");
+        return screen;
+    }
+
+    static List<string> Texts(Android.Views.View view) => Device.RunOnMain(() => Signed.All(view).OfType<TextView>().Select(t => t.Text).ToList());
+
+    [Fact]
+    public void ScreenShowsTheItemAndTheAuthorsOtherItemsWhichOpenTheirOwn()
+    {
+        Signed.In("sound-shows");
+        var screen = Open<SoundActivity>("21", "1");
+
+        AppPhone.Until(() => Signed.Shown(screen, R.Id.authorItemsTitle), 10, "the author's items");
+        Assert.Equal(("Ранкове пробудження", "Олена Коваль", "Коротка медитація для бадьорого початку дня"),
+            (Signed.Text(screen, R.Id.meditationName), Signed.Text(screen, R.Id.authorName), Signed.Text(screen, R.Id.mediaDescription)));
+        var others = Device.RunOnMain(() => screen.FindViewById<Android.Views.ViewGroup>(R.Id.authorItems));
+        var titles = Texts(others);
+        Assert.Contains("Глибоке дихання", titles);
+        Assert.DoesNotContain("Ранкове пробудження", titles);
+        var card = Device.RunOnMain(() => Enumerable.Range(0, others.ChildCount).Select(others.GetChildAt).First(c => Texts(c).Contains("Глибоке дихання")));
+        Signed.Tap(card);
+        Device.WaitIdle();
+        Assert.Equal(("23", "2"), (Device.TopActivity.Intent.GetStringExtra("id"), Device.TopActivity.Intent.GetStringExtra("typeid")));
+    }
+
+    [Fact]
+    public void PastThirtyPercentTheRecordingIsCachedEncryptedAndRewindGoesBack()
+    {
+        Signed.In("sound-cache");
+        var user = Device.RunOnMain(() => LocalUser.Get(Device.Application));
+        var file = App.Helpers.Helper.FilePathsCollection.MeditationCacheFolder(Signed.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 22)).CdnMediaUrl, user.Id);
+        var screen = Open<SoundActivity>("22", "1");
+
+        AppPhone.Tap(screen, R.Id.brnPlayPause);
+        AppPhone.Until(() => Signed.Text(screen, R.Id.TimePlayed) == "0:04", 10, "four seconds played");
+        AppPhone.Tap(screen, R.Id.ivRewindLeft);
+
+        AppPhone.Until(() => Signed.Text(screen, R.Id.TimePlayed) is "0:00" or "0:01", 3, "the rewind");
+        AppPhone.Until(() => File.Exists(file), 10, "the cached copy");
+        Assert.NotEqual("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 4));
+    }
+
+    [Fact]
+    public void NotificationTapReopensThePlayingMedia()
+    {
+        Signed.In("sound-reopen");
+        var menu = Device.Launch(typeof(LandingMenuActivity));
+        var screen = Open<SoundActivity>("26", "1");
+        AppPhone.Tap(screen, R.Id.brnPlayPause);
+        AppPhone.Until(() => MediaPlaybackServicePicker.IsPlaying, 10, "playback");
+        Device.RunOnMain(screen.OnBackPressed);
+        Device.WaitIdle();
+        Assert.Same(menu, Device.TopActivity);
+
+        Device.OpenNotification(MediaServiceConstants.ServiceId);
+
+        var reopened = Assert.IsAssignableFrom<SoundActivity>(Device.TopActivity);
+        Assert.Equal(("26", "1"), (reopened.Intent.GetStringExtra("id"), reopened.Intent.GetStringExtra("typeid")));
+        AppPhone.Until(() => Device.RunOnMain(() => reopened.FindViewById(R.Id.TimePlayed)) != null && Signed.Text(reopened, R.Id.TimePlayed) is "0:02" or "0:03" or "0:04", 10, "the elapsed time");
+    }
+
+    [Fact]
+    public void ShareCopiesTheLinkOrSendsIt()
+    {
+        Signed.In("sound-share");
+        var screen = Open<SoundPlusActivity>("26", "1");
+        void Share(int item)
+        {
+            AppPhone.Tap(screen, R.Id.Share);
+            AppPhone.Until(() => Device.Dialogs.Any(d => d.IsShowing), 10, "the share choices");
+            var buttons = Device.RunOnMain(() => Signed.All(Device.ViewOf(Device.Dialogs.Last(d => d.IsShowing))).OfType<Button>().ToList());
+            Device.RunOnMain(() => buttons[item].PerformClick());
+            Device.WaitIdle();
+        }
+
+        Share(0);
+        Share(1);
+
+        Assert.Equal("https://media-share.example/media/MS4yNg==", Device.Clipboard);
+        Assert.Equal("https://media-share.example/media/MS4yNg== #dalvetra", Device.OutsideIntents.Last().GetStringExtra(Android.Content.Intent.ExtraText));
+    }
+}
