@@ -195,7 +195,7 @@ public static class Program
     static IEnumerable<View> Roots()
     {
         var top = (Java.Lang.Object)TopDialog() ?? Phone.TopActivity;
-        return new[] { Phone.ViewOf(top) }.Concat(Phone.Snackbars.Select(s => s.View)).Where(v => v != null);
+        return new[] { Phone.ViewOf(top) }.Concat(Phone.Snackbars.Where(b => b.View.Context == Phone.TopActivity).Select(s => s.View)).Where(v => v != null);
     }
 
     /// <summary>A shown view by its id name, or by its text when quoted.</summary>

@@ -26,8 +26,8 @@ namespace AndroidStandIn
             return purchase;
         }
 
-        /// <summary>For tests only: Google Play Billing is unavailable on this device (a connection answers BillingUnavailable).</summary>
-        public static bool Unavailable { get; set; }
+        /// <summary>Google Play Billing is unavailable on this device (a connection answers BillingUnavailable): MINDFULLNESS_BILLING=unavailable, or a test's own call.</summary>
+        public static bool Unavailable { get; set; } = Environment.GetEnvironmentVariable("MINDFULLNESS_BILLING") == "unavailable";
 
         /// <summary>For tests only: the device owns nothing again.</summary>
         public static void ClearTestPurchases() { lock (Purchases) Purchases.Clear(); }
