@@ -6,7 +6,8 @@
 //                          state), list items under their list, then snackbars and toasts
 //   tap ID | tap "text"    a tap on the view          type ID text   typing into a field
 //   item LIST N            a tap on item N (from 0)   check ID       a tap on a switch/check box
-//   pick SPINNER N         a pick in a drop-down      back           the back key
+//   pick SPINNER N         a pick in a drop-down,     back           the back key
+//                          or a wheel's value
 //   notifications          the shade                  open N [ACTION]  a tap on notification N (from 1),
 //                                                      or on its action button (by its title)
 //   pull ID                a pull-to-refresh on the list
@@ -108,8 +109,11 @@ public static class Program
                 var box = Phone.RunOnMain(() => Find(Arg(1))) as CompoundButton ?? throw new ArgumentException($"{a[1]} is not a switch or check box");
                 Phone.Check(box, !box.Checked);
                 return;
+            case "pick" when Phone.RunOnMain(() => Find(Arg(1))) is NumberPicker wheel:
+                Do(() => wheel.Value = Number(2));
+                return;
             case "pick":
-                var spinner = Phone.RunOnMain(() => Find(Arg(1))) as AdapterView ?? throw new ArgumentException($"{a[1]} is not a drop-down");
+                var spinner = Phone.RunOnMain(() => Find(Arg(1))) as AdapterView ?? throw new ArgumentException($"{a[1]} is not a drop-down or a wheel");
                 Phone.SelectItem(spinner, Number(2));
                 return;
             case "back":
@@ -182,12 +186,12 @@ public static class Program
         }
     }
 
-    /// <summary>A tap on a view that doesn't react goes to the nearest parent that does.</summary>
-    static bool Click(View view) => view != null && (view.PerformClick() || Click(view.Parent as View));
+    /// <summary>A tap on a view that doesn't react goes to the nearest parent that does; a disabled view takes it and does nothing.</summary>
+    static bool Click(View view) => view != null && view.Enabled && (view.PerformClick() || Click(view.Parent as View));
 
     /// <summary>A tap lands on the innermost view that reacts to it.</summary>
-    static bool Tap(View view) =>
-        view is ViewGroup g && Enumerable.Range(0, g.ChildCount).Select(g.GetChildAt).Any(c => c.Visibility == ViewStates.Visible && Tap(c)) || view.PerformClick();
+    static bool Tap(View view) => view.Enabled && (
+        view is ViewGroup g && Enumerable.Range(0, g.ChildCount).Select(g.GetChildAt).Any(c => c.Visibility == ViewStates.Visible && Tap(c)) || view.PerformClick());
 
     static Dialog TopDialog() => Phone.Dialogs.LastOrDefault(d => d.IsShowing && d.Context == Phone.TopActivity);
 
@@ -251,6 +255,7 @@ public static class Program
                 line += !string.IsNullOrEmpty(t.Text) ? $" \"{t.Text.ReplaceLineEndings(" / ")}\"" : !string.IsNullOrEmpty(t.Hint) ? $" hint \"{t.Hint}\"" : "";
             if (view is AdapterView a)
                 line += a is AbsSpinner { Adapter: { } ad } && a.SelectedItemPosition >= 0 ? $" \"{ad.GetItem(a.SelectedItemPosition)}\" ({ad.Count} items)" : "";
+            if (view is NumberPicker w) line += $" = {w.Value}";
             if (view is CompoundButton { Checked: true }) line += " checked";
             if (!view.Enabled) line += " disabled";
             s.AppendLine(new string(' ', depth * 2) + line);

@@ -113,6 +113,7 @@ public class ProfileTests
         AppPhone.Until(() => Device.RunOnMain(() => LocalUser.Get(Device.Application).AuthorPick)?.StartsWith(Mindfullness.Server.Cdn.ContainerUrl + "users/") == true, 20, "the uploaded photo");
         var uploaded = Android.Graphics.BitmapFactory.DecodeStream(new MemoryStream(new HttpClient().GetByteArrayAsync(Device.RunOnMain(() => LocalUser.Get(Device.Application).AuthorPick)).Result));
         Assert.Equal((1024, 1024), (uploaded.Width, uploaded.Height));
+        Assert.EndsWith(".png", Device.RunOnMain(() => LocalUser.Get(Device.Application).AuthorPick));
         var again = Profile();
         AppPhone.Until(() => Shows(again)?.Width == 1024, 10, "the photo on the profile");
     }

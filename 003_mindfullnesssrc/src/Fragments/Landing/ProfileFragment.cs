@@ -244,8 +244,7 @@ namespace mindfullness.src.Fragments.Landing
           this.SelectedImageUri = ar.Data.Data;
           ((Context) this.Ctx).ContentResolver.GetType(this.SelectedImageUri);
           // For content URIs the resolver returns a MIME type. For file URIs an extension is taken
-          // from the path. FileExtension can therefore hold either form when it reaches
-          // MediaFormats during save.
+          // from the path. FileExtension can therefore hold either form; the save takes both.
           if (this.SelectedImageUri.Scheme.Equals("content", StringComparison.InvariantCultureIgnoreCase))
             this.FileExtension = ((Context) this.Ctx).ContentResolver.GetType(this.SelectedImageUri);
           else
@@ -605,7 +604,8 @@ namespace mindfullness.src.Fragments.Landing
           ErrorHandler.AddKey("LocalUser.Get(Ctx)", (LocalUser.Get(this.Ctx) == null).ToString());
           // The file name is random and keeps the extension derived from FileExtension. On failure
           // the loading indicator is hidden here, because Save is never reached.
-          await AzureHelper.Instance.CheckPermissionsAndUploadPicture(LocalUser.Get(this.Ctx).Email, numArray, StringHelper.GenerateRandomFileName(MediaFormats.GetExtensionForString(this.FileExtension)), (Action<string>) (url => this.Save(this.CloneUser(((TextView) txtAuthorName).Text.Trim(), url, LocalUser.Get(this.Ctx).Email))), (Action) (() =>
+          string extension = this.FileExtension != null && this.FileExtension.Contains('/') ? MediaFormats.GetExtensionForString(this.FileExtension) : this.FileExtension;
+          await AzureHelper.Instance.CheckPermissionsAndUploadPicture(LocalUser.Get(this.Ctx).Email, numArray, StringHelper.GenerateRandomFileName(extension), (Action<string>) (url => this.Save(this.CloneUser(((TextView) txtAuthorName).Text.Trim(), url, LocalUser.Get(this.Ctx).Email))), (Action) (() =>
           {
             this.Ctx.HideLoading();
             SnackBarMessages.ShowGenericError((BaseActivity) this.Ctx);
