@@ -13,6 +13,7 @@
 //   pull ID                a pull-to-refresh on the list
 //   push key=value ...     an FCM message (title=/body= make its notification part)
 //   start ACTIVITY key=value ...   an intent to the activity with string extras
+//   link URL               a link opened in the browser: to the activity whose filter takes it
 //   offline | online       connectivity               wait SECONDS   time passes
 //   quit
 // --no-backend: Azurite and the server are not started (run them apart, or leave them off to
@@ -151,6 +152,14 @@ public static class Program
                 var activity = App.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && (t.FullName == name || t.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
                     ?? throw new ArgumentException($"no activity {name}");
                 Phone.Launch(activity, Pairs(a.Skip(2)));
+                Settle();
+                return;
+            case "link":
+                var url = new Uri(Arg(1));
+                var opens = App.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Android.Content.Intent.ActionView) && f.DataScheme == url.Scheme && f.DataHost == url.Host))
+                    ?? throw new ArgumentException($"no activity opens {url}");
+                Do(() => Phone.Application.StartActivity(new Android.Content.Intent(Phone.Application, opens).SetAction(Android.Content.Intent.ActionView)
+                    .SetData(Android.Net.Uri.Parse(Arg(1))).SetFlags(Android.Content.ActivityFlags.NewTask)));
                 Settle();
                 return;
             case "offline":
