@@ -83,6 +83,8 @@ public class SubscriptionTests : IDisposable
 
     public void Dispose()
     {
+        // A sign-in the test started goes on through the setup; it ends before the next test.
+        AppPhone.Until(() => Device.TopActivity is not ApplicationSetupActivity, 60, "the setup to end");
         Billing.ClearTestPurchases();
         Billing.Unavailable = false;
         GlobalSettings.Instance.Store.Remove(GlobalSettings.ProductsList);
