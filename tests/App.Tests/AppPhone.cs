@@ -5,6 +5,12 @@ using Android.Content;
 using Android.Views;
 using AndroidStandIn;
 using App.Background.Work.Helpers;
+using App.Helpers.Entities;
+using mindfullness.src.Helpers;
+using mindfullness.src.Helpers.PlayerSimplified;
+using mindfullness.src.Services;
+using Newtonsoft.Json;
+using Auth = Mindfullness.Server.Auth;
 using LocalBackend = Mindfullness.Server.LocalBackend;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -59,6 +65,38 @@ static class AppPhone
     });
 
     public static void Tap(Activity screen, int id) => Device.RunOnMain(() => screen.FindViewById(id).PerformClick());
+
+    /// <summary>The answer of a portal call, which must come within 20 s.</summary>
+    public static T Within<T>(Action<TaskCompletionSource<T>> call)
+    {
+        var done = new TaskCompletionSource<T>();
+        call(done);
+        Assert.True(done.Task.Wait(20000), "no answer from the server");
+        return done.Task.Result;
+    }
+
+    public static Action<System.Net.HttpStatusCode, string> Fails<T>(TaskCompletionSource<T> done) => (code, _) => done.TrySetException(new Exception(code.ToString()));
+
+    /// <summary>A user of its own as the sign-in leaves the phone (publicSex: what an earlier chat told):
+    /// no chat answers, saved mood or subscription kept, the tutorial seen and nothing playing.</summary>
+    public static LoggedInUser SignIn(string account, string name, int? publicSex)
+    {
+        var reply = Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken(account, account + "@device.test", name), "Google", done.SetResult, null));
+        var jwt = JsonConvert.DeserializeObject<JWTToken>(reply);
+        var user = new LoggedInUser(AuthenticationTokenHelper.GetUserFromToken(jwt, account)) { PublicSex = publicSex };
+        Device.RunOnMain(() =>
+        {
+            AuthenticationHelper.SaveToken(reply, Device.Application);
+            AuthenticationHelper.InitHttpConductor(jwt);
+            AuthenticationTokenHelper.SaveUser(Device.Application, user);
+            foreach (var key in new[] { "UserSex", "UserInputName", "ScheduleAsked", "LstLogInDate", "recomendations", PreferencesHelper.SubscriptionInfo })
+                PreferencesHelper.RemoveValue(Device.Application, key);
+            PreferencesHelper.SaveValue(Device.Application, "MeditationDetailsTutorialShown", "1");
+            if (MediaPlaybackServicePicker.IsUp) PlayerFacade.StopPlayBack(Device.Application);
+        });
+        Until(() => !MediaPlaybackServicePicker.IsUp, 10, "the player to stop");
+        return user;
+    }
 
     public static void Until(Func<bool> condition, int seconds, string what) => Assert.True(Device.WaitFor(condition, seconds * 1000), "timed out waiting for " + what);
 }

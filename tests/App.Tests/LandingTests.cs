@@ -28,35 +28,13 @@ namespace App.Tests;
 /// views by id or text, and a purchase of the test's own.</summary>
 static class Menu
 {
-    public static T Within<T>(Action<TaskCompletionSource<T>> call)
-    {
-        var done = new TaskCompletionSource<T>();
-        call(done);
-        Assert.True(done.Task.Wait(20000), "no answer from the server");
-        return done.Task.Result;
-    }
-
-    /// <summary>The session a sign-in leaves on the phone: free, no saved mood, nothing playing, and
-    /// no screen of an earlier test left to resume (a sign-in screen would restore its own session).</summary>
+    /// <summary>A signed-in user of its own (AppPhone.SignIn), with no screen of an earlier test left
+    /// to resume (a sign-in screen would restore its own session).</summary>
     public static User SignIn(string account)
     {
         Device.RunOnMain(() => { foreach (var screen in Device.BackStack) screen.Finish(); });
         Device.WaitIdle();
-        var reply = Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken(account, account + "@device.test", "Тест"), "Google", done.SetResult, null));
-        var jwt = JsonConvert.DeserializeObject<JWTToken>(reply);
-        var user = new LoggedInUser(AuthenticationTokenHelper.GetUserFromToken(jwt, account)) { PublicSex = 0 };
-        Device.RunOnMain(() =>
-        {
-            AuthenticationHelper.SaveToken(reply, Device.Application);
-            AuthenticationHelper.InitHttpConductor(jwt);
-            AuthenticationTokenHelper.SaveUser(Device.Application, user);
-            PreferencesHelper.RemoveValue(Device.Application, "recomendations");
-            PreferencesHelper.RemoveValue(Device.Application, PreferencesHelper.SubscriptionInfo);
-            PreferencesHelper.SaveValue(Device.Application, "MeditationDetailsTutorialShown", "1");
-            if (MediaPlaybackServicePicker.IsUp) PlayerFacade.StopPlayBack(Device.Application);
-        });
-        AppPhone.Until(() => !MediaPlaybackServicePicker.IsUp, 10, "the player to stop");
-        return user;
+        return AppPhone.SignIn(account, "Тест", 0);
     }
 
     /// <summary>A purchase made by the test's own call, registered with the server and kept as the app keeps it.</summary>
@@ -76,7 +54,6 @@ static class Menu
         return menu;
     }
 
-    public static Action<System.Net.HttpStatusCode, string> Fails<T>(TaskCompletionSource<T> done) => (code, _) => done.TrySetException(new Exception(code.ToString()));
 
     public static void Tap(View view)
     {
@@ -177,7 +154,7 @@ public class LandingTests : IDisposable
         var user = Menu.SignIn("landing-pull");
         var home = Menu.Open(R.Id.navHome, R.Id.userStatsContainer);
         AppPhone.Until(() => Menu.Text(home, R.Id.coursesTotal) == "Завершено 0 медитацій", 10, "the stats");
-        Menu.Within<string>(done => MeditationPortal.AddWatch(done.SetResult, null, new WatchedMedia { MediaId = 101, UserId = user.Id }));
+        AppPhone.Within<string>(done => MeditationPortal.AddWatch(done.SetResult, null, new WatchedMedia { MediaId = 101, UserId = user.Id }));
 
         Device.PullToRefresh((SwipeRefreshLayout)Menu.Find(home, R.Id.pullToRefresh));
 
@@ -230,14 +207,14 @@ public class LandingTests : IDisposable
         Menu.Tap(home, R.Id.test4);
 
         AppPhone.Until(() => Menu.Find(home, R.Id.landingDemographics).Visibility == ViewStates.Gone, 10, "the question to go");
-        Assert.Equal("-1", Menu.Within<UserDemRequest>(done => DemographicsDataPortal.GetDemoRequest(done.SetResult, null, Menu.Fails(done))).TypeOfRequest);
+        Assert.Equal("-1", AppPhone.Within<UserDemRequest>(done => DemographicsDataPortal.GetDemoRequest(done.SetResult, null, AppPhone.Fails(done))).TypeOfRequest);
     }
 
     [Fact]
     public void AgeGroupIsSavedAsItsBirthYears()
     {
         var user = Menu.SignIn("landing-ages");
-        var request = Menu.Within<UserDemRequest>(done => DemographicsDataPortal.GetDemoRequest(done.SetResult, null, Menu.Fails(done)));
+        var request = AppPhone.Within<UserDemRequest>(done => DemographicsDataPortal.GetDemoRequest(done.SetResult, null, AppPhone.Fails(done)));
         var screen = Device.Launch(typeof(BookmarkActivity));
         UserDemographics answer = null;
         var control = Device.RunOnMain(() => new DemographicsDataCollectionControl(screen));

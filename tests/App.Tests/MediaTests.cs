@@ -31,36 +31,8 @@ public class MediaTests
 {
     static Android.Content.Context Phone => Device.Application;
 
-    static T Within<T>(Action<TaskCompletionSource<T>> call)
-    {
-        var done = new TaskCompletionSource<T>();
-        call(done);
-        Assert.True(done.Task.Wait(20000), "no answer from the server");
-        return done.Task.Result;
-    }
-
-    static Action<HttpStatusCode, string> Fails<T>(TaskCompletionSource<T> done) => (code, _) => done.TrySetException(new Exception(code.ToString()));
-
-    /// <summary>A user as the sign-in leaves it (publicSex: what an earlier chat told), with no
-    /// chat answers on the phone, the tutorial seen and nothing playing.</summary>
-    static User SignIn(string account, int? publicSex = null)
-    {
-        var reply = Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken(account, account + "@device.test", "Media"), "Google", done.SetResult, null));
-        var jwt = JsonConvert.DeserializeObject<JWTToken>(reply);
-        var user = new LoggedInUser(AuthenticationTokenHelper.GetUserFromToken(jwt, account)) { PublicSex = publicSex };
-        Device.RunOnMain(() =>
-        {
-            AuthenticationHelper.SaveToken(reply, Phone);
-            AuthenticationHelper.InitHttpConductor(jwt);
-            AuthenticationTokenHelper.SaveUser(Phone, user);
-            foreach (var key in new[] { "UserSex", "UserInputName", "ScheduleAsked", "LstLogInDate", "recomendations" })
-                PreferencesHelper.RemoveValue(Phone, key);
-            PreferencesHelper.SaveValue(Phone, "MeditationDetailsTutorialShown", "1");
-            if (MediaPlaybackServicePicker.IsUp) PlayerFacade.StopPlayBack(Phone);
-        });
-        AppPhone.Until(() => !MediaPlaybackServicePicker.IsUp, 10, "the player to stop");
-        return user;
-    }
+    /// <summary>A signed-in user of its own (AppPhone.SignIn; publicSex: what an earlier chat told).</summary>
+    static User SignIn(string account, int? publicSex = null) => AppPhone.SignIn(account, "Media", publicSex);
 
     static T Open<T>(params (string Key, string Value)[] extras) where T : Activity
     {
@@ -105,7 +77,7 @@ public class MediaTests
         return Device.Dialogs.OfType<T>().Last(d => d.IsShowing);
     }
 
-    static long Views(long mediaId) => Within<long>(done => MeditationPortal.GetViews(done.SetResult, null, mediaId));
+    static long Views(long mediaId) => AppPhone.Within<long>(done => MeditationPortal.GetViews(done.SetResult, null, mediaId));
 
     [Fact]
     public void MeditationPlaysToItsEndCountsTheViewAndAsksForARatingThatNeedsAReason()
@@ -131,7 +103,7 @@ public class MediaTests
         Device.RunOnMain(() => rating.FindViewById(R.Id.submit_mark).PerformClick());
         AppPhone.Until(() => !rating.IsShowing, 5, "the rating to close");
         AppPhone.Until(() => Text(screen, R.Id.mediaRating) == string.Format(AppPhone.Text(R.String.media_rating), 2), 10, "the new rating");
-        Assert.True(Within<bool>(done => UserPortal.HasReactionbeenSet(101, done.SetResult)));
+        Assert.True(AppPhone.Within<bool>(done => UserPortal.HasReactionbeenSet(101, done.SetResult)));
     }
 
     [Fact]
@@ -189,11 +161,11 @@ public class MediaTests
         Device.RunOnMain(() => dialog.FindViewById(R.Id.btnEdit).PerformClick());
         Device.TypeText(dialog.FindViewById<EditText>(R.Id.commentInput), "Дуже гарна медитація, дякую");
         Device.RunOnMain(() => dialog.FindViewById(R.Id.btnSendComment).PerformClick());
-        AppPhone.Until(() => Within<List<MeditationComments>>(done => MeditationPortal.GetCommentsList(done.SetResult, null, 106, 0)).SingleOrDefault()?.Text == "Дуже гарна медитація, дякую", 10, "the edit");
+        AppPhone.Until(() => AppPhone.Within<List<MeditationComments>>(done => MeditationPortal.GetCommentsList(done.SetResult, null, 106, 0)).SingleOrDefault()?.Text == "Дуже гарна медитація, дякую", 10, "the edit");
         Device.RunOnMain(() => dialog.FindViewById(R.Id.btnDelete).PerformClick());
 
         AppPhone.Until(() => Device.RunOnMain(() => dialog.FindViewById<TextView>(R.Id.commentsTitle).Text) == string.Format(AppPhone.Text(R.String.comments_title), 0), 10, "no comments");
-        Assert.Equal(0, Within<long>(done => MeditationPortal.GetCommentsCount(done.SetResult, null, 106)));
+        Assert.Equal(0, AppPhone.Within<long>(done => MeditationPortal.GetCommentsCount(done.SetResult, null, 106)));
     }
 
     [Fact]
@@ -204,7 +176,7 @@ public class MediaTests
 
         Tap(screen, R.Id.Bookmark);
 
-        AppPhone.Until(() => Within<List<BookmarkedMedia>>(done => App.Helpers.Portals.v2.BookMarksPortal.GetBookmarks(done.SetResult, null, user.Id, Fails(done))).Any(b => b.Id == 21), 10, "the bookmark");
+        AppPhone.Until(() => AppPhone.Within<List<BookmarkedMedia>>(done => App.Helpers.Portals.v2.BookMarksPortal.GetBookmarks(done.SetResult, null, user.Id, AppPhone.Fails(done))).Any(b => b.Id == 21), 10, "the bookmark");
     }
 
     [Fact]
@@ -218,8 +190,8 @@ public class MediaTests
         Device.RunOnMain(() => dialog.FindViewById(R.Id.btnDownload).PerformClick());
 
         AppPhone.Until(() => Device.RunOnMain(() => dialog.FindViewById<TextView>(R.Id.promtText).Text) == AppPhone.Text(R.String.offline_saved), 20, "the saved copy");
-        Assert.Contains(Within<List<OfflineMedia>>(done => OfflineMediaPortal.GetList(done.SetResult, null, user.Id)), o => o.MediaId == 106);
-        var url = Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 26)).CdnMediaUrl;
+        Assert.Contains(AppPhone.Within<List<OfflineMedia>>(done => OfflineMediaPortal.GetList(done.SetResult, null, user.Id)), o => o.MediaId == 106);
+        var url = AppPhone.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 26)).CdnMediaUrl;
         var file = App.Helpers.Helper.FilePathsCollection.MeditationCacheFolder(url, user.Id);
         Assert.NotEqual("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 4));
 
@@ -275,7 +247,7 @@ public class MediaTests
         Assert.Contains("Рада знайомству, шановна Пані Оля!", Messages(chat));
         var user = Assert.IsType<LoggedInUser>(Device.RunOnMain(() => LocalUser.Get(Phone)));
         Assert.Equal(("Оля", (int?)0), (user.PublicName, user.PublicSex));
-        var schedule = Within<NotificationSchedule>(done => NotoficationSchedulePortal.Get(done.SetResult, null, Fails(done)));
+        var schedule = AppPhone.Within<NotificationSchedule>(done => NotoficationSchedulePortal.Get(done.SetResult, null, AppPhone.Fails(done)));
         Assert.Equal((0, true), (schedule.Cadence, schedule.Active));
 
         Press("Поділитися настроєм");
@@ -306,7 +278,7 @@ public class MediaTests
         Assert.Contains("З поверненням! Я скучила.", Messages(chat));
         Assert.Contains("Енергія і фокус\nЕнергія: 2\nФокус: 1", Messages(chat));
         Assert.Contains(Messages(chat), m => m.StartsWith("Щоб прокинутися бадьоро\n• "));
-        var result = Within<App.Helpers.Objects.Survey.SurveyResult>(done => QuestionaryResponsePortal.GetResults(done.SetResult, null, Fails(done)));
+        var result = AppPhone.Within<App.Helpers.Objects.Survey.SurveyResult>(done => QuestionaryResponsePortal.GetResults(done.SetResult, null, AppPhone.Fails(done)));
         Assert.Equal(("Енергія і фокус", 2, 1), (result.SurveyName, result.Results["Енергія"], result.Results["Фокус"]));
     }
 

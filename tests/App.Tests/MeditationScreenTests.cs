@@ -46,7 +46,7 @@ public class MeditationScreenTests
     {
         Signed.In("sound-cache");
         var user = Device.RunOnMain(() => LocalUser.Get(Device.Application));
-        var file = App.Helpers.Helper.FilePathsCollection.MeditationCacheFolder(Signed.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 22)).CdnMediaUrl, user.Id);
+        var file = App.Helpers.Helper.FilePathsCollection.MeditationCacheFolder(AppPhone.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 22)).CdnMediaUrl, user.Id);
         var screen = Open<SoundActivity>("22", "1");
 
         AppPhone.Tap(screen, R.Id.brnPlayPause);

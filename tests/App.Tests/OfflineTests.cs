@@ -63,7 +63,7 @@ public class OfflineTests : IDisposable
     {
         var user = Menu.SignIn("offline-copy");
         Menu.Buy("svitlobase");
-        var meditation = Menu.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 21));
+        var meditation = AppPhone.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 21));
         var file = FilePathsCollection.MeditationCacheFolder(meditation.CdnMediaUrl, user.Id);
         var details = Assert.IsType<SoundPlusActivity>(Device.Launch(typeof(SoundPlusActivity), new Dictionary<string, string> { ["id"] = "21", ["typeid"] = "1" }));
         AppPhone.Until(() => Menu.Find(details, R.Id.Download) != null, 20, "the player");
@@ -94,7 +94,7 @@ public class OfflineTests : IDisposable
         Menu.Tap(confirm, R.Id.delete_button);
 
         AppPhone.Until(() => Menu.Find(list, R.Id.offlineEmpty).Visibility == ViewStates.Visible, 10, "the empty list");
-        Assert.Empty(Menu.Within<List<OfflineMedia>>(done => OfflineMediaPortal.GetList(done.SetResult, null, user.Id)));
+        Assert.Empty(AppPhone.Within<List<OfflineMedia>>(done => OfflineMediaPortal.GetList(done.SetResult, null, user.Id)));
         Assert.False(File.Exists(file));
     }
 }

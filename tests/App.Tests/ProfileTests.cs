@@ -37,8 +37,8 @@ public class ProfileTests
     /// <summary>The sign-in screen alone, settled, without a session.</summary>
     static bool SignInScreen => Device.TopActivity is AuthenticateActivity a && Device.BackStack.Count == 1 && !AppPhone.Loading(a) && string.IsNullOrEmpty(AppPhone.Pref(PreferencesHelper.LoginToken));
 
-    static void Join(string member) => Menu.Within<bool>(done => OrganizationPortal.SaveOrganizationConnection(() => done.SetResult(true),
-        new OrganizationConnection { OrganizationId = 71, UserId = Menu.SignIn(member).Id }, null, Menu.Fails(done)));
+    static void Join(string member) => AppPhone.Within<bool>(done => OrganizationPortal.SaveOrganizationConnection(() => done.SetResult(true),
+        new OrganizationConnection { OrganizationId = 71, UserId = Menu.SignIn(member).Id }, null, AppPhone.Fails(done)));
 
     [Fact]
     public void OwnCodeIsShownAndCopied()
@@ -57,7 +57,7 @@ public class ProfileTests
     public void UnusableCodesGetTheirMessages()
     {
         var user = Menu.SignIn("profile-wrong-code");
-        Menu.Within<CodeRedeemResult>(done => CodesPortal.PutCode("ANDRII-FRIEND", done.SetResult, null, Menu.Fails(done)));
+        AppPhone.Within<CodeRedeemResult>(done => CodesPortal.PutCode("ANDRII-FRIEND", done.SetResult, null, AppPhone.Fails(done)));
         var profile = Profile();
         AppPhone.Until(() => Menu.Text(profile, R.Id.promoCodeText) == "MF" + user.Id, 10, "the own code");
 
@@ -95,7 +95,7 @@ public class ProfileTests
         Menu.Tap(profile, R.Id.btnSaveProfile);
 
         AppPhone.Until(() => Device.RunOnMain(() => LocalUser.Get(Device.Application).Name) == "Оксана", 10, "the saved name");
-        Assert.Equal("Оксана", Menu.Within<User>(done => UserPortal.GetUser(user.Exid, done.SetResult, null, Menu.Fails(done))).Name);
+        Assert.Equal("Оксана", AppPhone.Within<User>(done => UserPortal.GetUser(user.Exid, done.SetResult, null, AppPhone.Fails(done))).Name);
     }
 
     [Fact]
@@ -122,7 +122,7 @@ public class ProfileTests
     public void ButtonsOpenTheBookmarksAndOfferAFreeUserThePlans()
     {
         var user = Menu.SignIn("profile-buttons");
-        Menu.Within<string>(done => App.Helpers.Portals.v2.BookMarksPortal.AddBookMark(done.SetResult, null, new Bookmarks { MediaId = 102, UserId = user.Id }, Menu.Fails(done)));
+        AppPhone.Within<string>(done => App.Helpers.Portals.v2.BookMarksPortal.AddBookMark(done.SetResult, null, new Bookmarks { MediaId = 102, UserId = user.Id }, AppPhone.Fails(done)));
         var profile = Profile();
 
         Menu.Tap(profile, R.Id.btnBookmarks);
@@ -141,7 +141,7 @@ public class ProfileTests
     {
         var user = Menu.SignIn("profile-calendar");
         foreach (var media in new long[] { 106, 201 })
-            Menu.Within<string>(done => MeditationPortal.AddWatch(done.SetResult, null, new WatchedMedia { MediaId = media, UserId = user.Id }));
+            AppPhone.Within<string>(done => MeditationPortal.AddWatch(done.SetResult, null, new WatchedMedia { MediaId = media, UserId = user.Id }));
         var profile = Profile();
         var day = DateTime.Now.Day.ToString();
         AppPhone.Until(() => Device.RunOnMain(() => Menu.All(profile.FindViewById(R.Id.profileCalendar)).OfType<TextView>().Any(t => t.Text == day && Menu.All((View)t.Parent).Any(v => v.GetType() == typeof(ImageView)))), 10, "the marked day");
@@ -160,7 +160,7 @@ public class ProfileTests
     {
         Menu.SignIn("profile-charts");
         foreach (var answers in new[] { new Dictionary<int, int> { [1] = 2, [3] = 1, [5] = 3 }, new Dictionary<int, int> { [1] = 1, [3] = 1, [5] = 2 } })
-            Menu.Within<App.Helpers.Objects.Survey.SurveyResult>(done => SurveyPortal.Process(done.SetResult, null, answers, 61, Menu.Fails(done)));
+            AppPhone.Within<App.Helpers.Objects.Survey.SurveyResult>(done => SurveyPortal.Process(done.SetResult, null, answers, 61, AppPhone.Fails(done)));
 
         var profile = Profile(R.Id.profileChartsContainer);
 
@@ -177,7 +177,7 @@ public class ProfileTests
         Join("org-member-b");
         Menu.SignIn("seed-olena");
         var profile = Profile();
-        int Granted() => Menu.Within<Dictionary<bool, List<OrganizationMember>>>(done => OrganizationPortal.GetOrganizationMembers(done.SetResult, null, 71))[true].Count(m => m.InheritBenefits);
+        int Granted() => AppPhone.Within<Dictionary<bool, List<OrganizationMember>>>(done => OrganizationPortal.GetOrganizationMembers(done.SetResult, null, 71))[true].Count(m => m.InheritBenefits);
 
         TapUntil<GroupMembersActivity>(profile, R.Id.btnMyGroup);
 
@@ -211,7 +211,7 @@ public class ProfileTests
         Device.RunOnMain(join.OnBackPressed);
 
         AppPhone.Until(() => Menu.Find(profile, R.Id.profileOrganizationContainer).Visibility == ViewStates.Gone, 10, "the organization to go");
-        Assert.Null(Menu.Within<Organization>(done => OrganizationPortal.GetOrganizationByConnection(done.SetResult, null, Menu.Fails(done))));
+        Assert.Null(AppPhone.Within<Organization>(done => OrganizationPortal.GetOrganizationByConnection(done.SetResult, null, AppPhone.Fails(done))));
     }
 
     [Fact]

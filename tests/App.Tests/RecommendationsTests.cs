@@ -23,33 +23,8 @@ namespace App.Tests;
 /// <summary>Shared by the tests of issues 8-12 (MeditationScreen, Course, Chat, Recommendations, PushAndLinks): a signed-in user of its own, the server's answers, views.</summary>
 static class Signed
 {
-    public static T Within<T>(Action<TaskCompletionSource<T>> call)
-    {
-        var done = new TaskCompletionSource<T>();
-        call(done);
-        Assert.True(done.Task.Wait(20000), "no answer from the server");
-        return done.Task.Result;
-    }
-
-    public static Action<HttpStatusCode, string> Fails<T>(TaskCompletionSource<T> done) => (code, _) => done.TrySetException(new Exception(code.ToString()));
-
-    /// <summary>The session a sign-in leaves on the phone (sex: what an earlier chat told), no chat answers kept, the tutorial seen and nothing playing.</summary>
-    public static void In(string account, int? sex = 1)
-    {
-        var reply = Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken(account, account + "@device.test", "Reviewer"), "Google", done.SetResult, null));
-        var jwt = JsonConvert.DeserializeObject<JWTToken>(reply);
-        Device.RunOnMain(() =>
-        {
-            AuthenticationHelper.SaveToken(reply, Device.Application);
-            AuthenticationHelper.InitHttpConductor(jwt);
-            AuthenticationTokenHelper.SaveUser(Device.Application, new LoggedInUser(AuthenticationTokenHelper.GetUserFromToken(jwt, account)) { PublicSex = sex });
-            foreach (var key in new[] { "UserSex", "UserInputName", "ScheduleAsked", "LstLogInDate" })
-                PreferencesHelper.RemoveValue(Device.Application, key);
-            PreferencesHelper.SaveValue(Device.Application, "MeditationDetailsTutorialShown", "1");
-            if (MediaPlaybackServicePicker.IsUp) PlayerFacade.StopPlayBack(Device.Application);
-        });
-        AppPhone.Until(() => !MediaPlaybackServicePicker.IsUp, 10, "the player to stop");
-    }
+    /// <summary>A signed-in user of its own (AppPhone.SignIn; sex: what an earlier chat told).</summary>
+    public static void In(string account, int? sex = 1) => AppPhone.SignIn(account, "Reviewer", sex);
 
     public static IEnumerable<View> All(View view) =>
         new[] { view }.Concat(view is ViewGroup g ? Enumerable.Range(0, g.ChildCount).SelectMany(i => All(g.GetChildAt(i))) : Enumerable.Empty<View>());
@@ -94,7 +69,7 @@ public class RecommendationsTests
         AppPhone.Tap(menu, R.Id.saveNotification);
 
         AppPhone.Until(() => Signed.Shown(menu, R.Id.notificationEndsValue), 10, "the end of the saved reminder");
-        var saved = Signed.Within<NotificationSchedule>(done => NotoficationSchedulePortal.Get(done.SetResult, null, Signed.Fails(done)));
+        var saved = AppPhone.Within<NotificationSchedule>(done => NotoficationSchedulePortal.Get(done.SetResult, null, AppPhone.Fails(done)));
         Assert.Equal((0, 8 * 60 + 15, true), (saved.Cadence, saved.Time, saved.Active));
         Assert.InRange(saved.ValidUntil, DateTime.UtcNow.AddDays(29), DateTime.UtcNow.AddDays(31));
         Reopen(menu);
@@ -138,7 +113,7 @@ public class RecommendationsTests
     {
         var menu = Tab("rec-survey");
         AppPhone.Until(() => Signed.Shown(menu, R.Id.noQuestionaryResultsContainer), 10, "no survey yet");
-        Signed.Within<SurveyResult>(done => SurveyPortal.Process(done.SetResult, null, new Dictionary<int, int> { [1] = 3, [3] = 1, [5] = 0 }, 61, Signed.Fails(done)));
+        AppPhone.Within<SurveyResult>(done => SurveyPortal.Process(done.SetResult, null, new Dictionary<int, int> { [1] = 3, [3] = 1, [5] = 0 }, 61, AppPhone.Fails(done)));
 
         AppPhone.Tap(menu, R.Id.refreshQuestionariesButton);
 

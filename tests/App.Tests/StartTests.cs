@@ -21,14 +21,6 @@ namespace App.Tests;
 /// <summary>The start (issue 5) and signing in (issue 6).</summary>
 public class StartTests
 {
-    static T Within<T>(Action<TaskCompletionSource<T>> call)
-    {
-        var done = new TaskCompletionSource<T>();
-        call(done);
-        Assert.True(done.Task.Wait(20000), "no answer from the server");
-        return done.Task.Result;
-    }
-
     static bool PastSignIn => Device.TopActivity is ApplicationSetupActivity or ChatActivity or LandingMenuActivity;
 
     /// <summary>Signed out, the app opens on a settled sign-in screen.</summary>
@@ -66,7 +58,7 @@ public class StartTests
         AppPhone.Until(() => PastSignIn, 30, "the screen after sign-in");
         var user = Device.RunOnMain(() => LocalUser.Get(Device.Application));
         Assert.Equal(AppPhone.Pref(PreferencesHelper.ExternalProviderId), user.Exid);
-        var device = Within<DeviceRegistrationInfo>(done => RegisteredDevicePortal.Get(done.SetResult, null, (code, _) => done.SetException(new Exception(code.ToString()))));
+        var device = AppPhone.Within<DeviceRegistrationInfo>(done => RegisteredDevicePortal.Get(done.SetResult, null, (code, _) => done.SetException(new Exception(code.ToString()))));
         Assert.Equal(AppPhone.Pref(PreferencesHelper.ProviderDeviceToken), device.ProviderToken);
         Assert.Equal(user.Id, device.UserId);
         Assert.NotEmpty(AppPhone.Pref(PreferencesHelper.DeviceAuthenticationToken));
@@ -77,7 +69,7 @@ public class StartTests
     public void SavedSessionIsRestoredWithoutATap()
     {
         AppPhone.SignOut();
-        var reply = Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken("restored-1", "restored@device.test", "Restored"), "Google", done.SetResult, null));
+        var reply = AppPhone.Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken("restored-1", "restored@device.test", "Restored"), "Google", done.SetResult, null));
         var jwt = JsonConvert.DeserializeObject<JWTToken>(reply);
         Device.RunOnMain(() =>
         {
@@ -101,7 +93,7 @@ public class StartTests
         var purchase = Billing.AddTestPurchase("svitlobase");
         try
         {
-            var other = JsonConvert.DeserializeObject<JWTToken>(Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken("other-1", "other@device.test", "Other"), "Google", done.SetResult, null)));
+            var other = JsonConvert.DeserializeObject<JWTToken>(AppPhone.Within<string>(done => App.Helpers.Portals.v2.AuthenticationPortal.Authenticate(Auth.SignInToken("other-1", "other@device.test", "Other"), "Google", done.SetResult, null)));
             HttpConductor.Instance.SetAuthenticationToken(other.value.access_token);
             Assert.NotNull(await App.Helpers.Portals.v2.SubscriptionPortal.SaveAsync(new SubscriptionInfo { PurchaseToken = purchase.PurchaseToken, OrderId = purchase.OrderId, SkuType = 1 }));
             HttpConductor.Instance.SetAuthenticationToken(null);
