@@ -302,7 +302,7 @@ public static class Api
         });
 
         // RefreshToken layout: [0] the SAS query string ("?sv=...", read/write/create/list on the
-        // container), [1] the container URL ("http://127.0.0.1:{blob port}/devstoreaccount1/cdn/").
+        // blobs of both containers), [1] the public container URL ("http://127.0.0.1:{blob port}/devstoreaccount1/cdn/").
         Get("api/Utilities/RefreshToken", c => new[] { Cdn.Sas(), Cdn.ContainerUrl });
         Get("api/Utilities/Config", c =>
         {
@@ -313,7 +313,7 @@ public static class Api
         Get("api/Utilities/Images", c => d.Tiles.OrderBy(t => t.Item1).Select(t => Cdn.Url(t.Item3)).ToList(), true);
         Get("api/Utilities/Background", c => d.Backgrounds.Select(b => Tuple.Create(b.Item1, Cdn.Url(b.Item2))).ToList(), true);
         Get("api/v4/Utilities/PinMenuData", c => d.Tiles.OrderBy(t => t.Item1).Select(t => Tuple.Create(t.Item1, t.Item2, Cdn.Url(t.Item3))).ToList());
-        Get("api/v4/Utilities/Images", c => d.Images().Select(Cdn.Url).ToList(), true);
+        Get("api/v4/Utilities/Images", c => d.Images().Select(p => Cdn.Url(p)).ToList(), true);
         // The app sends its local DateTime.ToString() with '/' turned into '-'.
         Get("api/Utilities/Messages/{since}", c =>
         {

@@ -1,6 +1,7 @@
 // Stands in for the app's CDN content on Azure Blob storage: fills the Azurite container with
 // the encrypted host file, the images the seed names (small generated PNGs) and the audio of
-// every medium and lesson (short generated WAV tones), and issues SAS tokens for the container.
+// every medium and lesson (short generated WAV tones), and issues SAS tokens. Premium lesson
+// recordings go to a private container that only the SAS opens; everything else is public.
 using System.IO.Compression;
 using System.Text;
 using App.Helpers.Worker;
@@ -14,6 +15,7 @@ public static class Cdn
 {
     public const string Account = "devstoreaccount1";
     public const string ContainerName = "cdn";
+    public const string PremiumContainerName = "premium";
     public const string HostFile = "files/Common/Host/host.file";
 
     /// <summary>The emulator's well-known account key (published with Azurite).</summary>
@@ -24,29 +26,34 @@ public static class Cdn
     /// <summary>The container URL, ending in '/' so relative paths resolve under it.</summary>
     public static string ContainerUrl => $"{AccountUrl}/{ContainerName}/";
 
-    static CloudBlobContainer Container => CloudStorageAccount
-        .Parse($"DefaultEndpointsProtocol=http;AccountName={Account};AccountKey={AccountKey};BlobEndpoint={AccountUrl};")
-        .CreateCloudBlobClient().GetContainerReference(ContainerName);
+    static CloudStorageAccount Storage => CloudStorageAccount
+        .Parse($"DefaultEndpointsProtocol=http;AccountName={Account};AccountKey={AccountKey};BlobEndpoint={AccountUrl};");
 
-    /// <summary>A stored path as the app gets it: relative paths become container URLs.</summary>
-    public static string Url(string path) =>
-        string.IsNullOrEmpty(path) || path.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? path : ContainerUrl + path;
+    static CloudBlobContainer Container(bool premium) => Storage.CreateCloudBlobClient().GetContainerReference(premium ? PremiumContainerName : ContainerName);
 
-    /// <summary>Creates the public container and uploads the host file, images and audio.</summary>
+    /// <summary>A stored path as the app gets it: relative paths become container URLs (of the
+    /// private container for a premium recording).</summary>
+    public static string Url(string path, bool premium = false) =>
+        string.IsNullOrEmpty(path) || path.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? path : (premium ? $"{AccountUrl}/{PremiumContainerName}/" : ContainerUrl) + path;
+
+    /// <summary>Creates the public and the private container and uploads the host file, images and audio.</summary>
     public static async Task Seed(Db db, int apiPort)
     {
-        var c = Container;
+        var c = Container(false);
         await c.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null);
+        await Container(true).CreateIfNotExistsAsync(BlobContainerPublicAccessType.Off, null, null);
         var api = $"http://127.0.0.1:{apiPort}/";
         await Upload(c, HostFile, Encoding.UTF8.GetBytes(new EncryptHelper().EncryptString(JsonConvert.SerializeObject(new { Prod = api, Test = api }))), "text/plain");
-        foreach (var (path, seconds) in db.Files())
-            await Upload(c, path, seconds > 0 ? Wav(seconds, 330 + (int)(Hash(path) % 5) * 55) : Png(path), seconds > 0 ? "audio/wav" : "image/png");
+        foreach (var (path, seconds, premium) in db.Files())
+            await Upload(Container(premium), path, seconds > 0 ? Wav(seconds, 330 + (int)(Hash(path) % 5) * 55) : Png(path), seconds > 0 ? "audio/wav" : "image/png");
     }
 
-    /// <summary>A read/write/create/list SAS query string ("?sv=...") for the container.</summary>
-    public static string Sas() => Container.GetSharedAccessSignature(new SharedAccessBlobPolicy
+    /// <summary>A read/write/create/list SAS query string ("?sv=...") for the blobs of both containers.</summary>
+    public static string Sas() => Storage.GetSharedAccessSignature(new SharedAccessAccountPolicy
     {
-        Permissions = SharedAccessBlobPermissions.Read | SharedAccessBlobPermissions.Write | SharedAccessBlobPermissions.Create | SharedAccessBlobPermissions.List,
+        Permissions = SharedAccessAccountPermissions.Read | SharedAccessAccountPermissions.Write | SharedAccessAccountPermissions.Create | SharedAccessAccountPermissions.List,
+        Services = SharedAccessAccountServices.Blob,
+        ResourceTypes = SharedAccessAccountResourceTypes.Container | SharedAccessAccountResourceTypes.Object,
         SharedAccessExpiryTime = DateTimeOffset.UtcNow.AddHours(24)
     });
 

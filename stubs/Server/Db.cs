@@ -239,8 +239,8 @@ public sealed class Db
         foreach (var l in o.Lessons)
         {
             l.TrainingId = t.Id;
-            l.IntroUrl = Cdn.Url(l.IntroUrl);
-            l.MediaUrl = Cdn.Url(l.MediaUrl);
+            l.IntroUrl = Cdn.Url(l.IntroUrl, l.IsIntroPremium == 1);
+            l.MediaUrl = Cdn.Url(l.MediaUrl, l.IsMediaPremium == 1);
         }
         return o;
     }
@@ -261,11 +261,11 @@ public sealed class Db
     }
 
     /// <summary>Every path on the CDN the seed names: images (0 s) and audio with its length.</summary>
-    public IEnumerable<(string Path, int Seconds)> Files()
+    public IEnumerable<(string Path, int Seconds, bool Premium)> Files()
     {
-        var audio = Media.Select(m => (m.CdnMediaUrl, m.Details.Duration))
-            .Concat(Trainings.SelectMany(t => t.Lessons).SelectMany(l => new[] { (l.IntroUrl, l.IntroDuration), (l.MediaUrl, l.MediaDuration) }));
-        return Images().Select(p => (p, 0)).Concat(audio).Where(f => !string.IsNullOrEmpty(f.Item1) && !f.Item1.StartsWith("http")).DistinctBy(f => f.Item1);
+        var audio = Media.Select(m => (m.CdnMediaUrl, m.Details.Duration, false))
+            .Concat(Trainings.SelectMany(t => t.Lessons).SelectMany(l => new[] { (l.IntroUrl, l.IntroDuration, l.IsIntroPremium == 1), (l.MediaUrl, l.MediaDuration, l.IsMediaPremium == 1) }));
+        return Images().Select(p => (p, 0, false)).Concat(audio).Where(f => !string.IsNullOrEmpty(f.Item1) && !f.Item1.StartsWith("http")).DistinctBy(f => (f.Item1, f.Item3));
     }
 
     public IEnumerable<string> Images() => Users.Select(u => u.AuthorPick).Concat(Media.Select(m => m.CdnThumbUrl)).Concat(Topics.Select(t => t.CdnThumbUrl))

@@ -116,7 +116,7 @@ public class LandingTests : IDisposable
         Menu.SignIn("landing-home");
         var home = Menu.Open(R.Id.navHome, R.Id.trainingCheckContainer);
 
-        Assert.Equal(new[] { "сон", "стрес", "енергія", "фокус" }, Device.RunOnMain(() => Menu.All(home.FindViewById(R.Id.pinners)).Where(v => v.Id == R.Id.pin_text).Select(v => ((TextView)v).Text).ToArray()));
+        AppPhone.Until(() => Device.RunOnMain(() => Menu.All(home.FindViewById(R.Id.pinners)).Where(v => v.Id == R.Id.pin_text).Select(v => ((TextView)v).Text).SequenceEqual(new[] { "сон", "стрес", "енергія", "фокус" })), 10, "the tiles");
         Assert.Equal(6, Menu.Titles(home, R.Id.trendingMenu, 6).Length);
         Assert.Equal(new[] { "Стійкість до стресу", "Глибокий сон", "Основи медитації" }, Menu.Titles(home, R.Id.cources, 3));
         AppPhone.Until(() => Menu.Text(home, R.Id.coursesTotal) == "Завершено 0 медитацій", 10, "the stats");

@@ -231,6 +231,18 @@ public class MediaTests
     }
 
     [Fact]
+    public void FreeUserOpeningPremiumMediaDirectlyGetsThePlansInsteadOfThePlayer()
+    {
+        SignIn("media-premium-link");
+
+        var screen = Open<SoundActivity>(("id", "24"), ("typeid", "1"));
+
+        Shown<SubscriptionDialog>(10);
+        Assert.Null(Device.RunOnMain(() => screen.FindViewById(R.Id.brnPlayPause)));
+        Assert.False(MediaPlaybackServicePicker.IsUp);
+    }
+
+    [Fact]
     public void NewUsersChatKeepsNameSexAndReminderThenMoodLeadsToSuggestions()
     {
         SignIn("media-chat");

@@ -66,6 +66,36 @@ public class StartTests
     }
 
     [Fact]
+    public void FacebookSignInOfANewPhoneReachesTheChatAndTheNextStartRestoresIt()
+    {
+        var screen = SignInScreen();
+
+        AppPhone.Tap(screen, R.Id.login_fb);
+
+        AppPhone.Until(() => Device.TopActivity is ChatActivity, 60, "the onboarding chat");
+        var user = Device.RunOnMain(() => LocalUser.Get(Device.Application));
+        Assert.Equal(AppPhone.Pref(PreferencesHelper.ExternalProviderId), user.Exid);
+        AppPhone.Start();
+        AppPhone.Until(() => PastSignIn, 30, "the restored sign-in");
+        Assert.Equal(user.Id, Device.RunOnMain(() => LocalUser.Get(Device.Application)).Id);
+    }
+
+    [Fact]
+    public void CancelledFacebookLoginLeavesTheSignInScreen()
+    {
+        var screen = SignInScreen();
+        Device.RunOnMain(screen.ShowLoading);
+
+        // Facebook's login activity answers its request (0xFACE) as a user who backs out of it.
+        Device.RunOnMain(() => typeof(Android.App.Activity).GetMethod("OnActivityResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(screen, new object[] { 0xFACE, Android.App.Result.Canceled, null }));
+
+        AppPhone.Until(() => !AppPhone.Loading(screen), 5, "the loading screen to go");
+        Assert.Same(screen, Device.TopActivity);
+        Assert.Empty(AppPhone.Pref(PreferencesHelper.LoginToken));
+    }
+
+    [Fact]
     public void SavedSessionIsRestoredWithoutATap()
     {
         AppPhone.SignOut();

@@ -94,13 +94,14 @@ namespace Android.Gms.Auth.Api.SignIn
 
         internal static void Forget() => File.Delete(SignedInFile);
 
-        internal static GoogleSignInAccount DeviceAccount()
+        /// <summary>provider: what the account's user id is made for ("" Google, "facebook:" Facebook's stand-in).</summary>
+        internal static GoogleSignInAccount DeviceAccount(string provider = "")
         {
             var file = Path.Combine(Device.DataDir, "device-account.txt");
             var setting = System.Environment.GetEnvironmentVariable("MINDFULLNESS_DEVICE_ACCOUNT") ?? (File.Exists(file) ? File.ReadAllText(file).Trim() : null) ?? "user@device.test|Device User";
             var parts = setting.Split('|', 2);
             var (email, name) = (parts[0].Trim(), parts.Length > 1 ? parts[1].Trim() : parts[0].Trim());
-            var sub = "1" + (BitConverter.ToUInt64(SHA256.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant()))) % 10000000000000000000UL).ToString("D20");
+            var sub = "1" + (BitConverter.ToUInt64(SHA256.HashData(Encoding.UTF8.GetBytes(provider + email.ToLowerInvariant()))) % 10000000000000000000UL).ToString("D20");
             var json = new JObject { ["sub"] = sub, ["email"] = email, ["name"] = name }.ToString(Newtonsoft.Json.Formatting.None);
             var token = "gtest." + Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
             return new GoogleSignInAccount(sub, token, email, name);

@@ -1,4 +1,4 @@
-// Stand-in machinery for the other apps on the device: the image picker and Google's account picker answer an activity started for a result at once, as a user who confirms; nothing else is installed, so every other intent is recorded in AndroidStandIn.Device.OutsideIntents.
+// Stand-in machinery for the other apps on the device: the image picker, Google's account picker and Facebook's login answer an activity started for a result at once, as a user who confirms; nothing else is installed, so every other intent is recorded in AndroidStandIn.Device.OutsideIntents.
 using System;
 using System.IO;
 using Android.App;
@@ -31,6 +31,8 @@ namespace AndroidStandIn
                 return new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(PickedImage())));
             if (intent.Action == Android.Gms.Auth.Api.SignIn.GoogleSignInClient.SignInAction)
                 return new Intent().Put(Android.Gms.Auth.Api.SignIn.GoogleSignIn.AccountExtra, Android.Gms.Auth.Api.SignIn.GoogleSignIn.SignIn());
+            if (intent.Action == Xamarin.Facebook.Login.Widget.LoginButton.LoginAction)
+                return new Intent().Put(Xamarin.Facebook.Login.Widget.LoginButton.TokenExtra, Xamarin.Facebook.Login.Widget.LoginButton.DeviceLogin());
             return null;
         }
 

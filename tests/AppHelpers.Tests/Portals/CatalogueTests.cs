@@ -37,6 +37,16 @@ public class CatalogueTests
     }
 
     [Fact]
+    public async Task APremiumLessonRecordingIsReadOnlyWithTheToken()
+    {
+        var lesson = (await Portal.Call<List<Training>>(ok => TrainingPortal.GetList(ok, null))).SelectMany(t => t.Lessons).First(l => l.IsMediaPremium == 1);
+        var token = await Portal.Call<string[]>(ok => UtilitiesPortal.RenewToken(ok, null));
+        var http = new HttpClient();
+        Assert.Equal(HttpStatusCode.Forbidden, (await http.GetAsync(lesson.MediaUrl)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await http.GetAsync(lesson.MediaUrl + token[0])).StatusCode);
+    }
+
+    [Fact]
     public async Task APremiumCourseIsRefusedWithoutASubscription()
     {
         var premium = (await Portal.Call<List<Training>>(ok => TrainingPortal.GetList(ok, null))).First(t => t.IsPremium);

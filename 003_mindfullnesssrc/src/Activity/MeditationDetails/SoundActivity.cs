@@ -118,6 +118,12 @@ namespace mindfullness.src.Activity.MeditationDetails
 
         protected virtual void ShowMedia(BaseMediaDetailedModel model)
         {
+            // Premium media opens the plans for a user who may not see it, as its locked card does.
+            if (((model as Meditation)?.Premium ?? (model as Practice)?.Premium ?? 0) > 0 && !ActivityPicker.ElidgebleForPremium(this))
+            {
+                SubscriptionActivityPicker.GetDialog(2, this);
+                return;
+            }
             Model = model;
             FindViewById<TextHeader>(Resource.Id.include1010).Title = model.Name;
             Player = CreatePlayer();
@@ -140,7 +146,7 @@ namespace mindfullness.src.Activity.MeditationDetails
                 if (items.Count == 0)
                     return;
                 FindViewById<View>(Resource.Id.authorItemsTitle).Visibility = ViewStates.Visible;
-                FindViewById<HorizontalScrollMenu>(Resource.Id.authorItems).Init(new DetailsCardAdapter(items, this));
+                FindViewById<HorizontalScrollMenu>(Resource.Id.authorItems).Init(ActivityPicker.ElidgebleForPremium(this) ? new PremiumDetailsCardAdapter(items, this) : new DetailsCardAdapter(items, this));
             });
         }
 

@@ -42,6 +42,8 @@ namespace mindfullness.src.Activity.MeditationDetails
         protected override void ShowMedia(BaseMediaDetailedModel model)
         {
             base.ShowMedia(model);
+            if (Player == null)
+                return; // premium media that this user may not play: the plans are shown instead
             App.Helpers.Portals.v2.BookMarksPortal.IsMediaBookmarked(isBookmarked =>
                 RunOnUiThreadSafe(() => FullPlayer.CalibrateBookmarkImage(isBookmarked)), this, model.MediaId, (code, res) => { });
             OfflineMediaPortal.GetList(list =>

@@ -240,6 +240,7 @@ namespace App.Background.Work.Views.Controls.MenuViewObjects
                     Duration = (int)(med.Details.Duration / 60.0) + " " + ba.Resources.GetString(Resource.String.media_attributes_duration_short),
                     AvgColor = med.Details.ThumbnailAverageColor,
                     Rating = med.AgregatedValues.Rating.ToString(),
+                    Premium = med.Premium,
                     ActionMethod = (id, typeid) =>
                     {
                         var _params = new Dictionary<string, string>();
@@ -348,6 +349,7 @@ namespace App.Background.Work.Views.Controls.MenuViewObjects
                     AvgColor = med.Details.ThumbnailAverageColor,
                     Rating = med.AgregatedValues.Rating.ToString(),
                     TypeId = (int) App.Helpers.Constants.ObjectType.Meditation,
+                    Premium = med.Premium,
                     ActionMethod = (id, typeid) =>
                     {
                         var _params = new Dictionary<string, string>();
