@@ -5,7 +5,8 @@
 //   screen                 the top window: one line per shown view (type, #id, "text" or hint,
 //                          state), list items under their list, then snackbars and toasts
 //   tap ID | tap "text"    a tap on the view          type ID text   typing into a field
-//   item LIST N            a tap on item N (from 0)   check ID       a tap on a switch/check box
+//   item LIST N [VIEW]     a tap on item N (from 0), or on the view inside it by id or type name
+//   check ID               a tap on a switch/check box
 //   pick SPINNER N         a pick in a drop-down,     back           the back key
 //                          or a wheel's value
 //   notifications          the shade                  open N [ACTION]  a tap on notification N (from 1),
@@ -49,6 +50,7 @@ public static class Program
         Out = Console.Out;
         Console.SetOut(Console.Error);
 
+        Phone.ConnectNetwork();
         if (arguments.Contains("--no-backend"))
         {
             // The app still talks to this machine's ports, where nothing may answer.
@@ -103,7 +105,8 @@ public static class Program
                 {
                     var list = Find(Arg(1)) as ViewGroup ?? throw new ArgumentException($"{a[1]} is not a list");
                     var item = list.GetChildAt(Number(2)) ?? throw new ArgumentException($"{a[1]} has no item {a[2]}");
-                    if (!Tap(item)) Out.WriteLine("(nothing happens on the item)");
+                    var inner = a.Count > 3 ? Shown(item).FirstOrDefault(v => IdName(v) == a[3] || v.GetType().Name == a[3]) ?? throw new ArgumentException($"item {a[2]} has no {a[3]}") : null;
+                    if (!(inner != null ? Click(inner) : Tap(item))) Out.WriteLine("(nothing happens on the item)");
                 });
                 return;
             case "check":
@@ -195,8 +198,8 @@ public static class Program
         }
     }
 
-    /// <summary>A tap on a view that doesn't react goes to the nearest parent that does; a disabled view takes it and does nothing.</summary>
-    static bool Click(View view) => view != null && view.Enabled && (view.PerformClick() || Click(view.Parent as View));
+    /// <summary>A tap on a view that doesn't react goes to the nearest parent that does (a switch or check box reacts by toggling); a disabled view takes it and does nothing.</summary>
+    static bool Click(View view) => view != null && view.Enabled && (view.PerformClick() || view is CompoundButton || Click(view.Parent as View));
 
     /// <summary>A tap lands on the innermost view that reacts to it.</summary>
     static bool Tap(View view) => view.Enabled && (

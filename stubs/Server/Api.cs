@@ -95,14 +95,14 @@ public static class Api
             return claims == null ? "{\"statusCode\":401}" : Auth.Reply(d.SignIn(claims));
         }, true);
         Post("api/v2/Account/Reauthenticate", c => d.Bearer("Bearer " + c.Quoted) is { } u ? Auth.Reply(u) : new Code(401), true);
-        Get("api/v2/Account/{id:long}", c => d.UserById(c.L("id")));
-        Get("api/Account/{exid}", c => d.Users.FirstOrDefault(u => u.Exid == c.S("exid")));
+        Get("api/v2/Account/{id:long}", c => d.Picture(d.UserById(c.L("id"))));
+        Get("api/Account/{exid}", c => d.Picture(d.Users.FirstOrDefault(u => u.Exid == c.S("exid"))));
         Post("api/users", c =>
         {
             var u = c.B<User>();
             if (u.Id != c.U.Id) return Forbidden;
             (c.U.Name, c.U.AuthorPick, c.U.Email) = (u.Name ?? c.U.Name, u.AuthorPick ?? c.U.AuthorPick, u.Email ?? c.U.Email);
-            return c.U;
+            return d.Picture(c.U);
         });
         Put("api/users/PublicUser", c =>
         {
@@ -246,6 +246,8 @@ public static class Api
         Put("api/OfflineMedia", c =>
         {
             var o = c.B<OfflineMedia>();
+            // One record a user and media: saving again answers the kept one.
+            if (d.Offline.FirstOrDefault(x => x.UserId == c.U.Id && x.MediaId == d.Key(o.MediaId)) is { } kept) return kept.Id;
             (o.Id, o.MediaId, o.UserId, o.Created) = (d.Next(), d.Key(o.MediaId), c.U.Id, Now);
             d.Offline.Add(o);
             return o.Id;

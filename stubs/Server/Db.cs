@@ -152,6 +152,15 @@ public sealed class Db
 
     public Person UserById(long id) => Users.FirstOrDefault(u => u.Id == id);
 
+    /// <summary>A copy of the user as the app reads it: the picture at its CDN address.</summary>
+    public Person Picture(Person u)
+    {
+        if (u == null) return null;
+        var o = Copy<Person>(u);
+        o.AuthorPick = Cdn.Url(u.AuthorPick);
+        return o;
+    }
+
     public bool Subscribed(long userId) => Subscriptions.Any(s => s.UserId == userId && s.ValidUntil > DateTime.UtcNow);
 
     #endregion

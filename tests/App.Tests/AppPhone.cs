@@ -32,6 +32,7 @@ static class AppPhone
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("MINDFULLNESS_SERVER_PORT", Environment.GetEnvironmentVariable("MINDFULLNESS_SERVER_PORT") ?? "5191");
         Environment.SetEnvironmentVariable("MINDFULLNESS_BLOB_PORT", Environment.GetEnvironmentVariable("MINDFULLNESS_BLOB_PORT") ?? "10191");
+        Device.ConnectNetwork();
         LocalBackend.EnsureStarted();
         Device.Boot(typeof(mindfullness.src.MainApplication), dataDir: Path.Combine(home, "device"));
     }

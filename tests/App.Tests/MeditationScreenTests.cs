@@ -2,8 +2,10 @@ using Android.Widget;
 using AndroidStandIn;
 using App.Helpers.Objects;
 using App.Helpers.Portals;
+using mindfullness.src.Activity;
 using mindfullness.src.Activity.Landing;
 using mindfullness.src.Activity.MeditationDetails;
+using mindfullness.src.Dialogs;
 using mindfullness.src.Helpers;
 using mindfullness.src.Services;
 using R = mindfullness.Resource;
@@ -78,9 +80,29 @@ public class MeditationScreenTests
     }
 
     [Fact]
-    public void ShareCopiesTheLinkOrSendsIt()
+    public void FourStarsAreSentWithoutAReason()
+    {
+        Signed.In("sound-four");
+        var screen = Open<SoundActivity>("22", "1");
+        Device.RunOnMain(() => typeof(SoundActivity).GetMethod("ShowRating", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, null));
+        var rating = Device.Dialogs.OfType<RatingDialog123>().Last(d => d.IsShowing);
+
+        Device.RunOnMain(() => rating.FindViewById(R.Id.four).PerformClick());
+
+        var submit = Device.RunOnMain(() => rating.FindViewById(R.Id.submit_mark));
+        Assert.True(Device.RunOnMain(() => { for (var view = submit; view != null; view = view.Parent as Android.Views.View) if (view.Visibility != Android.Views.ViewStates.Visible) return false; return true; }));
+        Device.RunOnMain(() => submit.PerformClick());
+        AppPhone.Until(() => !rating.IsShowing, 5, "the rating to close");
+        AppPhone.Until(() => AppPhone.Within<bool>(done => UserPortal.HasReactionbeenSet(102, done.SetResult)), 10, "the sent mark");
+        AppPhone.Until(() => Signed.Text(screen, R.Id.mediaRating) == string.Format(AppPhone.Text(R.String.media_rating), 4), 10, "the new rating");
+    }
+
+    [Fact]
+    public void ShareCopiesTheLinkOrSendsItWhichIsCountedAndOpensTheMeditation()
     {
         Signed.In("sound-share");
+        long Shares() => long.Parse(AppPhone.Within<string>(done => MediaPortal.GetSharesCount(done.SetResult, 106, null)));
+        var shares = Shares();
         var screen = Open<SoundPlusActivity>("26", "1");
         void Share(int item)
         {
@@ -94,7 +116,12 @@ public class MeditationScreenTests
         Share(0);
         Share(1);
 
-        Assert.Equal("https://media-share.example/media/MS4yNg==", Device.Clipboard);
-        Assert.Equal("https://media-share.example/media/MS4yNg== #dalvetra", Device.OutsideIntents.Last().GetStringExtra(Android.Content.Intent.ExtraText));
+        Assert.Equal("https://dalvetra.app/media/MS4yNg==", Device.Clipboard);
+        Assert.Equal("https://dalvetra.app/media/MS4yNg== #dalvetra", Device.OutsideIntents.Last().GetStringExtra(Android.Content.Intent.ExtraText));
+        AppPhone.Until(() => Shares() == shares + 1, 10, "the counted share");
+        Device.RunOnMain(() => Device.Application.StartActivity(new Android.Content.Intent(Device.Application, typeof(AuthenticateActivity))
+            .SetAction(Android.Content.Intent.ActionView).SetData(Android.Net.Uri.Parse(Device.Clipboard)).SetFlags(Android.Content.ActivityFlags.NewTask)));
+        AppPhone.Until(() => Device.TopActivity is SoundActivity s && s != screen, 60, "the shared meditation");
+        Assert.Equal("26", Device.TopActivity.Intent.GetStringExtra("id"));
     }
 }

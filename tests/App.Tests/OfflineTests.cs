@@ -58,22 +58,44 @@ public class OfflineTests : IDisposable
         Menu.Top<OfflineListActivity>();
     }
 
-    [Fact]
-    public void KeptCopyIsListedPlaysOfflineAsServedAndIsDeleted()
+    static SoundPlusActivity Details(string id)
     {
-        var user = Menu.SignIn("offline-copy");
-        Menu.Buy("svitlobase");
-        var meditation = AppPhone.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 21));
-        var file = FilePathsCollection.MeditationCacheFolder(meditation.CdnMediaUrl, user.Id);
-        var details = Assert.IsType<SoundPlusActivity>(Device.Launch(typeof(SoundPlusActivity), new Dictionary<string, string> { ["id"] = "21", ["typeid"] = "1" }));
+        var details = Assert.IsType<SoundPlusActivity>(Device.Launch(typeof(SoundPlusActivity), new Dictionary<string, string> { ["id"] = id, ["typeid"] = "1" }));
         AppPhone.Until(() => Menu.Find(details, R.Id.Download) != null, 20, "the player");
+        return details;
+    }
+
+    static AddMeditationOfflineDialog Download(SoundPlusActivity details)
+    {
         Menu.Tap(details, R.Id.Download);
         var download = Menu.Shown<AddMeditationOfflineDialog>();
         Menu.Tap(download, R.Id.btnDownload);
-        AppPhone.Until(() => Menu.Text(Device.ViewOf(download), R.Id.promtText) == AppPhone.Text(R.String.offline_saved), 20, "the saved copy");
+        return download;
+    }
+
+    static bool Saved(AddMeditationOfflineDialog download) => Menu.Text(Device.ViewOf(download), R.Id.promtText) == AppPhone.Text(R.String.offline_saved);
+
+    [Fact]
+    public void KeptCopiesAreListedInTheirOrderOnePlaysOfflineAsServedTheOtherIsDeleted()
+    {
+        var user = Menu.SignIn("offline-copy");
+        Menu.Buy("svitlobase");
+        AppPhone.Within<long>(done => OfflineMediaPortal.Save(done.SetResult, new OfflineMedia { MediaId = 106, UserId = user.Id }, null, AppPhone.Fails(done)));
+        var meditation = AppPhone.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 21));
+        var served = new HttpClient().GetByteArrayAsync(meditation.CdnMediaUrl).Result;
+        var file = FilePathsCollection.MeditationCacheFolder(meditation.CdnMediaUrl, user.Id);
+        var download = Download(Details("21"));
+        AppPhone.Until(() => Saved(download), 20, "the saved copy");
         Device.RunOnMain(download.Dismiss);
         var list = Assert.IsType<OfflineListActivity>(Device.Launch(typeof(OfflineListActivity)));
-        Assert.Equal(new[] { "Ранкове пробудження" }, Menu.Titles(list, R.Id.offlineList));
+        Assert.Equal(new[] { "Вдячність", "Ранкове пробудження" }, Menu.Titles(list, R.Id.offlineList));
+
+        Menu.Tap(Device.RunOnMain(() => Menu.All(Menu.Child(list, R.Id.offlineList, 0)).OfType<ImageButton>().Last()));
+        var confirm = Menu.Shown<ConfirmDeleteDialog>();
+        Assert.Equal("Видалити «Вдячність»?", Menu.Text(Device.ViewOf(confirm), R.Id.obj_title));
+        Menu.Tap(confirm, R.Id.delete_button);
+        AppPhone.Until(() => Menu.Titles(list, R.Id.offlineList).SequenceEqual(new[] { "Ранкове пробудження" }), 10, "the list without it");
+        Assert.Equal(101, Assert.Single(AppPhone.Within<List<OfflineMedia>>(done => OfflineMediaPortal.GetList(done.SetResult, null, user.Id))).MediaId);
 
         Connected(false);
         Menu.TapCard(list, R.Id.offlineList, "Ранкове пробудження", R.Id.card_image);
@@ -83,18 +105,26 @@ public class OfflineTests : IDisposable
         using (var decrypted = new MemoryStream())
         {
             copy.CopyTo(decrypted);
-            Assert.Equal(new HttpClient().GetByteArrayAsync(meditation.CdnMediaUrl).Result, decrypted.ToArray());
+            Assert.Equal(served, decrypted.ToArray());
         }
         Device.RunOnMain(() => PlayerFacade.StopPlayBack(Device.Application));
+    }
+
+    [Fact]
+    public void DownloadStartedOfflineFailsUntilTheNetworkIsBack()
+    {
+        var user = Menu.SignIn("offline-wait");
+        Menu.Buy("svitlobase");
+        var meditation = AppPhone.Within<Meditation>(done => MeditationPortal.Details(done.SetResult, null, 22));
+        var details = Details("22");
+        Connected(false);
+
+        var download = Download(details);
+
+        Thread.Sleep(2000);
+        Assert.False(Saved(download));
+        Assert.False(File.Exists(FilePathsCollection.MeditationCacheFolder(meditation.CdnMediaUrl, user.Id)));
         Connected(true);
-
-        Menu.Tap(Device.RunOnMain(() => Menu.All(Menu.Child(list, R.Id.offlineList, 0)).OfType<ImageButton>().Last()));
-        var confirm = Menu.Shown<ConfirmDeleteDialog>();
-        Assert.Equal("Видалити «Ранкове пробудження»?", Menu.Text(Device.ViewOf(confirm), R.Id.obj_title));
-        Menu.Tap(confirm, R.Id.delete_button);
-
-        AppPhone.Until(() => Menu.Find(list, R.Id.offlineEmpty).Visibility == ViewStates.Visible, 10, "the empty list");
-        Assert.Empty(AppPhone.Within<List<OfflineMedia>>(done => OfflineMediaPortal.GetList(done.SetResult, null, user.Id)));
-        Assert.False(File.Exists(file));
+        AppPhone.Until(() => Saved(download), 20, "the copy once online");
     }
 }

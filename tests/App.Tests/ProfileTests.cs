@@ -175,7 +175,7 @@ public class ProfileTests
     {
         Join("org-member-a");
         Join("org-member-b");
-        Menu.SignIn("seed-olena");
+        Menu.SignIn("108411053128786464832"); // the owner, olena@example.com as the Google stand-in signs her in
         var profile = Profile();
         int Granted() => AppPhone.Within<Dictionary<bool, List<OrganizationMember>>>(done => OrganizationPortal.GetOrganizationMembers(done.SetResult, null, 71))[true].Count(m => m.InheritBenefits);
 
@@ -188,10 +188,14 @@ public class ProfileTests
         Device.Check(Switch(2), true);
         AppPhone.Until(() => Menu.Text(group, R.Id.availableSubscriptions) == "Доступні підписки 2/2", 10, "the grant");
         Assert.Equal(2, Granted());
+        // Rows bound again (as a list scrolls back to them) keep the lock and, later, its release.
+        void Rebind() => Device.RunOnMain(() => ((AndroidX.RecyclerView.Widget.RecyclerView)Menu.Find(group, R.Id.users_holder)).GetAdapter().NotifyDataSetChanged());
+        Rebind();
         Assert.False(Device.RunOnMain(() => Switch(1).Enabled));
         Device.Check(Switch(2), false);
         AppPhone.Until(() => Menu.Text(group, R.Id.availableSubscriptions) == "Доступні підписки 1/2", 10, "the take back");
         Assert.Equal(1, Granted());
+        Rebind();
         Assert.True(Device.RunOnMain(() => Switch(1).Enabled));
         Assert.DoesNotContain(Device.BackStack, a => a is MyGroupActivity);
     }

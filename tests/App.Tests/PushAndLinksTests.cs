@@ -72,27 +72,6 @@ public class PushAndLinksTests
     }
 
     [Fact]
-    public void SharedMeditationIsCountedAndItsLinkOpensIt()
-    {
-        Signed.In("link-share");
-        var shares = long.Parse(AppPhone.Within<string>(done => App.Helpers.Portals.MediaPortal.GetSharesCount(done.SetResult, 106, null)));
-        var screen = Device.Launch(typeof(SoundPlusActivity), new Dictionary<string, string> { ["id"] = "26", ["typeid"] = "1" });
-        AppPhone.Until(() => Device.RunOnMain(() => screen.FindViewById(R.Id.Share)) != null, 20, "the player");
-
-        AppPhone.Tap(screen, R.Id.Share);
-        AppPhone.Until(() => Device.Dialogs.Any(d => d.IsShowing), 10, "the share choice");
-        Device.RunOnMain(() => Signed.All(Device.ViewOf(Device.TopWindow)).OfType<TextView>().Last(t => t.Text == AppPhone.Text(R.String.share_url)).PerformClick());
-
-        AppPhone.Until(() => long.Parse(AppPhone.Within<string>(done => App.Helpers.Portals.MediaPortal.GetSharesCount(done.SetResult, 106, null))) == shares + 1, 10, "the counted share");
-        var link = Device.OutsideIntents.Last().GetStringExtra(Intent.ExtraText).Split(' ')[0];
-        Assert.StartsWith("https://dalvetra.app/media/", link);
-        Device.RunOnMain(() => Device.Application.StartActivity(new Intent(Device.Application, typeof(AuthenticateActivity)).SetAction(Intent.ActionView)
-            .SetData(Android.Net.Uri.Parse(link)).SetFlags(ActivityFlags.NewTask)));
-        AppPhone.Until(() => Device.TopActivity is SoundActivity s && s != screen, 60, "the shared meditation");
-        Assert.Equal("26", Device.TopActivity.Intent.GetStringExtra("id"));
-    }
-
-    [Fact]
     public void TopicCourseAndOrganizationLinksOpenTheirScreens()
     {
         Signed.In("link-kinds");

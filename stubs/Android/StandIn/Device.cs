@@ -1,8 +1,10 @@
-// The host side of the Android stand-in (no Android counterpart): boots the app on a main looper, launches activities, lets a device program or a test read the screen and wait for it, and does what a phone's user and its outside world do (notifications, pushes, connectivity, pulls, picks, typing).
+// The host side of the Android stand-in (no Android counterpart): boots the app on a main looper, launches activities, lets a device program or a test read the screen and wait for it, and does what a phone's user and its outside world do (notifications, pushes, connectivity and the network, pulls, picks, typing).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Android.App;
@@ -30,6 +32,21 @@ namespace AndroidStandIn
             get => _online;
             set { if (_online == value) return; _online = value; if (Looper.MainLooper != null) Services.Send(new Intent("android.net.conn.CONNECTIVITY_CHANGE")); }
         }
+        /// <summary>
+        /// The phone's network for every HTTP client of the process (HttpClient, WebRequest, the Azure storage client): while
+        /// offline their requests go to a proxy where nothing answers, as with no network. Called before the process's first
+        /// request, since a client keeps the proxy it first saw.
+        /// </summary>
+        public static void ConnectNetwork() => HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = new Network();
+
+        sealed class Network : IWebProxy
+        {
+            static readonly Uri Nowhere = new Uri("http://127.0.0.1:9/");
+            public ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) => Nowhere;
+            public bool IsBypassed(Uri host) => _online;
+        }
+
         /// <summary>What the device's user answers to a runtime permission request.</summary>
         public static bool AllowPermissions { get; set; } = true;
         /// <summary>The user resets a runtime permission in the system settings: not granted, and asked again as the first time.</summary>

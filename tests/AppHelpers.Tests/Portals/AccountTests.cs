@@ -47,7 +47,7 @@ public class AccountTests(Backend b)
     {
         var saved = await Portal.Call<User>((ok, fail) => UserPortal.SaveUser(new User { Id = b.UserId, Name = "Нове ім'я", AuthorPick = "images/me.png" }, ok, null, fail));
         var read = await Portal.Call<User>((ok, fail) => V2.AuthenticationPortal.GetUserById(b.UserId, ok, null, fail));
-        Assert.Equal(("Нове ім'я", "images/me.png"), (read.Name, read.AuthorPick));
+        Assert.Equal(("Нове ім'я", Cdn.ContainerUrl + "images/me.png"), (read.Name, read.AuthorPick));
         Assert.Equal(saved.Name, read.Name);
     }
 

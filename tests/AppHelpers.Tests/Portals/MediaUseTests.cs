@@ -109,9 +109,10 @@ public class MediaUseTests(Backend b)
     }
 
     [Fact]
-    public async Task AnOfflineCopyIsListedAndDeletedWithTheItemInTheDeleteBody()
+    public async Task AnOfflineCopyIsListedOnceAndDeletedWithTheItemInTheDeleteBody()
     {
-        await Portal.Call<long>((ok, fail) => OfflineMediaPortal.Save(ok, new OfflineMedia { MediaId = 102 }, null, fail));
+        var saved = await Portal.Call<long>((ok, fail) => OfflineMediaPortal.Save(ok, new OfflineMedia { MediaId = 102 }, null, fail));
+        Assert.Equal(saved, await Portal.Call<long>((ok, fail) => OfflineMediaPortal.Save(ok, new OfflineMedia { MediaId = 102 }, null, fail)));
         var item = Assert.Single(await Portal.Call<List<OfflineMedia>>(ok => OfflineMediaPortal.GetList(ok, null, b.UserId)));
         Assert.True(await Portal.Call<bool>((ok, fail) => OfflineMediaPortal.Delete(ok, item, null, fail)));
         Assert.Empty(await Portal.Call<List<OfflineMedia>>(ok => OfflineMediaPortal.GetList(ok, null, b.UserId)));

@@ -39,7 +39,7 @@ public class OrganizationTests(Backend b)
     {
         await b.As(Portal.New("member"), _ => Join());
         await b.As(Portal.New("member"), _ => Join());
-        await b.As("seed-olena", async _ =>
+        await b.As("108411053128786464832", async _ => // the owner, olena@example.com as the Google stand-in signs her in
         {
             var seats = await Portal.Call<int>(ok => OrganizationPortal.GetAvailableSubscriptions(ok, null, Team));
             var members = (await Portal.Call<Dictionary<bool, List<OrganizationMember>>>(ok => OrganizationPortal.GetOrganizationMembers(ok, null, Team)))[true];

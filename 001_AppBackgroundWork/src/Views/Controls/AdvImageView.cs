@@ -48,6 +48,9 @@ namespace App.Background.Work.Views.Controls
         /// </summary>
         public async void DownloadImage(string url, ImageMode mode)
         {
+            // Without an address (a user with no picture) the view stays blank.
+            if (string.IsNullOrWhiteSpace(url))
+                return;
             try
             {
                 var bmp = BitmapFactory.DecodeStream(new System.IO.MemoryStream(await Http.GetByteArrayAsync(url)));

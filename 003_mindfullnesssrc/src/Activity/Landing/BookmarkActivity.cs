@@ -16,8 +16,7 @@ using BookMarksPortal = App.Helpers.Portals.v2.BookMarksPortal;
 namespace mindfullness.src.Activity.Landing
 {
     /// <summary>
-    /// The user's bookmarked media as cards; reloaded whenever the screen comes back, since a
-    /// bookmark may have been removed on the media screen.
+    /// The user's bookmarked media as cards; reloaded whenever the screen comes back.
     /// </summary>
     [Android.App.Activity(Label = "BookmarkActivity")]
     public class BookmarkActivity : MelveNexActivity

@@ -66,6 +66,8 @@ namespace mindfullness.src.Activity.Offilne
             {
                 var media = new List<Meditation>();
                 var left = copies?.Count ?? 0;
+                // The details come in any order; the list keeps the order of the stored copies.
+                void Done() => Loaded(media.OrderBy(m => copies.FindIndex(c => c.MediaId == m.MediaId)).ToList());
                 if (left == 0)
                     Loaded(media);
                 foreach (var copy in copies ?? new List<OfflineMedia>())
@@ -76,13 +78,13 @@ namespace mindfullness.src.Activity.Offilne
                             if (meditation != null)
                                 media.Add(meditation);
                             if (--left == 0)
-                                Loaded(media);
+                                Done();
                         }
                     }, this, copy.MediaId, (code, message) =>
                     {
                         lock (media)
                             if (--left == 0)
-                                Loaded(media);
+                                Done();
                     });
             }, this, LocalUser.Get(this).Id);
         }

@@ -200,12 +200,9 @@ public class GroupMembersActivity: MelveNexActivity
     {
         // Only members without the benefit are touched, so switches that are on stay usable for
         // revoking.
-        for (var i = 0; i < _members.Count; i++)
-        {
-            if (!_members[i].InheritBenefits)
-            {
-                _userAdapter.ViewHolders[i].Container.FindViewById<SwitchCompat>(Resource.Id.switch_country).Enabled = enable;
-            }
-        }
+        if (enable)
+            _userAdapter.EnableSwitcher();
+        else
+            _userAdapter.DisableSwitcher();
     }
 }

@@ -60,14 +60,22 @@ namespace mindfullness.src.Adapters.Organization
         }
 
         /// <summary>
-        /// Locks the switches of members without a subscription: none is left to grant.
+        /// Locks the switches of members without a subscription: none is left to grant. A row
+        /// bound later keeps the lock.
         /// </summary>
-        public void DisableSwitcher()
+        public void DisableSwitcher() => LockSwitches(true);
+
+        /// <summary>
+        /// Unlocks them: a subscription is free to grant again.
+        /// </summary>
+        public void EnableSwitcher() => LockSwitches(false);
+
+        private void LockSwitches(bool locked)
         {
-            _switchesDisabled = true;
+            _switchesDisabled = locked;
             for (var i = 0; i < ViewHolders.Length; i++)
                 if (ViewHolders[i] != null && !_members[i].InheritBenefits)
-                    ViewHolders[i].Container.FindViewById<SwitchCompat>(Resource.Id.switch_country).Enabled = false;
+                    ViewHolders[i].Container.FindViewById<SwitchCompat>(Resource.Id.switch_country).Enabled = !locked;
         }
 
         private void Switch_CheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)

@@ -77,12 +77,11 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
                 }
 
 				// Only a non-empty body is saved to disk, but the callback runs even with empty
-				// data.
-				if(data != null && data.Length > 0)
+				// data. The config of Target.Activity supplies the CDN base for the cache file
+				// name, so a target without one (AddToQueue(url, callBack)) is not saved.
+				if(data != null && data.Length > 0 && Target.Activity != null)
 				{
 					var notSecure = Target.TargetUrl;
-					// Target.Activity must be set for binary targets because the config supplies
-					// the CDN base for the cache file name.
 					var config = await Target.Activity.GetConfig();
 
 					FileOperationHelper.SaveFile(StringHelper.GetFileName(notSecure, config.CdnUrl), data);
