@@ -59,11 +59,15 @@ static class AppPhone
 
     /// <summary>Whether the screen's loading overlay (DalvetraBaseActivity's) is up.</summary>
     public static bool Loading(Activity screen) => Device.RunOnMain(() =>
+        screen.FindViewById(mindfullness.Resource.Id.ForeGround) is { } overlay && Visible(overlay));
+
+    /// <summary>Whether the view and every view around it are shown (on the main thread).</summary>
+    public static bool Visible(View view)
     {
-        for (var view = screen.FindViewById(mindfullness.Resource.Id.ForeGround); view != null; view = view.Parent as View)
+        for (; view != null; view = view.Parent as View)
             if (view.Visibility != ViewStates.Visible) return false;
-        return screen.FindViewById(mindfullness.Resource.Id.ForeGround) != null;
-    });
+        return true;
+    }
 
     public static void Tap(Activity screen, int id) => Device.RunOnMain(() => screen.FindViewById(id).PerformClick());
 

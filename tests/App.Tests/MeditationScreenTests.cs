@@ -90,7 +90,7 @@ public class MeditationScreenTests
         Device.RunOnMain(() => rating.FindViewById(R.Id.four).PerformClick());
 
         var submit = Device.RunOnMain(() => rating.FindViewById(R.Id.submit_mark));
-        Assert.True(Device.RunOnMain(() => { for (var view = submit; view != null; view = view.Parent as Android.Views.View) if (view.Visibility != Android.Views.ViewStates.Visible) return false; return true; }));
+        Assert.True(Device.RunOnMain(() => AppPhone.Visible(submit)));
         Device.RunOnMain(() => submit.PerformClick());
         AppPhone.Until(() => !rating.IsShowing, 5, "the rating to close");
         AppPhone.Until(() => AppPhone.Within<bool>(done => UserPortal.HasReactionbeenSet(102, done.SetResult)), 10, "the sent mark");
