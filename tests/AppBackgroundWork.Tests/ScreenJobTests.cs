@@ -82,6 +82,9 @@ public class ScreenJobTests
             Assert.True(field.Validate());
             Assert.Equal("Оксана", field.Text);
             Assert.Null(field.Error);
+
+            field.SetMultiLine();
+            Assert.Equal(Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine, field.TextEdit.InputType);
         });
     }
 
@@ -100,7 +103,7 @@ public class ScreenJobTests
 
             list.ScrollToPosition(19);
             list.ScrollToPosition(19);
-            Assert.Single(asked);
+            Assert.Equal(1, Assert.Single(asked));
 
             list.IsPageLoading = false;
             list.RefreshData(new Rows(50), 50);
@@ -148,6 +151,45 @@ public class ScreenJobTests
     }
 
     [Fact]
+    public void GoingOnWithAClearedHistoryLeavesNothingToGoBackTo()
+    {
+        var first = Phone.Start<DetailsScreen>();
+        Device.RunOnMain(() => Navigation.GoTo(first, typeof(SignInScreen), true));
+        Device.WaitIdle();
+        Assert.IsType<SignInScreen>(Assert.Single(Device.BackStack));
+
+        Device.RunOnMain(() => Navigation.GoTo(Device.TopActivity, typeof(DetailsScreen), new Dictionary<string, string> { ["id"] = "7" }, true));
+        Device.WaitIdle();
+        Assert.Equal("7", Assert.IsType<DetailsScreen>(Assert.Single(Device.BackStack)).Intent.GetStringExtra("id"));
+    }
+
+    [Fact]
+    public void IconsAndSizesFollowTheScreenDensity()
+    {
+        var screen = Phone.Start<DetailsScreen>();
+        UiStyles.Initialize(screen);
+        Assert.Equal(2f, UiStyles.Instance.Density);
+
+        var text = Device.RunOnMain(() => FUI.GetTintIcon(screen, Resource.Drawable.box, Color.White));
+        var action = Device.RunOnMain(() => FUI.GetTintActionIcon(screen, Resource.Drawable.box, Color.White));
+        Assert.Equal((48, 67), (text.Bitmap.Width, action.Bitmap.Width));
+    }
+
+    [Fact]
+    public void PickedImageReachesItsHookAndAPickedDocumentItsSharedStoragePath()
+    {
+        var screen = Phone.Start<DetailsScreen>();
+        var picked = new List<string>();
+        screen.ImagePicked = picked.Add;
+        Device.RunOnMain(screen.OpenImageLibrary);
+        Device.WaitIdle();
+        Assert.Single(picked);
+
+        var document = Android.Net.Uri.Parse("content://com.android.externalstorage.documents/document/primary%3Acalm.mp3");
+        Assert.Equal(Path.Combine(Device.DataDir, "storage", "calm.mp3"), AndroidContentHelper.GetPath(screen, document));
+    }
+
+    [Fact]
     public void ImageHelperScalesAndCropsARealPng()
     {
         var file = Path.Combine(Path.GetTempPath(), "stripes-" + Guid.NewGuid() + ".png");
@@ -164,6 +206,14 @@ public class ScreenJobTests
         Assert.Equal((120, 40), (png.Width, png.Height));
         Assert.Equal(SKColors.Red, png.GetPixel(10, 1));
         Assert.Equal(SKColors.Blue, png.GetPixel(110, 38));
+
+        var tall = Path.ChangeExtension(file, ".tall.png");
+        File.WriteAllBytes(tall, StripesPng(200, 300));
+        var portrait = ImageHelper.CropImageToSize(tall, 100, 150);
+        Assert.Equal((100, 150), (portrait.Width, portrait.Height));
+
+        var wide = ImageHelper.MakeImageLandscape(BitmapFactory.DecodeStream(new MemoryStream(StripesPng(300, 100))));
+        Assert.Equal((300, 162), (wide.Width, wide.Height));
     }
 
     [Fact]

@@ -43,9 +43,8 @@ namespace App.Background.Work.Helpers
 
                     if ("primary".Equals(type, System.StringComparison.OrdinalIgnoreCase))
                     {
-                        // This path is built under the app-specific external directory, not the
-                        // root of the shared storage.
-                        return context.GetExternalFilesDir(null) + "/" + split[1];
+                        // The relative path is under the root of the shared storage.
+                        return Android.OS.Environment.ExternalStorageDirectory + "/" + split[1];
                     }
 
 					

@@ -19,6 +19,8 @@ namespace App.Background.Work.Helpers
         
         private static List<Tuple<int, Color, BitmapDrawable>> TintContainer { get; set; }
 
+        private static List<Tuple<int, Color, BitmapDrawable>> TintActionContainer { get; set; }
+
         /// <summary>
         /// Density buckets not listed keep the default scale of 1.0.
         /// </summary>
@@ -123,8 +125,7 @@ namespace App.Background.Work.Helpers
 
         }
         /// <summary>
-        /// Not guarded by readLock, so concurrent calls can race on TintContainer. The key includes
-        /// color, but every icon is tinted white regardless of it.
+        /// Not guarded by readLock, so concurrent calls can race on TintContainer.
         /// </summary>
         public static BitmapDrawable GetTintIcon(BaseActivity ba, int resource, Color color)
         {
@@ -136,7 +137,7 @@ namespace App.Background.Work.Helpers
             if (readed == null)
             {
                 var iconBmp = GetTextIcon(ba, resource);
-                BitmapDrawable icon = new BitmapDrawable(ba.Resources, ba.TintImage(iconBmp, Color.White));
+                BitmapDrawable icon = new BitmapDrawable(ba.Resources, ba.TintImage(iconBmp, color));
                 TintContainer.Add(new Tuple<int, Color, BitmapDrawable>(resource, color, icon ));
                 return icon;
             }
@@ -150,22 +151,20 @@ namespace App.Background.Work.Helpers
         }
 
         /// <summary>
-        /// Shares TintContainer with GetTintIcon under the same key, so whichever method runs first
-        /// decides the size stored for that resource and colour.
+        /// Kept apart from GetTintIcon's cache, as its icons have another size.
         /// </summary>
         public static BitmapDrawable GetTintActionIcon(BaseActivity ba, int resource, Color color)
         {
-            if (TintContainer == null)
-                TintContainer = new List<Tuple<int, Color, BitmapDrawable>>();
+            if (TintActionContainer == null)
+                TintActionContainer = new List<Tuple<int, Color, BitmapDrawable>>();
 
-            var readed = TintContainer.FirstOrDefault(t => t.Item1 == resource && t.Item2 == color);
+            var readed = TintActionContainer.FirstOrDefault(t => t.Item1 == resource && t.Item2 == color);
 
             if (readed == null)
             {
-                // Uses the large-icon scale, not the action-icon scale.
-                var iconBmp = GetLargeIcon(ba, resource);
-                BitmapDrawable icon = new BitmapDrawable(ba.Resources, ba.TintImage(iconBmp, Color.White));
-                TintContainer.Add(new Tuple<int, Color, BitmapDrawable>(resource, color, icon ));
+                var iconBmp = GetActionIcon(ba, resource);
+                BitmapDrawable icon = new BitmapDrawable(ba.Resources, ba.TintImage(iconBmp, color));
+                TintActionContainer.Add(new Tuple<int, Color, BitmapDrawable>(resource, color, icon ));
                 return icon;
             }
             else

@@ -124,7 +124,9 @@ namespace App.Background.Work.Helpers
                 hWidth = img.Width;
                 hHeight = img.Width / 16 * 9;
                 double coef = (double)hHeight / (double)img.Height;
-                Bitmap bitmap = ImageHelper.ResizeImage(img, (int)(hWidth * coef), hHeight);
+                Bitmap scaled = ImageHelper.ResizeImage(img, (int)(hWidth * coef), hHeight);
+                Bitmap bitmap = Bitmap.CreateBitmap(scaled, (scaled.Width - hWidth) / 2, 0, hWidth, hHeight);
+                scaled.Dispose();
                 img.Dispose();
                 return bitmap;
             }
@@ -218,7 +220,6 @@ namespace App.Background.Work.Helpers
 			}
 			finally
 			{
-				bitmapOriginal?.Recycle();
 				bitmapOriginal?.Dispose();
 				bitmapOriginal = null;
 			}
@@ -261,10 +262,9 @@ namespace App.Background.Work.Helpers
                         Bitmap bitmap = Bitmap.CreateBitmap(original, 0, (int) topMove, original.Width, (int)widthHeight);
                         return ResizeImage(bitmap, width, height);
                     }
-                    // The target is relatively narrower, so the source is cut horizontally
-                    // instead. When the two ratios are equal, neither branch runs and the method
-                    // returns null.
-                    if (widthHeightCoef < coef) // this means we need to take width into consideration
+                    // The target is relatively narrower (or of the same ratio), so the source is
+                    // cut horizontally instead.
+                    if (widthHeightCoef <= coef) // this means we need to take width into consideration
                     {
                         double widthHeight = original.Height * widthHeightCoef; // original width resized - smaller than original width
                         double leftMove = (original.Width - widthHeight)/2;

@@ -26,9 +26,9 @@ namespace App.Background.Work.Helpers
 
             if (clearTop)
             {
-                // ClearTask without NewTask has no effect per Android, so clearTop here does not
-                // clear the back stack.
-                intent.SetFlags(ActivityFlags.ClearTask);
+                // ClearTask takes effect only together with NewTask; then Back cannot return to
+                // earlier screens.
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
             }
 
             ctx.StartActivity(intent);
@@ -68,7 +68,7 @@ namespace App.Background.Work.Helpers
 
             if (clearTop)
             {
-                intent.SetFlags(ActivityFlags.ClearTask);
+                intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
             }
 
             foreach (var item in args)

@@ -112,15 +112,14 @@ namespace App.Background.Work.Helpers
         }
 
         /// <summary>
-        /// Builds a fresh DisplayMetrics that is never filled from a display, so the value comes
-        /// from an unpopulated object rather than the device.
+        /// The device's density, from the display metrics of the stored context.
         /// </summary>
         public float Density
         {
             get
             {
                 var fl = new FrameLayout(_context);
-                var dm = new DisplayMetrics();
+                var dm = _context.Resources.DisplayMetrics;
                 return dm.Density;
             }
         }

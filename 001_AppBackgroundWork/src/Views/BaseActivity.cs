@@ -205,13 +205,15 @@ namespace App.Background.Work.Views
 					if (MediaAdded != null)
 					{
 						var filePath = string.Empty;
-						var docId = DocumentsContract.GetDocumentId(data.Data);
+						// A plain media uri has no document id; its last segment is the row id.
+						var docId = DocumentsContract.IsDocumentUri(this, data.Data) ? DocumentsContract.GetDocumentId(data.Data) : data.Data.LastPathSegment;
 						var split = docId.Split(":");
 						// The first part of the split document id is used as the row id. The
 						// cursor and column index are not used for the path.
 						var cursor = ContentResolver.Query(MediaStore.Audio.Media.ExternalContentUri, null, "_id=?", new string[] { split[0] }, null);
 						cursor.MoveToFirst();
 						var columnIndex = cursor.GetColumnIndexOrThrow("_display_name");
+						cursor.Close();
 						// The returned path comes from AndroidContentHelper, not from the cursor
 						// query above.
 						filePath = AndroidContentHelper.GetPath(this, data.Data);
@@ -246,11 +248,14 @@ namespace App.Background.Work.Views
 								// Both projections are the same Data column, so the API 29 branch
 								// selects identical values.
 								var cursor = ContentResolver.Query(data.Data, (int)Build.VERSION.SdkInt >= 29 ? largeProjection : projection, null, null, null);
-								cursor.MoveToFirst();
-
-								int columnIndex = cursor.GetColumnIndex((int)Build.VERSION.SdkInt >= 29 ? largeProjection[0] : projection[0]);
-								path = cursor.GetString(columnIndex);
-								cursor.Close();
+								// Without a row or a data column the path stays empty.
+								if (cursor != null && cursor.MoveToFirst())
+								{
+									int columnIndex = cursor.GetColumnIndex((int)Build.VERSION.SdkInt >= 29 ? largeProjection[0] : projection[0]);
+									if (columnIndex >= 0)
+										path = cursor.GetString(columnIndex);
+								}
+								cursor?.Close();
 							}
 						}
 

@@ -20,6 +20,7 @@ namespace Android.Net
             }
         }
         public System.Collections.Generic.IList<string> PathSegments => Path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+        public string LastPathSegment => PathSegments.LastOrDefault();
         public override string ToString() => _text;
 
         public static Uri Parse(string uriString) => new StringUri(uriString);

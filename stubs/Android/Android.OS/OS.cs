@@ -23,6 +23,7 @@ namespace Android.OS
     public static class Environment
     {
         public static string DirectoryDownloads => "Download";
+        public static Java.IO.File ExternalStorageDirectory => AndroidStandIn.Device.Folder("storage");
         public static Java.IO.File GetExternalStoragePublicDirectory(string type) => AndroidStandIn.Device.Folder("storage", type);
     }
 

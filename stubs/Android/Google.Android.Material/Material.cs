@@ -42,6 +42,7 @@ namespace Google.Android.Material.TextField
         protected TextInputLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public string Hint { get; set; }
+        public EditText EditText { get { for (var i = 0; i < ChildCount; i++) if (GetChildAt(i) is EditText edit) return edit; return null; } }
         public bool ErrorEnabled { get => _errorEnabled; set { _errorEnabled = value; if (!value) _error = null; } }
         public string Error
         {

@@ -288,9 +288,7 @@ namespace App.Background.Work.Views.Base
                 {
                     progress = new AdjustableTextView(this);
                     progress.Id = _downloadStatsId;
-                    var paramms = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-                    paramms.AddRule(LayoutRules.AlignParentRight);
-                    paramms.AddRule(LayoutRules.AlignParentTop);
+                    var paramms = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent, GravityFlags.Top | GravityFlags.Right);
                     paramms.LeftMargin = (int)Resources.GetDimension(Resource.Dimension.default_margin_horizontal);
                     paramms.TopMargin = (int)Resources.GetDimension(Resource.Dimension.default_margin_horizontal);
                     progress.LayoutParameters = paramms;

@@ -41,12 +41,11 @@ namespace App.Background.Work.Views.Controls
         }
 
         /// <summary>
-        /// Runs Init even when the view is rebuilt from a Java handle, which adds a second inner
-        /// edit field if one already exists.
+        /// A view rebuilt from a Java handle already holds its inner edit field.
         /// </summary>
         protected AdvEditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
-            Init();
+            TextEdit = EditText as AppCompatEditText;
         }
 
         protected void Init()
@@ -118,9 +117,9 @@ namespace App.Background.Work.Views.Controls
 
         public void SetMultiLine()
         {
-            // Setting InputType replaces any earlier flags with the multi-line flag alone, and the
-            // field grows to at most five lines.
-            TextEdit.InputType = Android.Text.InputTypes.TextFlagMultiLine;
+            // Setting InputType replaces any earlier flags with multi-line text, and the field
+            // grows to at most five lines.
+            TextEdit.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine;
             TextEdit.SetMaxLines(5);
         }
 

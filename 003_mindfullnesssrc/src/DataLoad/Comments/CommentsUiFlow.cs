@@ -84,7 +84,7 @@ namespace mindfullness.src.DataLoad.Comments
 
         private void List_RequireNextPage(long ratio)
         {
-            // The next page follows what is already loaded, whatever ratio the list reports.
+            // The next page follows what is already loaded.
             Pager.LoadPage(Adapter.Items.Count / PageSize);
         }
 

@@ -49,6 +49,11 @@ namespace App.Background.Work.Views.Controls.List
         private int TotalItems { get; set; }
 
         /// <summary>
+        /// The last page asked for; RefreshData sets the first page, 0.
+        /// </summary>
+        private long Page { get; set; }
+
+        /// <summary>
         /// Single column list with the same offset on left, top and right of each row.
         /// </summary>
         public virtual void Init(BaseActivity ba)
@@ -82,6 +87,7 @@ namespace App.Background.Work.Views.Controls.List
             }
             SetAdapter(adapter);
             this.TotalItems = totalItems;
+            this.Page = 0;
         }
         public bool IsPageLoading { get; set; }
         public override void OnScrolled(int dx, int dy)
@@ -104,10 +110,8 @@ namespace App.Background.Work.Views.Controls.List
                         {
                             if (RequireNextPage != null)
                             {
-                                // The argument is the integer ratio of the full count to loaded
-                                // items, e.g. 50 / 20 gives 2; a zero item count would divide by
-                                // zero, but the check above needs TotalItems to exceed it first.
-                                this.RequireNextPage.Invoke(TotalItems / totalItemCount);
+                                // The argument is the page after the last one asked for.
+                                this.RequireNextPage.Invoke(++this.Page);
                                 // Set only if someone listens, so a later subscriber can still be
                                 // asked.
                                 this.IsPageLoading = true;
