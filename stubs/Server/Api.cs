@@ -316,7 +316,7 @@ public static class Api
         Get("api/Utilities/Background", c => d.Backgrounds.Select(b => Tuple.Create(b.Item1, Cdn.Url(b.Item2))).ToList(), true);
         Get("api/v4/Utilities/PinMenuData", c => d.Tiles.OrderBy(t => t.Item1).Select(t => Tuple.Create(t.Item1, t.Item2, Cdn.Url(t.Item3))).ToList());
         Get("api/v4/Utilities/Images", c => d.Images().Select(p => Cdn.Url(p)).ToList(), true);
-        // The app sends its local DateTime.ToString() with '/' turned into '-'.
+        // The app sends DateTime.ToString() in the invariant culture with '/' turned into '-'.
         Get("api/Utilities/Messages/{since}", c =>
         {
             var s = c.S("since").Replace('-', '/');

@@ -61,13 +61,11 @@ public class LibraryJobTests
 
         DownloadQueue.Instance.AddToQueue(new FileDownloadTarget
         {
-            TargetUrl = host.Url + "plain.wav", OutputFile = plainFile,
-            PostDownloadAction = path => { plainDone.SetResult(path); return Task.CompletedTask; }
+            TargetUrl = host.Url + "plain.wav", OutputFile = plainFile, PostDownloadAction = SlowCallback(plainDone, host.Url + "plain.wav")
         });
         DownloadQueue.Instance.AddToQueue(new EncryptedFileDownloadTarget
         {
-            TargetUrl = host.Url + "enc.wav", OutputFile = encryptedFile, Generator = key,
-            PostDownloadAction = path => { encryptedDone.SetResult(path); return Task.CompletedTask; }
+            TargetUrl = host.Url + "enc.wav", OutputFile = encryptedFile, Generator = key, PostDownloadAction = SlowCallback(encryptedDone, host.Url + "enc.wav")
         });
 
         Assert.Equal(body, File.ReadAllBytes(await plainDone.Within()));
@@ -75,6 +73,72 @@ public class LibraryJobTests
         var copy = new MemoryStream();
         await read.CopyToAsync(copy);
         Assert.Equal(body, copy.ToArray());
+    }
+
+    /// <summary>A post-download callback that takes a while; its job must complete, and free its URL, only after it.</summary>
+    static Func<string, Task> SlowCallback(TaskCompletionSource<string> done, string url) => async path =>
+    {
+        await Task.Delay(300);
+        if (DownloadQueue.Instance.IsInQueue(url)) done.SetResult(path);
+        else done.SetException(new Exception("the job completed before its callback ended"));
+    };
+
+    [Fact]
+    public async Task DownloadsOfUnknownLengthEachLetTheQueueGoOn()
+    {
+        var body = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("rain ", 3000)));
+        using var host = new FileHost(body, chunked: true);
+        var folder = Path.Combine(TestEnvironment.Documents, "chunked");
+        var file = new TaskCompletionSource<string>();
+        var encrypted = new TaskCompletionSource<string>();
+        var bytes = new TaskCompletionSource<byte[]>();
+        var last = new TaskCompletionSource<byte[]>();
+
+        DownloadQueue.Instance.AddToQueue(host.Url + "a.wav", data => bytes.SetResult(data));
+        DownloadQueue.Instance.AddToQueue(new FileDownloadTarget
+        {
+            TargetUrl = host.Url + "b.wav", OutputFile = Path.Combine(folder, "b.wav"), PostDownloadAction = path => { file.SetResult(path); return Task.CompletedTask; }
+        });
+        DownloadQueue.Instance.AddToQueue(new EncryptedFileDownloadTarget
+        {
+            TargetUrl = host.Url + "c.wav", OutputFile = Path.Combine(folder, "c.wav"), Generator = size => AesCryptoStreamHandler.GenerateKey(Owner, "c.wav", size),
+            PostDownloadAction = path => { encrypted.SetResult(path); return Task.CompletedTask; }
+        });
+        DownloadQueue.Instance.AddToQueue(host.Url + "d.wav", data => last.SetResult(data));
+
+        Assert.Equal(body, await bytes.Within());
+        Assert.Equal(body, File.ReadAllBytes(await file.Within()));
+        Assert.True(File.Exists(await encrypted.Within()));
+        Assert.Equal(body, await last.Within());
+    }
+
+    [Fact]
+    public async Task TheLoadingIndicatorStaysUntilTheWorkEndsAndGoesWhenItFails()
+    {
+        var work = Task.Delay(500);
+        var view = new LoadingView(work);
+        BE.Instance.Do(() => work, view);
+        Assert.True(await view.Hidden.Within(), "hidden while the work was still running");
+
+        var failing = new LoadingView(null);
+        BE.Instance.Do<int>(() => Task.FromException<int>(new TimeoutException()), failing);
+        await failing.Hidden.Within(5);
+    }
+
+    [Fact]
+    public void ClearingTheTmpFilesDeletesOnlyOldPicturesAndMp3s()
+    {
+        var log = Path.Combine(TestEnvironment.Documents, "Logs", "old-error.txt");
+        var picture = Path.Combine(TestEnvironment.Documents, "images", "old-tile.png");
+        foreach (var file in new[] { log, picture })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "x");
+            File.SetCreationTime(file, DateTime.Now.AddDays(-1));
+        }
+
+        FileOperationHelper.DeleteOldFilesInTmp(new List<string>());
+        Assert.Equal((true, false), (File.Exists(log), File.Exists(picture)));
     }
 
     [Fact]
@@ -119,6 +183,17 @@ public class LibraryJobTests
         public void HideLoading() { }
         public void ExecuteOnUIThread(Action action) => action();
         public Task<ApplicationConfiguration> GetConfig() => Task.FromResult(new ApplicationConfiguration { CdnUrl = _cdn });
+        public void HandleError(Exception ex) { }
+    }
+
+    /// <summary>Tells at its HideLoading whether the work was done by then.</summary>
+    sealed class LoadingView(Task work) : IBaseView
+    {
+        public TaskCompletionSource<bool> Hidden { get; } = new();
+        public void ShowLoading() { }
+        public void HideLoading() => Hidden.TrySetResult(work?.IsCompleted ?? true);
+        public void ExecuteOnUIThread(Action action) => action();
+        public Task<ApplicationConfiguration> GetConfig() => Task.FromResult<ApplicationConfiguration>(null);
         public void HandleError(Exception ex) { }
     }
 

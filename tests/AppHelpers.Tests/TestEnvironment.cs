@@ -28,7 +28,8 @@ static class TestEnvironment
 }
 
 /// <summary>
-/// A local HTTP file host that serves fixed bytes and counts the requests it gets.
+/// A local HTTP file host that serves fixed bytes, with their length or chunked (length unknown),
+/// and counts the requests it gets.
 /// </summary>
 sealed class FileHost : IDisposable
 {
@@ -36,7 +37,7 @@ sealed class FileHost : IDisposable
     public int Hits;
     public string Url { get; }
 
-    public FileHost(byte[] body)
+    public FileHost(byte[] body, bool chunked = false)
     {
         var port = new Random().Next(20000, 40000);
         Url = $"http://127.0.0.1:{port}/";
@@ -48,7 +49,8 @@ sealed class FileHost : IDisposable
             {
                 var ctx = await _listener.GetContextAsync();
                 Interlocked.Increment(ref Hits);
-                ctx.Response.ContentLength64 = body.Length;
+                if (chunked) ctx.Response.SendChunked = true;
+                else ctx.Response.ContentLength64 = body.Length;
                 await ctx.Response.OutputStream.WriteAsync(body);
                 ctx.Response.Close();
             }

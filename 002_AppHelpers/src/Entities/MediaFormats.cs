@@ -63,7 +63,7 @@ namespace App.Helpers.Entities
                 case "mp2":
                     return "video/mpeg";
                 case "mp4":
-                    return "video/mpeg";
+                    return "video/mp4";
                 case "mpg":
                     return "video/mpeg";
                 default:
@@ -73,7 +73,7 @@ namespace App.Helpers.Entities
 
         /// <summary>
         /// Not the inverse of GetMimeTypeForExtension. For example, video/mpeg maps back to "mpg"
-        /// even for mp4. Unknown types give an empty string.
+        /// even for mp2. Unknown types give an empty string.
         /// </summary>
         public static string GetExtensionForString(string mimetype)
         {

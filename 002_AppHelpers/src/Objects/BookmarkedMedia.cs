@@ -38,9 +38,9 @@ namespace App.Helpers.Objects
         public string[] KeyWords { get; set; }
 
         /// <summary>
-        /// No JsonIgnore here, so this is serialized alongside KeyWords, and the getter throws
-        /// during serialization if KeyWords is null.
+        /// Excluded from JSON so the array alone is serialized.
         /// </summary>
+        [JsonIgnore]
         public string KeyWordsStr
         {
             get

@@ -29,8 +29,7 @@ namespace App.Helpers.Portals
         }
 
         /// <summary>
-        /// The criteria string is appended to the path as is, without URL encoding, so slashes or
-        /// question marks change the route.
+        /// The criteria string is escaped, so slashes or question marks stay part of it.
         /// </summary>
         public static void Search(Action<List<SearchAllResult>> callback,string criteria, IBaseView ba, Action<HttpStatusCode, string> requestFailed)
         {
@@ -41,7 +40,7 @@ namespace App.Helpers.Portals
             };
             job.Content = string.Empty;
             job.Method = "get";
-            job.Url = "api/MoodFeedbackOffering/" + criteria;
+            job.Url = "api/MoodFeedbackOffering/" + Uri.EscapeDataString(criteria);
             job.RequestFailed = requestFailed;
             job.Ba = ba;
             HttpConductor.Instance.AddToQueue(job);

@@ -65,9 +65,9 @@ namespace App.Helpers.Portals
 
         public static void GetUserMessages(Action<List<UserMessage>> callback, DateTime utc, IBaseView ba)
         {
-            // utc.ToString() follows the current culture, so the path changes with device locale;
-            // slashes become dashes so the date stays one path segment.
-            HttpConductor.Instance.AddToQueue("api/Utilities/Messages/" + Uri.EscapeUriString(utc.ToString().Replace("/", "-")), string.Empty, "get", (str) =>
+            // The date is written in the invariant culture whatever the device locale; slashes
+            // become dashes so the date stays one path segment.
+            HttpConductor.Instance.AddToQueue("api/Utilities/Messages/" + Uri.EscapeUriString(utc.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace("/", "-")), string.Empty, "get", (str) =>
             {
                 callback(JsonConvert.DeserializeObject<List<UserMessage>>(str));
             }, ba);

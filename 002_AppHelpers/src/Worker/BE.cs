@@ -217,11 +217,6 @@ namespace App.Helpers.Worker
                             ShowErrorMessage(ba);
                         if (onFailed != null)
                                     onFailed();
-                            }
-                        finally
-                            {
-                            // Runs as soon as the continuation is attached, not when the work
-                            // completes.
                             ba.ExecuteOnUIThread(() => ba.HideLoading());
                             }
                         }
@@ -281,9 +276,10 @@ namespace App.Helpers.Worker
                                     }
                                 else//if not OK
                                     {
-                                    // This branch does not hide the loading indicator.
                                     if (onFailed != null)
                                             onFailed(default(T));
+
+                                    ba.ExecuteOnUIThread(() => ba.HideLoading());
                                     }
                                 });
                             }
@@ -291,6 +287,7 @@ namespace App.Helpers.Worker
                             {
                             // A synchronous exception here does not call onFailed.
                             ShowErrorMessage(ba);
+                            ba.ExecuteOnUIThread(() => ba.HideLoading());
                         }
                         }
                     });
@@ -339,7 +336,8 @@ namespace App.Helpers.Worker
 
         public static void DeleteOldFilesInTmp(List<string> filesToSkip)
         {
-            // Scans the whole MyDocuments tree, including subfolders.
+            // Scans the whole MyDocuments tree, including subfolders, but deletes only pictures and
+            // mp3 files; logs and other app data stay.
             var tmp = new System.IO.DirectoryInfo(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments));
             System.IO.FileInfo[] Files = tmp.GetFiles("*.*", System.IO.SearchOption.AllDirectories);
 
@@ -352,13 +350,6 @@ namespace App.Helpers.Worker
                     if (file.Extension.Equals(".png", StringComparison.InvariantCultureIgnoreCase) || file.Extension.Contains(".jpg", StringComparison.InvariantCultureIgnoreCase) || file.Extension.Contains(".mp3", StringComparison.InvariantCultureIgnoreCase))
                     {
                         // 0.5 days is 12 hours; files created earlier than that are deleted.
-                        if ((DateTime.Now - file.CreationTime).TotalDays > 0.5)
-                        {
-                            file.Delete();
-                        }
-                    }
-                    else
-                    {
                         if ((DateTime.Now - file.CreationTime).TotalDays > 0.5)
                         {
                             file.Delete();
@@ -689,9 +680,9 @@ namespace App.Helpers.Worker
         /// </summary>
         public void GetFile(Worker.DownloadQueue.BinaryDownloadTarget obj, Action<string> oAction)
         {
-            // An async lambda in a Task constructor makes the task complete at its first await, so
-            // the outer Task does not track the config load or file reads.
-            Task todo = new Task(async () =>
+            // Unwrapped below: the work ends with the config load and file reads, and their errors
+            // fault its task instead of escaping from an async void.
+            Task<Task> todo = new Task<Task>(async () =>
             {
                 // With no URL at all the callback receives null.
                 if (string.IsNullOrWhiteSpace(obj.TargetUrl) && string.IsNullOrWhiteSpace(obj.AlternativeUrl))
@@ -728,7 +719,7 @@ namespace App.Helpers.Worker
             BE.Instance.Do(() =>
             {
                 todo.Start();
-                return todo;
+                return todo.Unwrap();
             });
         }
 

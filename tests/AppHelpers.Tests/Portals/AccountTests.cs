@@ -1,3 +1,4 @@
+using System.Net;
 using App.Helpers.Entities;
 using App.Helpers.Objects;
 using App.Helpers.Portals;
@@ -65,6 +66,15 @@ public class AccountTests(Backend b)
             await Portal.Call((ok, fail) => V2.UserPortal.DeleteLinkProfile(ok, null, fail));
         });
         Assert.Null(await Portal.Call<User>((ok, fail) => V2.AuthenticationPortal.GetUserById(id, ok, null, fail)));
+    }
+
+    [Fact]
+    public async Task ACallToAnUnreachableHostFailsAfterItsRetries()
+    {
+        var host = HttpConductor.Instance.Host;
+        HttpConductor.Instance.Host = "http://127.0.0.1:9/"; // nothing listens there
+        try { Assert.Equal(HttpStatusCode.RequestTimeout, await Portal.Status<List<SearchAllResult>>((ok, fail) => V2.MediaPortal.GetTrending(ok, null, fail))); }
+        finally { HttpConductor.Instance.Host = host; }
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using App.Helpers.Objects;
 using App.Helpers.Objects.InApp;
@@ -93,7 +94,9 @@ public class CatalogueTests
     {
         var all = await Portal.Call<List<SearchAllResult>>((ok, fail) => V2.SearchPortal.Search("стрес тривога", null, ok, fail));
         var few = await Portal.Call<List<SearchAllResult>>((ok, fail) => V2.SearchPortal.SearchLimit("стрес тривога", null, ok, fail));
+        var question = await Portal.Call<List<SearchAllResult>>((ok, fail) => V2.SearchPortal.SearchLimit("стрес чи тривога?", null, ok, fail));
         Assert.Equal(5, few.Count);
+        Assert.InRange(question.Count, 1, 5);
         Assert.True(all.Count > 5);
         Assert.Contains(all, r => r.EntityType == 3);
         Assert.Contains(all, r => r.EntityType == 4);
@@ -131,6 +134,9 @@ public class CatalogueTests
         var all = await Portal.Call<List<UserMessage>>(ok => UtilitiesPortal.GetUserMessages(ok, new DateTime(2000, 1, 1), null));
         var newer = await Portal.Call<List<UserMessage>>(ok => UtilitiesPortal.GetUserMessages(ok, new DateTime(2025, 1, 1), null));
         Assert.Equal(all.Count - 1, newer.Count);
+        CultureInfo.CurrentCulture = new CultureInfo("uk-UA"); // a phone in Ukrainian writes 13.01.2025
+        var onUkrainianPhone = await Portal.Call<List<UserMessage>>(ok => UtilitiesPortal.GetUserMessages(ok, new DateTime(2025, 1, 13), null));
+        Assert.Equal(newer.Count, onUkrainianPhone.Count);
     }
 
     [Fact]

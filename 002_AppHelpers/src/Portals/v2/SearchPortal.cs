@@ -25,9 +25,9 @@ namespace App.Helpers.Portals.v2
             queueObject.Ba = ba;
             queueObject.Content = string.Empty;
             queueObject.Method = "get";
-            // The criteria text goes straight into the path with no escaping, so a slash or
-            // question mark in it changes the route.
-            queueObject.Url = $"{ServiceBasePath}{criteria}";
+            // The criteria text is escaped, so a slash or question mark in it stays part of the
+            // phrase.
+            queueObject.Url = $"{ServiceBasePath}{Uri.EscapeDataString(criteria)}";
             queueObject.CallBack = (res) =>
             {
 
@@ -50,7 +50,7 @@ namespace App.Helpers.Portals.v2
             queueObject.Method = "get";
             // Same route as Search with the "/lmt" suffix added; the result limit is applied by
             // the server, not here.
-            queueObject.Url = $"{ServiceBasePath}{criteria}/lmt";
+            queueObject.Url = $"{ServiceBasePath}{Uri.EscapeDataString(criteria)}/lmt";
             queueObject.CallBack = (res) =>
             {
 

@@ -104,8 +104,8 @@ namespace App.Helpers.Worker.DownloadQueue
         }
 
         /// <summary>
-        /// EngineStatus goes back to Idle only when a job reports exactly 100, and that lets the
-        /// timer start the next job.
+        /// A job that reports exactly 100 sets EngineStatus back to Idle, and that lets the timer
+        /// start the next job.
         /// </summary>
         void Job_UpdateProgressEvent(double progress)
         {
@@ -152,10 +152,14 @@ namespace App.Helpers.Worker.DownloadQueue
 
                         EngineStatus = InternalDownloadStatus.Downloading;
                         var job = DownloadJobPicker.GetJob(target);
-                        // If the target type has no job, the item is already dequeued but its URL
-                        // stays in TargetUrls and EngineStatus stays Downloading.
+                        // If the target type has no job, the item is already dequeued, so its URL
+                        // is freed and the engine goes back to Idle.
                         if (job == null)
+                        {
+                            TargetUrls.Remove(target.TargetUrl);
+                            EngineStatus = InternalDownloadStatus.Idle;
                             return;
+                        }
                         // Removing each handler before adding it keeps a handler from being
                         // attached twice.
                         job.UpdateProgressEvent -= Job_UpdateProgressEvent;
@@ -169,6 +173,7 @@ namespace App.Helpers.Worker.DownloadQueue
                     }
 					catch (IndexOutOfRangeException ex)
 					{
+						EngineStatus = InternalDownloadStatus.Idle;
 						try
 						{
 							// Adds the TargetUrls count to the error data before reporting it.
@@ -193,6 +198,7 @@ namespace App.Helpers.Worker.DownloadQueue
 					}
                     catch (Exception x)
                     {
+                        EngineStatus = InternalDownloadStatus.Idle;
                         try
                         {
                             // The failed item is already dequeued, so its URL is dropped here to

@@ -305,6 +305,7 @@ namespace App.Helpers.Worker.HttpHandler {
                 return KeyValuePair.Create(resultCode, content);
             }
             catch (WebException ex) {
+                using var errorResponse = ex.Response;
                 ErrorHandler?.Invoke(ex);
                 // 422 is reported with an empty body so ProcessHttpResult gives the callback "".
                 // Other HTTP errors carry the exception message, and failures with no response map

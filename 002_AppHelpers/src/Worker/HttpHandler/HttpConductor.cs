@@ -25,6 +25,8 @@ namespace App.Helpers.Worker.HttpHandler
 
         private static HttpConductor _instance;
 
+        private static readonly Lazy<HttpConductor> _lazyInstance = new Lazy<HttpConductor>(true);
+
         private readonly ConcurrentQueue<HttpQueueObject> _httpQueue;
 
         private Timer _deployTimer;
@@ -60,13 +62,12 @@ namespace App.Helpers.Worker.HttpHandler
         #region Singleton properties
 
         /// <summary>
-        /// This check is not synchronized. Two threads seeing null at once can build two
-        /// conductors, each with its own queue and timer, because a fresh Lazy guards nothing
-        /// between calls.
+        /// One Lazy shared by all callers builds the conductor once, even when two threads see
+        /// null at once.
         /// </summary>
         public static HttpConductor Instance {
             get {
-                if (_instance == null) { _instance = new Lazy<HttpConductor>(true).Value; }
+                if (_instance == null) { _instance = _lazyInstance.Value; }
 
                 return _instance;
             }

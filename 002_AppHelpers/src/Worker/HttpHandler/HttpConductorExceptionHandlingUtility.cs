@@ -48,8 +48,8 @@ namespace App.Helpers.Worker.HttpHandler {
         public void HandleEmptyResultException(EmptyResultException ex, HttpQueueObject toProcess) { RetryRequest(toProcess, ex); }
 
         /// <summary>
-        /// This acts only when Ba implements IConnectionValidation. Otherwise the exception is
-        /// swallowed with no retry, no report and no RequestFailed.
+        /// When Ba implements IConnectionValidation a down connection is reported and failed at
+        /// once. Otherwise, and while the connection is up, the request is retried.
         /// </summary>
         public void HandleHttpRequestException(HttpRequestException ex, HttpQueueObject toProcess) {
             bool isConnctionUP = true;
@@ -76,6 +76,7 @@ namespace App.Helpers.Worker.HttpHandler {
                 }
                 else { RetryRequest(toProcess, ex); }
             }
+            else { RetryRequest(toProcess, ex); }
         }
 
         public void HandleSocketException(SocketException ex, HttpQueueObject toProcess) { RetryRequest(toProcess, ex); }

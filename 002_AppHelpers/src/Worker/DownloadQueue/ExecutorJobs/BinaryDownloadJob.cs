@@ -59,16 +59,19 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
                         if (readed == 0)
                         {
                             isMoreToRead = false;
+                            // Without a Content-Length (-1) the end of the body is the 100.
+                            if (total <= 0)
+                                UpdateProgressEvent?.Invoke(100);
                         }
                         else
                         {
                             received.Write(buffer, 0, readed);
 
                             totalRead += readed;
-                            // The percentage uses Content-Length. When that is -1 (unknown) the
-                            // value comes out negative and never reaches 100, so the queue does
-                            // not go idle.
-                            UpdateProgressEvent?.Invoke(Math.Round(totalRead * 1.0 / (total * 1.0) * 100.0, 1));
+                            // The percentage uses Content-Length, so it is reported only when
+                            // that is known.
+                            if (total > 0)
+                                UpdateProgressEvent?.Invoke(Math.Round(totalRead * 1.0 / (total * 1.0) * 100.0, 1));
 
                         }
                     } while (isMoreToRead);

@@ -56,13 +56,16 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
 								if (readed == 0)
 								{
 									isMoreToRead = false;
+									// Without a Content-Length (-1) the end of the body is the 100.
+									if (UpdateProgressEvent != null && total <= 0)
+										UpdateProgressEvent(100);
 								}
 								else
 								{
 									stream.Write(buffer, 0, readed);
 									totalRead += readed;
 
-									if (UpdateProgressEvent != null)
+									if (UpdateProgressEvent != null && total > 0)
 										UpdateProgressEvent(Math.Round(totalRead * 1.0 / (total * 1.0) * 100.0, 1));
 								}
 							} while (isMoreToRead);
@@ -81,7 +84,7 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
 
 					if (Target.PostDownloadAction != null)
 					{
-						Target.PostDownloadAction(Target.OutputFile);
+						await Target.PostDownloadAction(Target.OutputFile);
 					}
 
 					if (JobCompleted != null)

@@ -54,6 +54,9 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
                             if (readed == 0)
                             {
                                 isMoreToRead = false;
+                                // Without a Content-Length (-1) the end of the body is the 100.
+                                if (UpdateProgressEvent != null && total <= 0)
+                                    UpdateProgressEvent(100);
                             }
                             else
                             {
@@ -63,7 +66,7 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
 
                                 // Progress is rounded to one decimal place, so 100 is reported
                                 // only when the bytes read equal Content-Length exactly.
-                                if (UpdateProgressEvent != null)
+                                if (UpdateProgressEvent != null && total > 0)
                                     UpdateProgressEvent(Math.Round(totalRead * 1.0 / (total * 1.0) * 100.0, 1));
                             }
                         } while (isMoreToRead);
@@ -79,7 +82,7 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
 
                     if (Target.PostDownloadAction != null)
                     {
-                        Target.PostDownloadAction(Target.OutputFile);
+                        await Target.PostDownloadAction(Target.OutputFile);
                     }
 
                     if (JobCompleted != null)
