@@ -19,7 +19,8 @@ sealed class Ctx
     public Person U;
     public string Body;
 
-    public string S(string k) => H.Request.RouteValues.TryGetValue(k, out var v) ? v?.ToString() : H.Request.Query[k].ToString();
+    /// <summary>A route value (its escaped slashes, which ASP.NET leaves as %2F, restored) or a query value.</summary>
+    public string S(string k) => H.Request.RouteValues.TryGetValue(k, out var v) ? v?.ToString().Replace("%2F", "/", StringComparison.OrdinalIgnoreCase) : H.Request.Query[k].ToString();
     public long L(string k) => long.Parse(S(k));
     public T B<T>() => JsonConvert.DeserializeObject<T>(Body);
     /// <summary>A body the portals quote by hand: "\"text\"".</summary>

@@ -309,7 +309,7 @@ public sealed class Db
             .OrderByDescending(x => x.n).ThenByDescending(x => Rating(x.m.MediaId)).Select(x => Sr(x.m)).ToList();
     }
 
-    static List<string> Words(string s) => (s ?? "").ToLowerInvariant().Split(new[] { ' ', ',', '+' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+    static List<string> Words(string s) => (s ?? "").ToLowerInvariant().Split(new[] { ' ', ',', '+', '?', '!', '.', ';', ':', '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
     /// <summary>Sessions, seconds and the streak: days in a row, up to today or yesterday,
     /// with at least one watched medium.</summary>
