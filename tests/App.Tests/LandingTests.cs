@@ -2,6 +2,7 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using AndroidStandIn;
+using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using App.Background.Work.Helpers;
 using App.Helpers.Entities;
@@ -155,11 +156,15 @@ public class LandingTests : IDisposable
         var home = Menu.Open(R.Id.navHome, R.Id.userStatsContainer);
         AppPhone.Until(() => Menu.Text(home, R.Id.coursesTotal) == "Завершено 0 медитацій", 10, "the stats");
         AppPhone.Within<string>(done => MeditationPortal.AddWatch(done.SetResult, null, new WatchedMedia { MediaId = 101, UserId = user.Id }));
+        var tiles = (RecyclerView)Menu.Find(home, R.Id.pinners);
+        var shown = Device.RunOnMain(tiles.GetAdapter);
 
         Device.PullToRefresh((SwipeRefreshLayout)Menu.Find(home, R.Id.pullToRefresh));
 
         AppPhone.Until(() => Menu.Text(home, R.Id.coursesTotal) == "Завершено 1 медитацію", 20, "the new stats");
         AppPhone.Until(() => !((SwipeRefreshLayout)Menu.Find(home, R.Id.pullToRefresh)).Refreshing, 10, "the refresh to end");
+        AppPhone.Until(() => Device.RunOnMain(tiles.GetAdapter) != shown, 10, "the tiles again");
+        Assert.Equal(1, Device.RunOnMain(() => tiles.ItemDecorationCount));
     }
 
     [Fact]
@@ -267,5 +272,12 @@ public class LandingTests : IDisposable
         Menu.Tap(search, R.Id.header_search_button);
 
         Assert.Equal(new[] { "Глибоке дихання", "Основи медитації" }, Menu.Titles(search, R.Id.searchResults, 2).Take(2));
+
+        // A second search on the same screen keeps one offset between the suggestions.
+        Menu.Titles(search, R.Id.searchSuggestions);
+        Device.TypeText((EditText)Menu.Find(search, R.Id.header_search_input), "сон");
+        Menu.Tap(search, R.Id.header_search_button);
+        AppPhone.Until(() => Menu.Titles(search, R.Id.searchSuggestions)[0] == "Спокій перед сном", 10, "the second search's suggestions");
+        Assert.Equal(1, Device.RunOnMain(() => ((RecyclerView)Menu.Find(search, R.Id.searchSuggestions)).ItemDecorationCount));
     }
 }

@@ -148,6 +148,17 @@ public class MediaTests
     }
 
     [Fact]
+    public void MiniPlayerThatNeverShowedIsReleasedWithoutAnError()
+    {
+        SignIn("media-mini-unused");
+        var course = Open<TrainingDetailsActivity>(("trainingid", "11"));
+        var player = Device.RunOnMain(() => course.FindViewById(R.Id.playerControl));
+        Assert.Equal(ViewStates.Gone, player.Visibility);
+
+        Device.RunOnMain(player.Dispose);
+    }
+
+    [Fact]
     public void OwnCommentIsAddedEditedAndDeleted()
     {
         SignIn("media-comments");

@@ -92,6 +92,7 @@ public class MeditationScreenTests
         var submit = Device.RunOnMain(() => rating.FindViewById(R.Id.submit_mark));
         Assert.True(Device.RunOnMain(() => AppPhone.Visible(submit)));
         Device.RunOnMain(() => submit.PerformClick());
+        Assert.False(Device.RunOnMain(() => submit.Enabled), "a second tap would send the mark again");
         AppPhone.Until(() => !rating.IsShowing, 5, "the rating to close");
         AppPhone.Until(() => AppPhone.Within<bool>(done => UserPortal.HasReactionbeenSet(102, done.SetResult)), 10, "the sent mark");
         AppPhone.Until(() => Signed.Text(screen, R.Id.mediaRating) == string.Format(AppPhone.Text(R.String.media_rating), 4), 10, "the new rating");

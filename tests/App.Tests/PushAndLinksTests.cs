@@ -50,6 +50,8 @@ public class PushAndLinksTests
     public void UpdateButtonOpensTheStoreListing()
     {
         var screen = Device.Launch(typeof(DalvetraUpdate));
+        // The text is the 16sp its dimension gives, not scaled by the density a second time.
+        Assert.Equal(16, Device.RunOnMain(() => screen.FindViewById<TextView>(R.Id.textView3).TextSize));
 
         AppPhone.Tap(screen, R.Id.btnUpdate);
 

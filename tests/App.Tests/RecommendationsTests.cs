@@ -70,7 +70,7 @@ public class RecommendationsTests
 
         AppPhone.Until(() => Signed.Shown(menu, R.Id.notificationEndsValue), 10, "the end of the saved reminder");
         var saved = AppPhone.Within<NotificationSchedule>(done => NotoficationSchedulePortal.Get(done.SetResult, null, AppPhone.Fails(done)));
-        Assert.Equal((0, 8 * 60 + 15, true), (saved.Cadence, saved.Time, saved.Active));
+        Assert.Equal((0, 8 * 60 + 15, true, TimeZoneInfo.Local.Id), (saved.Cadence, saved.Time, saved.Active, saved.TimeZoneId));
         Assert.InRange(saved.ValidUntil, DateTime.UtcNow.AddDays(29), DateTime.UtcNow.AddDays(31));
         Reopen(menu);
         AppPhone.Until(() => Signed.Shown(menu, R.Id.notificationEndsValue), 10, "the saved reminder");

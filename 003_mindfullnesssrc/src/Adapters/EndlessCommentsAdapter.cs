@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Graphics;
+using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AndroidX.CardView.Widget;
@@ -73,9 +74,9 @@ namespace mindfullness.src.Adapters
                 btnDelete.SetTextColor(Activity.Resources.GetColor(Resource.Color.def_front_3, Activity.Resources.NewTheme()));
                 btnEdit.SetTextColor(Activity.Resources.GetColor(Resource.Color.def_front_3, Activity.Resources.NewTheme()));
             }
-            nameText.TextSize = Activity.Resources.GetDimension(Resource.Dimension.reg_size);
+            nameText.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.reg_size));
             nameText.SetTypeface(nameText.Typeface, Android.Graphics.TypefaceStyle.Bold);
-            commentText.TextSize = Activity.Resources.GetDimension(Resource.Dimension.reg_size);
+            commentText.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.reg_size));
             imageProfile.DownloadImage(CurrentMenuItem.AuthorPick, ImageMode.Brand);
             profileHolder.Radius = 15;
             // Comments by other users hide the action menu; recycled views must reset it both
@@ -87,7 +88,8 @@ namespace mindfullness.src.Adapters
             else
             {
                 actionMenu.Visibility = Android.Views.ViewStates.Visible;
-                btnEdit.TextSize = btnDelete.TextSize = Activity.Resources.GetDimension(Resource.Dimension.sub_primary);
+                btnEdit.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.sub_primary));
+                btnDelete.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.sub_primary));
                 btnEdit.BackgroundTintList = btnDelete.BackgroundTintList = UiStyles.Instance.GetTransparentColor;
                 // The Id is stored in the tag so a click finds the item even after the holder is
                 // reused for another row.

@@ -325,20 +325,21 @@ namespace mindfullness.src.Controls
         {
             try {
                 // Unregistering each receiver pairs with SetupReceivers; if Init never ran the
-                // receivers were never registered.
-                Context.UnregisterReceiver(Receiver);
-                Context.UnregisterReceiver(PPReceiver);
-                Context.UnregisterReceiver(FinishedReceiver);
-                Context.UnregisterReceiver(MediaLength);
-                Context.UnregisterReceiver(PlayerReadinessReceiver);
-
-                // base.Dispose is skipped when an unregister throws the caught exception.
-                base.Dispose(disposing);
+                // receivers were never registered, so there is nothing to unregister.
+                if (Receiver != null)
+                {
+                    Context.UnregisterReceiver(Receiver);
+                    Context.UnregisterReceiver(PPReceiver);
+                    Context.UnregisterReceiver(FinishedReceiver);
+                    Context.UnregisterReceiver(MediaLength);
+                    Context.UnregisterReceiver(PlayerReadinessReceiver);
+                }
             }
             catch (ObjectDisposedException)
             {
                 //Need to capture it here because of unknown bug regarding removing broadacast receivers without initing them
             }
+            base.Dispose(disposing);
         }
     }
 }

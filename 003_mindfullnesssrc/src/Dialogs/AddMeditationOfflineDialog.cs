@@ -67,7 +67,7 @@ namespace mindfullness.src.Dialogs
         protected void Setup()
         {
             var downloadTitleText = FindViewById<TextView>(Resource.Id.titleText);
-            downloadTitleText.TextSize = Context.Resources.GetDimension(Resource.Dimension.reg_size);
+            downloadTitleText.SetTextSize(Android.Util.ComplexUnitType.Px, Context.Resources.GetDimension(Resource.Dimension.reg_size));
             var btnDownload = FindViewById<Button>(Resource.Id.btnDownload);
             var filter = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Context), PorterDuff.Mode.SrcIn);
             var star1 = FindViewById<ImageView>(Resource.Id.star1);

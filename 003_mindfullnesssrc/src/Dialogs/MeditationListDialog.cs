@@ -136,8 +136,9 @@ namespace mindfullness.src.Dialogs
             }
 
             var itemDecoration = new AllInOffsetDecoration((int)Activity.Resources.GetDimension(Resource.Dimension.card_margin));
-            // The decoration is added on every Show, so calling it repeatedly stacks the margins.
-            cardList.AddItemDecoration(itemDecoration);
+            // The decoration is added on the first Show only, so the margins do not stack.
+            if (cardList.ItemDecorationCount == 0)
+                cardList.AddItemDecoration(itemDecoration);
 
             SetupHeader();
 

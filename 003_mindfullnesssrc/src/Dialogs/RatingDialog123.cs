@@ -83,7 +83,7 @@ namespace mindfullness.src.Dialogs
             };
 
             var requestText = FindViewById<AdjustableTextView>(Resource.Id.request_text);
-            requestText.TextSize = BA.Resources.GetDimension(Resource.Dimension.text_size_tiny_x);
+            requestText.SetTextSize(Android.Util.ComplexUnitType.Px, BA.Resources.GetDimension(Resource.Dimension.text_size_tiny_x));
 
             One = FindViewById<AdvImageButton>(Resource.Id.one);
             Two = FindViewById<AdvImageButton>(Resource.Id.two);
@@ -153,7 +153,7 @@ namespace mindfullness.src.Dialogs
                 // Feedback must be at least 20 characters after trimming and contain a space, so a
                 // single long word is rejected. Example: "bad" fails, "too many ads in it" (18
                 // chars) fails, "the audio keeps cutting out" passes.
-                if (Comment.Text.Trim().Length >= 20 && Comment.Text.Contains((" ")))
+                if (Comment.Text.Trim().Length >= 20 && Comment.Text.Trim().Contains((" ")))
                 {
                     Comment.Error = null;
                     One.Enabled = false;
@@ -161,6 +161,7 @@ namespace mindfullness.src.Dialogs
                     Three.Enabled = false;
                     Four.Enabled = false;
                     Five.Enabled = false;
+                    Submit.Enabled = false;
 
                     // Low marks report through LeaveComment, not OnSelect, so OnSelect never hears
                     // about a 1 to 3 mark.
@@ -203,8 +204,8 @@ namespace mindfullness.src.Dialogs
         }
 
         /// <summary>
-        /// Stars are disabled first so no further mark can be picked during the 500 ms before the
-        /// dialog closes.
+        /// Stars and buttons are disabled first so no further mark can be picked, nor the mark
+        /// sent again, during the 500 ms before the dialog closes.
         /// </summary>
         protected void CloseDialogDelayed(int mark)
         {
@@ -213,6 +214,7 @@ namespace mindfullness.src.Dialogs
             Three.Enabled = false;
             Four.Enabled = false;
             Five.Enabled = false;
+            Submit.Enabled = RateUs.Enabled = false;
 
             // OnSelect is invoked without a null check, so Show must have been given a non-null
             // callback.

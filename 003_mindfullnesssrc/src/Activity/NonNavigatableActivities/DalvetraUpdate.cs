@@ -20,7 +20,7 @@ namespace mindfullness.src.Activity.NonNavigatableActivities
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.needupdatelayout);
             Initialize(false);
-            GetViewByIdAndType<TextView>(Resource.Id.textView3, RootView).TextSize = Resources.GetDimension(Resource.Dimension.defaultTexSize);
+            GetViewByIdAndType<TextView>(Resource.Id.textView3, RootView).SetTextSize(Android.Util.ComplexUnitType.Px, Resources.GetDimension(Resource.Dimension.defaultTexSize));
             var update = GetViewByIdAndType<Button>(Resource.Id.btnUpdate, RootView);
             var mainCircle = GetViewByIdAndType<RoundedRelativeLayout>(Resource.Id.mainCircle, RootView);
 

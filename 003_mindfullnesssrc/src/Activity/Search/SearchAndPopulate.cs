@@ -61,10 +61,11 @@ namespace mindfullness.src.Activity.Search
                                 detailsCardAdapter = new DetailsCardAdapter(detailsCards, ba);
                             }
 
-                            // A new decoration is added on every search, so repeated searches on
-                            // the same list stack their offsets.
+                            // The decoration is added on the first search only, so repeated
+                            // searches on the same list keep one offset.
                             var offset = new AllInOffsetDecoration((int)ba.Resources.GetDimension(Resource.Dimension.offeringCardsOffset));
-                            list.AddItemDecoration(offset);
+                            if (list.ItemDecorationCount == 0)
+                                list.AddItemDecoration(offset);
                             list.Init(detailsCardAdapter);
 
                             // Runs only after the adapter is attached; an exception above skips it

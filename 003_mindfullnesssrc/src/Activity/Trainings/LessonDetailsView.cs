@@ -127,9 +127,9 @@ namespace mindfullness.src.Activity.Trainings
 
             // GetDimension returns pixels and TextSize takes scaled pixels, so dividing by Density
             // converts the header size back. For example, 18dp at density 2 gives 36px, then 18.
-            // The two lines below pass raw pixels without this division.
             TaskLabel.TextSize = LessonName.TextSize = Context.Resources.GetDimension(Resource.Dimension.sub_header_text_size) / Context.Resources.DisplayMetrics.Density;
-            LessonDescription.TextSize = TaskText.TextSize = Context.Resources.GetDimension(Resource.Dimension.default_text_size);
+            LessonDescription.SetTextSize(ComplexUnitType.Px, Context.Resources.GetDimension(Resource.Dimension.default_text_size));
+            TaskText.SetTextSize(ComplexUnitType.Px, Context.Resources.GetDimension(Resource.Dimension.default_text_size));
 
             LessonName.SetTypeface(LessonName.Typeface, TypefaceStyle.Bold);
             TaskLabel.SetTypeface(TaskLabel.Typeface, TypefaceStyle.Bold);
@@ -137,14 +137,14 @@ namespace mindfullness.src.Activity.Trainings
             IntroPlayPause = view.FindViewById<ImageButton>(Resource.Id.playButton);
             IntroTime = view.FindViewById<TextView>(Resource.Id.timeLabel);
             IntroName = view.FindViewById<TextView>(Resource.Id.introTextBody);
-            IntroTime.TextSize = Context.Resources.GetDimension(Resource.Dimension.lesson_intro_text_size);
+            IntroTime.SetTextSize(ComplexUnitType.Px, Context.Resources.GetDimension(Resource.Dimension.lesson_intro_text_size));
 
             MediaPlayPause = view.FindViewById<ImageButton>(Resource.Id.playMediaButton);
             MediaPlayPause.ImageTintList = UiStyles.Instance.GetColorStateList(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Activity), Activity);
             IntroPlayPause.ImageTintList = UiStyles.Instance.GetColorStateList(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Activity), Activity);
             MediaTime = view.FindViewById<TextView>(Resource.Id.mediatimeLabel);
             MediaName = view.FindViewById<TextView>(Resource.Id.mediaTextBody);
-            MediaTime.TextSize = Context.Resources.GetDimension(Resource.Dimension.lesson_intro_text_size);
+            MediaTime.SetTextSize(ComplexUnitType.Px, Context.Resources.GetDimension(Resource.Dimension.lesson_intro_text_size));
 
             IntroLoading = view.FindViewById<ProgressBar>(Resource.Id.introLoading);
             MediaLoading = view.FindViewById<ProgressBar>(Resource.Id.mediaLoading);
@@ -306,12 +306,14 @@ namespace mindfullness.src.Activity.Trainings
         }
 
         /// <summary>
-        /// Only the spinner of the recording the service has loaded is hidden. If a start was
-        /// deferred, the click handler runs again, and now the player is ready.
+        /// Only the spinner of this lesson's recording that the service has loaded is hidden (type
+        /// id 4 and the lesson id, as in SubScribeToEvents). If a start was deferred, the click
+        /// handler runs again, and now the player is ready.
         /// </summary>
         private void Receiver_PlayerReady(string time)
         {
             if (MediaPlaybackServicePicker.GetServiceInfo != null && 
+                MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == 4 && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id &&
                 MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.IntroRecordId)
             {
                 ToglleLoading(false, IntroLoading, IntroPlayPause);
@@ -322,6 +324,7 @@ namespace mindfullness.src.Activity.Trainings
                 }
             }
             if (MediaPlaybackServicePicker.GetServiceInfo != null &&
+                MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == 4 && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id &&
                 MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.MediaRecordId)
             {
                 ToglleLoading(false, MediaLoading, MediaPlayPause);

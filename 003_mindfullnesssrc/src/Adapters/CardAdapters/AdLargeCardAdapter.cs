@@ -72,8 +72,6 @@ namespace mindfullness.src.Adapters.CardAdapters
         {
             try
             {
-                var cellMargin = (int)Activity.Resources.GetDimension(Resource.Dimension.card_layout_side_margin);
-
                 if (Cell.ChildCount > 0)
                     Cell.RemoveAllViews();
 
@@ -82,7 +80,8 @@ namespace mindfullness.src.Adapters.CardAdapters
                 if (AdView.Parent != null && AdView.Parent is ViewGroup)
                     (AdView.Parent as ViewGroup).RemoveAllViews();
 
-                Cell.AddView(AdView, new ViewGroup.LayoutParams(Size().Width * 2 + cellMargin, Size().Height));
+                // One large card per row, so the ad is as wide as a card.
+                Cell.AddView(AdView, new ViewGroup.LayoutParams(Size().Width, Size().Height));
 
             }
             catch (Exception e)

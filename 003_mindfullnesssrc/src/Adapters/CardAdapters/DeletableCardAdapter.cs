@@ -84,8 +84,9 @@ namespace mindfullness.src.Adapters.CardAdapters
             // skipped.
             var item = (FullMediaMenuItem)Items.Where(i => i != null && i.Id == id && typeId.Equals((i as FullMediaMenuItem).Text, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 
-            // An item without a ClickAction does nothing when its trash button is tapped.
-            if (item.ClickAction != null)
+            // An item without a ClickAction, or no longer in the list, does nothing when its trash
+            // button is tapped.
+            if (item?.ClickAction != null)
                 item.ClickAction.Invoke(item);
         }
     }

@@ -100,9 +100,9 @@ namespace mindfullness.src.Adapters.CardAdapters
         {
             var tv = new LightTextView(Activity)
             {
-                Id = id,
-                TextSize = Activity.Resources.GetDimension(Resource.Dimension.detail_titleSize)
+                Id = id
             };
+            tv.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.detail_titleSize));
             var drawable = FUI.GetTintIcon(Activity, imgageId, Color.White);
             tv.SetCompoundDrawablesRelativeWithIntrinsicBounds(drawable, null, null, null);
             var rParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);

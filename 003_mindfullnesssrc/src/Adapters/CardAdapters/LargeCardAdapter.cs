@@ -59,7 +59,7 @@ namespace mindfullness.src.Adapters.CardAdapters
         {
             base.RenderCell(position);
 
-            ((TextView)Cell.FindViewById(Resource.Id.txv_card_duration)).TextSize = ((int)Activity.Resources.GetDimension(Resource.Dimension.card_title_letter));
+            ((TextView)Cell.FindViewById(Resource.Id.txv_card_duration)).SetTextSize(Android.Util.ComplexUnitType.Px, (int)Activity.Resources.GetDimension(Resource.Dimension.card_title_letter));
             var rrlMedal = Cell.FindViewById<RoundedRelativeLayout>(MedalId);
 
             // The badge is built only once per cell view. Recycled cells keep it, and the else

@@ -82,8 +82,8 @@ namespace mindfullness.src.Controls.Loading
             var label = FindViewById<TextView>(Resource.Id.StatusMessage);
 
             label.SetText(resource);
-            // GetDimension returns pixels, while the TextSize setter takes scaled pixels.
-            label.TextSize = Resources.GetDimension(Resource.Dimension.font_large);
+            // GetDimension returns pixels, so the size is set in pixels.
+            label.SetTextSize(ComplexUnitType.Px, Resources.GetDimension(Resource.Dimension.font_large));
         }
 
         public void RandomizeMessage()
@@ -101,7 +101,7 @@ namespace mindfullness.src.Controls.Loading
             // Next(1, Count + 1) returns a value from 1 to Count, so subtracting 1 gives a valid
             // index from 0 to Count − 1. With four messages, the index ranges from 0 to 3.
             label.SetText(messages[rnd.Next(1, messages.Count + 1) - 1]);
-            label.TextSize = Resources.GetDimension(Resource.Dimension.font_large);
+            label.SetTextSize(ComplexUnitType.Px, Resources.GetDimension(Resource.Dimension.font_large));
         }
     }
 }

@@ -17,6 +17,10 @@ namespace mindfullness.src.Controls.TimeView
     public class TimeViewControl : RelativeLayout
     {
         protected View Control { get; set; }
+        /// <summary>
+        /// Whether the minute spinner shows quarter-hour indexes (0..3) rather than minutes.
+        /// </summary>
+        protected bool QuarterMinutes { get; set; }
 
         public TimeViewControl(Context context) : base(context)
         {
@@ -60,6 +64,7 @@ namespace mindfullness.src.Controls.TimeView
                 (minutesPicker as NumberPicker).MaxValue = 3;
                 string[] minutes = { "00", "15", "30", "45" };
                 (minutesPicker as NumberPicker).SetDisplayedValues(minutes);
+                QuarterMinutes = true;
             }
 
             AddView(Control);
@@ -69,9 +74,10 @@ namespace mindfullness.src.Controls.TimeView
         { 
             get
             {
-                // Index to minutes: 2 becomes 30; anything outside 0..3 becomes 0.
+                // Index to minutes: 2 becomes 30; anything outside 0..3 becomes 0. Without the
+                // quarter spinner the picker gives minutes, rounded down to their quarter.
                 int hour = Picker.Hour;
-                int minuteIndex = Picker.Minute;
+                int minuteIndex = QuarterMinutes ? Picker.Minute : Picker.Minute / 15;
                 int minute = 0;
                 switch (minuteIndex)
                 {
@@ -99,8 +105,8 @@ namespace mindfullness.src.Controls.TimeView
             set
             {
                 Picker.Hour = value.Hour;
-                // Minutes are rounded down to a quarter index, e.g. 44 becomes 2, shown as 30.
-                Picker.Minute = value.Minute / 15;
+                // Minutes are rounded down to a quarter, e.g. 44 becomes index 2, shown as 30.
+                Picker.Minute = QuarterMinutes ? value.Minute / 15 : value.Minute / 15 * 15;
             }
         }
     }

@@ -96,7 +96,7 @@ namespace mindfullness.src.DataLoad.Authentication
 			((logo.LayoutParameters as RelativeLayout.LayoutParams) as ViewGroup.MarginLayoutParams).TopMargin = 70 - actualimageheight;
 
 			var textView = container.FindViewById<LightTextView>(Resource.Id.login_sub_title);
-			textView.TextSize = container.Resources.GetDimension(Resource.Dimension.UiFontSizeAppWidgetLoginSubTitle);
+			textView.SetTextSize(Android.Util.ComplexUnitType.Px, container.Resources.GetDimension(Resource.Dimension.UiFontSizeAppWidgetLoginSubTitle));
 
 			((textView.LayoutParameters as RelativeLayout.LayoutParams) as ViewGroup.MarginLayoutParams).TopMargin = 70 - actualimageheight;
 

@@ -210,9 +210,9 @@ namespace mindfullness.src.Fragments.Landing
                     var MeditationPins = MainActivity.FindViewById<RecyclerView>(Resource.Id.pinners);
                     var adapter = new PinTypeAdapter(items, Ctx);
                     MeditationPins.SetLayoutManager(new GridLayoutManager(Ctx, 3));
-                    // This runs on every load and refresh, so another pin decorator is added to
-                    // the grid each time.
-                    MeditationPins.AddItemDecoration(new PinOffsetDecorator((int)Ctx.Resources.GetDimension(App.Background.Work.Resource.Dimension.smallPadding)));
+                    // This runs on every load and refresh; the pin decorator is added only once.
+                    if (MeditationPins.ItemDecorationCount == 0)
+                        MeditationPins.AddItemDecoration(new PinOffsetDecorator((int)Ctx.Resources.GetDimension(App.Background.Work.Resource.Dimension.smallPadding)));
                     MeditationPins.SetAdapter(adapter);
                  });
                 
@@ -466,9 +466,7 @@ namespace mindfullness.src.Fragments.Landing
         private TextView GetTextFieldAndAssignText(int id, string text)
         {
             TextView textField = MainActivity.FindViewById<TextView>(id);
-            // GetDimension returns pixels, but TextSize is set in scaled units, so the text ends
-            // up larger than the dimension's nominal size.
-            textField.TextSize = Ctx.Resources.GetDimension(2131099835);
+            textField.SetTextSize(Android.Util.ComplexUnitType.Px, Ctx.Resources.GetDimension(2131099835));
             textField.Text = text;
             
             return textField;

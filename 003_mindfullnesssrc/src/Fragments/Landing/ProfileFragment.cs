@@ -121,7 +121,7 @@ namespace mindfullness.src.Fragments.Landing
           if (code == null)
             return;
           TextView textView = (TextView) ((View) root).FindViewById<DayNightTextView>(2131231510);
-          textView.TextSize = ((Context) this.Ctx).Resources.GetDimension(2131099729);
+          textView.SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(2131099729));
           textView.Text = code.Code;
           View view = ((View) root).FindViewById<AdvButton>(2131230865);
           // The handler is removed before it is added, so repeated setup never stacks duplicate
@@ -458,7 +458,7 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void SetupSeparator(ViewGroup root)
     {
-      ((TextView) ((View) root).FindViewById<TextView>(2131231556)).TextSize = ((Context) this.Ctx).Resources.GetDimension(2131099729);
+      ((TextView) ((View) root).FindViewById<TextView>(2131231556)).SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(2131099729));
     }
 
     protected void SetupLogoutButton(ViewGroup root)

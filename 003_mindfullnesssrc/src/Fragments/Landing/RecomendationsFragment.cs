@@ -271,7 +271,7 @@ namespace mindfullness.src.Fragments.Landing
             {
                 Cadence = cadenceSelectedItemId,
                 Time = notificationMinutes,
-                TimeZoneId = TimeZoneInfo.Local.StandardName,
+                TimeZoneId = TimeZoneInfo.Local.Id,
                 Active = SwitchButton.Checked,
                 ValidUntil = validUntil 
             }, () =>
@@ -314,6 +314,8 @@ namespace mindfullness.src.Fragments.Landing
             {
                 Ctx.ExecuteOnUIThread(() =>
                 {
+                    // A load that succeeds after a failed one gives the switch back.
+                    SwitchButton.Enabled = true;
                     if (res != null)
                     {
                         SetupNotification(res);

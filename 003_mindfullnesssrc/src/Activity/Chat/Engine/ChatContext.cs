@@ -88,9 +88,9 @@ namespace mindfullness.src.Activity.Chat.Engine
                 tv2.SetTextColor(UiStyles.Instance.GetColorStateList(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Ctx), Ctx));
                 ChatView.AddView(rnl);
                 LastMessageId = rnl.Id;
-                // Scrolls to the bottom so the new bubble is visible. PushRightMessage raises
-                // ViewNeedResize instead.
-                Ctx.FindViewById<ScrollView>(Resource.Id.MainActivity_ScrollView1).FullScroll(FocusSearchDirection.Down);
+                // Raised as in PushRightMessage: the handler scrolls to the bottom after the new
+                // bubble is laid out, so it is visible.
+                ViewNeedResize(0);
                 var a = PerformMessageAnimation(rnl);
                 rnl.StartAnimation(a);
             });
@@ -454,7 +454,7 @@ namespace mindfullness.src.Activity.Chat.Engine
         {
             TextView tv = new TextView(Ctx);
             tv.Text = "⏳";
-            tv.TextSize = Ctx.GetPxFromDP(15);
+            tv.SetTextSize(Android.Util.ComplexUnitType.Px, Ctx.GetPxFromDP(15));
             return tv;
         }
 
