@@ -6,6 +6,7 @@ using Android.Views;
 using AndroidStandIn;
 using App.Background.Work.Helpers;
 using App.Helpers.Entities;
+using App.Helpers.Worker.HttpHandler;
 using mindfullness.src.Helpers;
 using mindfullness.src.Helpers.PlayerSimplified;
 using mindfullness.src.Services;
@@ -104,4 +105,19 @@ static class AppPhone
     }
 
     public static void Until(Func<bool> condition, int seconds, string what) => Assert.True(Device.WaitFor(condition, seconds * 1000), "timed out waiting for " + what);
+
+    /// <summary>Runs the action while every API call is answered with an error (by the blob storage, as the API's host).</summary>
+    public static void WithFailingApi(Action action)
+    {
+        var host = HttpConductor.Instance.Host;
+        HttpConductor.Instance.Host = $"http://127.0.0.1:{Environment.GetEnvironmentVariable("MINDFULLNESS_BLOB_PORT")}/";
+        try
+        {
+            action();
+        }
+        finally
+        {
+            HttpConductor.Instance.Host = host;
+        }
+    }
 }

@@ -221,6 +221,57 @@ public class MediaTests
     }
 
     [Fact]
+    public void LessonOfAnotherCourseTakesItsCourseToThePlayer()
+    {
+        SignIn("media-lesson-change");
+        LessonActivity Lesson(string course)
+        {
+            var lesson = Assert.IsType<LessonActivity>(Device.Launch(typeof(LessonActivity), new Dictionary<string, string> { ["trainingid"] = course }));
+            AppPhone.Until(() => Device.RunOnMain(() => lesson.FindViewById(R.Id.playButton)) != null, 10, "the lesson pages");
+            return lesson;
+        }
+        var first = Lesson("11");
+        Tap(first, R.Id.playButton);
+        AppPhone.Until(() => MediaPlaybackServicePicker.IsPlaying, 10, "the first intro");
+        Tap(first, R.Id.playButton);
+
+        var second = Lesson("13");
+        Tap(second, R.Id.playButton);
+
+        AppPhone.Until(() => MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaName == "Пауза", 10, "the other course's intro");
+        Assert.Equal(13, MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTrainingId);
+        AppPhone.Until(() => Text(second, R.Id.timeLabel) is "0:02" or "0:01", 5, "the other intro's time");
+    }
+
+    [Fact]
+    public void StartingTheMediaAgainWhilePlayingLeavesOnlyTheNewPlayer()
+    {
+        SignIn("media-restart");
+        var screen = Open<SoundActivity>(("id", "23"), ("typeid", "2"));
+        Play(screen);
+        AppPhone.Until(() => Text(screen, R.Id.TimePlayed) == "0:04", 10, "four of six seconds played");
+
+        Device.RunOnMain(() => MediaPlaybackServicePicker.StartService(Phone, MediaServiceConstants.StartServiceStr));
+
+        // The first player's end, two seconds on, must not end the new playback.
+        Assert.False(Device.WaitFor(() => !MediaPlaybackServicePicker.IsPlaying, 4000));
+        AppPhone.Until(() => !MediaPlaybackServicePicker.IsUp, 10, "the new playback's end");
+    }
+
+    [Fact]
+    public void PracticeThatCannotBeLoadedSaysSo()
+    {
+        SignIn("media-practice-fails");
+
+        AppPhone.WithFailingApi(() =>
+        {
+            var screen = Device.Launch(typeof(SoundActivity), new Dictionary<string, string> { ["id"] = "23", ["typeid"] = "2" });
+            AppPhone.Until(() => Device.Snackbars.Any(s => All(s.View).OfType<TextView>().Any(t => t.Text == AppPhone.Text(R.String.cantfindmedia))), 30, "the message");
+            AppPhone.Until(() => !AppPhone.Loading(screen), 5, "the loading screen to go");
+        });
+    }
+
+    [Fact]
     public void FreeUserOpeningAPremiumCourseGetsThePlans()
     {
         SignIn("media-premium");

@@ -47,6 +47,14 @@ public class PushAndLinksTests
     }
 
     [Fact]
+    public void PushWithANotificationAndOtherDataShowsItsBody()
+    {
+        Device.Push(Data("campaign", "spring"), "Весна", "Нові практики вже чекають");
+
+        Assert.Contains(Device.Notifications, n => n.Id == 101020 && n.Text == "Нові практики вже чекають");
+    }
+
+    [Fact]
     public void UpdateButtonOpensTheStoreListing()
     {
         var screen = Device.Launch(typeof(DalvetraUpdate));

@@ -10,6 +10,7 @@ using App.Helpers.Worker.HttpHandler;
 using mindfullness.src.Activity;
 using mindfullness.src.Activity.Chat;
 using mindfullness.src.Activity.Landing;
+using mindfullness.src.DataLoad.Authentication.DeviceAuthenticationDataLoad;
 using mindfullness.src.Helpers;
 using Auth = Mindfullness.Server.Auth;
 using Newtonsoft.Json;
@@ -141,6 +142,27 @@ public class StartTests
         {
             Billing.ClearTestPurchases();
         }
+    }
+
+    [Fact]
+    public void DeviceCheckWhoseQueuedRegistrationCannotBeReadStillEnds()
+    {
+        var screen = SignInScreen();
+        GlobalSettings.Instance.AddStore("RegisterDeviceProcessToken", "queued-registration");
+        var ended = new TaskCompletionSource<bool>();
+
+        AppPhone.WithFailingApi(() =>
+        {
+            Device.RunOnMain(() =>
+            {
+                var load = new SaveDeviceDataLoad(screen, screen, 1);
+                load.LoadFinished += _ => ended.TrySetResult(true);
+                load.LoadData();
+            });
+            AppPhone.Until(() => ended.Task.IsCompleted, 30, "the end of the device check");
+        });
+        GlobalSettings.Instance.Store.Remove("RegisterDeviceProcessToken");
+        AppPhone.Until(() => !AppPhone.Loading(screen), 5, "the loading screen to go");
     }
 
     [Fact]

@@ -70,14 +70,14 @@ namespace App.Helpers.Portals
 
 
         /// <summary>
-        /// Uses the short AddToQueue overload, which takes no failure handler.
+        /// A failed request goes to requestFailed.
         /// </summary>
-        public static void Details(Action<Practice> callback, Entities.IBaseView ba, long id)
+        public static void Details(Action<Practice> callback, Entities.IBaseView ba, long id, Action<HttpStatusCode, string> requestFailed = null)
         {
-            HttpConductor.Instance.AddToQueue("api/Practice/details/" + id, string.Empty, "get", str =>
+            HttpConductor.Instance.AddToQueue(new HttpQueueObject { Url = "api/Practice/details/" + id, Content = string.Empty, Method = "get", CallBack = str =>
             {
                 callback(JsonConvert.DeserializeObject<Practice>(str));
-            }, ba);
+            }, Ba = ba, RequestFailed = requestFailed });
         }
     }
 }

@@ -185,15 +185,20 @@ namespace mindfullness.src.DataLoad
 
         private void DataLoadSuccess(DataLoadResult result)
         {
-            ParseResult(result);
-
-            // Completion is detected by count: each non-enquery loader contributes one key (its
-            // type), so the UI builds when the number of stored models equals the number of those
-            // loaders.
-            if (DataLoad.Where(dl => !(dl.Value is IEnqueryLoadData)).Count() == DataModels.Count
-                && DataLoadComplete != null)
+            // Loaders finish on worker threads: storing and counting under one lock lets only the
+            // last of them see the full count.
+            lock (DataModels)
             {
-                DataLoadComplete();
+                ParseResult(result);
+
+                // Completion is detected by count: each non-enquery loader contributes one key (its
+                // type), so the UI builds when the number of stored models equals the number of those
+                // loaders.
+                if (DataLoad.Where(dl => !(dl.Value is IEnqueryLoadData)).Count() == DataModels.Count
+                    && DataLoadComplete != null)
+                {
+                    DataLoadComplete();
+                }
             }
         }
 

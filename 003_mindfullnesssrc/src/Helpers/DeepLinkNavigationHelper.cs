@@ -183,9 +183,8 @@ namespace mindfullness.src.Helpers
                     if (!int.TryParse(orgData[1], out inheritBenefits))
                         return;
 
-                    // The lookup is asynchronous. The store updates and navigation run later on
-                    // the UI thread, and a failure reaches the empty error callback and is
-                    // silently dropped.
+                    // The lookup is asynchronous. The store updates and navigation, or the error
+                    // message of a failure, run later on the UI thread.
                     OrganizationPortal.GetOrganization((Organization arg) =>
                     {
                         ba.ExecuteOnUIThread(() =>
@@ -202,6 +201,7 @@ namespace mindfullness.src.Helpers
                         
                     }, ba, orgId, (code, str) =>
                     {
+                        ba.ExecuteOnUIThread(() => ba.HandleBaseError(new Exception("OrganizationPortal.GetOrganization failed: " + code), ba.Resources.GetString(mindfullness.Resource.String.no_server_connection)));
                     });
 
                     return;

@@ -69,6 +69,11 @@ namespace mindfullness.src.Services {
                 if (rewindValue != 0) {
                     media.RewindTime = rewindValue;
                 }
+
+                var trainingIdValue = intent.GetStringExtra("trainingid");
+                if (!string.IsNullOrWhiteSpace(trainingIdValue)) {
+                    media.PlayingMediaTrainingId = long.Parse(trainingIdValue);
+                }
             }
 
             return media;

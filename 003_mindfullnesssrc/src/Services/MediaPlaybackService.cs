@@ -91,6 +91,10 @@ namespace mindfullness.src.Services {
                 } else {
 
                     if (intent.Action.Equals(MediaServiceConstants.StartServiceStr)) {
+                        // A player already there is released, and its timer stopped, before the new
+                        // one is set up.
+                        Player?.Release();
+                        this.StopThread();
                         OnStart(intent);
                     } else if (intent.Action.Equals(MediaServiceConstants.StopServiceStr)) {
                         OnStop();
@@ -104,6 +108,7 @@ namespace mindfullness.src.Services {
                         try {
                             if (Player != null) {
                                 Player.Stop();
+                                Player.Release();
                                 Player.Dispose();
                             }
                         } catch (ObjectDisposedException) { }
@@ -283,7 +288,7 @@ namespace mindfullness.src.Services {
 
                 if (Player != null) {
                     Player.Stop();
-                    Player.Dispose();
+                    Player.Release();
                 }
 
             } catch {
@@ -335,8 +340,11 @@ namespace mindfullness.src.Services {
                 }
                 
                 if (Thread != null) {
-                    Thread.Abort();
+                    // Cleared first: Abort throws where the runtime does not support it, and a
+                    // Thread left set keeps Player_Prepared from starting the next timer.
+                    var thread = Thread;
                     Thread = null;
+                    thread.Abort();
                 }
 
                 GC.Collect();
@@ -360,6 +368,10 @@ namespace mindfullness.src.Services {
         }
 
         protected void AcquaireWifiLock() {
+            // A lock still held since an earlier start is kept, as OnStop releases only that one.
+            if (InternetLock != null && InternetLock.IsHeld) {
+                return;
+            }
             WifiManager wifiManager = (WifiManager)this.GetSystemService(Context.WifiService);
             // FullHighPerf keeps Wi-Fi active while the screen is off during streaming.
             InternetLock = wifiManager.CreateWifiLock(Android.Net.WifiMode.FullHighPerf, "Dalvetra Media Playback Service");

@@ -97,7 +97,8 @@ namespace mindfullness.src.Services {
                     }
                 } else if (p0.Data != null
                     && p0.Data.Count > 0
-                    && !p0.Data.ContainsKey("action")) {
+                    && !p0.Data.ContainsKey("action")
+                    && p0.Data.ContainsKey("message")) {
 
                     this.BuildChannell(p0.Data["message"], p0.GetNotification()?.Title,
                         BuildIntentToShowMainActivity, 101020);

@@ -80,13 +80,13 @@ namespace mindfullness.src.DataLoad.Authentication
 					QueueProcessportal.GetEntityStatus((status) => {
 						if (status != null)
 						{
-							// A status without a positive entity id does nothing, so the load does
-							// not complete on that path.
+							// Only a status with a positive entity id forgets the queued registration;
+							// the device is authenticated either way.
 							if (status.EngityID > 0)
 							{
 								GlobalSettings.Instance.Store.Remove("RegisterDeviceProcessToken");
-								AuthenticateDevice();
 							}
+							AuthenticateDevice();
 						}
 						else
 						{
@@ -94,12 +94,17 @@ namespace mindfullness.src.DataLoad.Authentication
 						}
 					}, queueId, null, (c,s) =>
 					{
-						// Only an Accepted response with no device token ends the load. Other
-						// error codes leave it without a result.
+						// Only an Accepted response with no device token forgets the queued
+						// registration. Every failure ends the load.
 						if (c == HttpStatusCode.Accepted && String.IsNullOrWhiteSpace(ProviderDeviceToken))
 						{
 							GlobalSettings.Instance.Store.Remove("RegisterDeviceProcessToken");
 							Failed(new Exception("QueueProcessportal.GetEntityStatus: ProviderDeviceToken is null"));
+							Succeded(new DataLoadResult());
+						}
+						else
+						{
+							Failed(new Exception("QueueProcessportal.GetEntityStatus failed with code " + c.ToString()));
 							Succeded(new DataLoadResult());
 						}
 					});

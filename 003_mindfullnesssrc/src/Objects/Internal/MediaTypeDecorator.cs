@@ -93,7 +93,7 @@ namespace mindfullness.src.Objects.Internal
                                p.CdnThumbUrl = AzureHelper.Instance.GetPublicString(p.CdnThumbUrl, cdnUrl);
                                success?.Invoke(p);
                            });
-                       }, ba, id);
+                       }, ba, id, onFail);
                 },
                 Edit = (rec, ba, success, failed) => {
                     rec.CdnMediaUrl = AzureHelper.Instance.GetStrippedUrl(rec.CdnMediaUrl, cdnUrl);

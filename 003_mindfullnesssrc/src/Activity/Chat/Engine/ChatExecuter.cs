@@ -88,13 +88,13 @@ namespace mindfullness.src.Activity.Chat.Engine
             obj.OnError -= ExecutedAction_OnError;
             // Setting NextAction to -1 keeps the failed action from advancing the normal script.
             obj.NextAction = -1;
-            // Order 39909 is looked up as the error step. If no action has that order, errorAction
-            // is null, and the ShowButtonsChatAction branch below would throw.
+            // Order 39909 is looked up as the error step; a script without one has no error step.
             var errorAction = Chat.ChatActions.Where(act => act.Order == 39909).FirstOrDefault();
             // A failure while showing buttons leaves the user with nothing to press, so the error
             // step becomes the last one and the app returns to the main screen after 2 seconds.
             if (obj is ShowButtonsChatAction) {
-                errorAction.NextAction = -1;
+                if (errorAction != null)
+                    errorAction.NextAction = -1;
                 WithDelay.Execute(2000, () => Cntrl.ExecuteOnUIThread(() => 
                 GenerateFatalCharErrorExecutable().Execute()
                 ));

@@ -17,7 +17,8 @@ using App.Helpers.SharedLogic.Chat.Objects;
 namespace mindfullness.src.Activity.Chat.Engine
 {
     /// <summary>
-    /// Holds the ordered chat actions. Actions stays null until BuildSource succeeds.
+    /// Holds the ordered chat actions. Actions stays null until BuildSource succeeds or a survey is
+    /// appended.
     /// </summary>
     public class ChatSource
     {
@@ -63,8 +64,8 @@ namespace mindfullness.src.Activity.Chat.Engine
             if (Actions == null)
             {
                 await BuildSource(controller);
-                // If the server load failed, Actions is still null and this line throws.
-                Actions.AddRange(result);
+                // If the server load failed, the survey's actions are the whole source.
+                (Actions ??= new List<IChatAction>()).AddRange(result);
             }
             else
             {

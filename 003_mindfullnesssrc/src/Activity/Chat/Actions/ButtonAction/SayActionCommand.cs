@@ -54,32 +54,23 @@ namespace mindfullness.src.Activity.Chat.Actions.ButtonAction
 		#endregion
 
 		protected void PushMessage(SayAction a, IChatContext chatContext) {
-			// Text with braces but neither known placeholder is not pushed at all.
+			// Each known placeholder is filled in, and the text is pushed once.
+			var text = a.Text;
 			if (a.Text.Contains ("{") && a.Text.Contains ("}")) {
 				if (a.Text.Contains ("{inputvalue}", StringComparison.CurrentCultureIgnoreCase)) {
 					var input = chatContext.GetInputResult ();
 
 					// Adds a space after each comma of a list input, so "a,b" becomes "a, b".
-					var text1 = a.Text.Replace ("{inputvalue}", input.Replace (",", ", "));
-
-					PushMessagePrivate (a, chatContext, text1);
+					text = text.Replace ("{inputvalue}", input.Replace (",", ", "));
 				}
 
-				// If both placeholders appear, two messages are pushed, each with only one
-				// placeholder filled in.
 				if (a.Text.Contains ("{UserSelectedMood}", StringComparison.CurrentCultureIgnoreCase)) {
 					var moodInput = this.Properties.ContainsKey ("{UserSelectedMood}") ? this.Properties ["{UserSelectedMood}"] : string.Empty;
 
-					var text2 = a.Text.Replace ("{UserSelectedMood}", moodInput);
-
-					PushMessagePrivate (a, chatContext, text2);
-					return;
+					text = text.Replace ("{UserSelectedMood}", moodInput);
 				}
 			}
-			else
-			{
-				PushMessagePrivate (a, chatContext, a.Text);
-			}
+			PushMessagePrivate (a, chatContext, text);
 
 		}
 
