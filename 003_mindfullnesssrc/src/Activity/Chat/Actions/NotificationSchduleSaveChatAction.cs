@@ -68,7 +68,7 @@ namespace mindfullness.src.Activity.Chat.Actions
 				nsData.Cadence = Int32.Parse (frequency);
 				// Minutes since midnight, e.g. "07:30" gives 7 * 60 + 30 = 450.
 				nsData.Time = hours * 60 + minutes;
-				nsData.TimeZoneId = TimeZoneInfo.Local.StandardName;
+				nsData.TimeZoneId = TimeZoneInfo.Local.Id;
 				nsData.Active = true;
 
 				NotoficationSchedulePortal.SaveNotificationSchedulle (nsData, () => {
