@@ -170,8 +170,8 @@ public class ScreenJobTests
         UiStyles.Initialize(screen);
         Assert.Equal(2f, UiStyles.Instance.Density);
 
-        var text = Device.RunOnMain(() => FUI.GetTintIcon(screen, Resource.Drawable.box, Color.White));
-        var action = Device.RunOnMain(() => FUI.GetTintActionIcon(screen, Resource.Drawable.box, Color.White));
+        var text = Device.RunOnMain(() => IconCache.GetTintIcon(screen, Resource.Drawable.box, Color.White));
+        var action = Device.RunOnMain(() => IconCache.GetTintActionIcon(screen, Resource.Drawable.box, Color.White));
         Assert.Equal((48, 67), (text.Bitmap.Width, action.Bitmap.Width));
     }
 

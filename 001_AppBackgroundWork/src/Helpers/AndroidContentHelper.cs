@@ -189,9 +189,7 @@ namespace App.Background.Work.Helpers
                 if (cursor != null && cursor.MoveToFirst())
                 {
                     var index = cursor.GetColumnIndexOrThrow(column);
-                    var file = cursor.GetString(index);
-
-                    return file;
+                    return cursor.GetString(index);
                 }
             }
             finally

@@ -19,7 +19,7 @@ namespace App.Background.Work.Helpers
             FirebaseCrashlytics.Instance.Log(message);
         }
 
-		public static void HandleBaseError(this Exception ex, string str = null)
+		public static void HandleBaseError(this Exception ex, string message = null)
 		{
 			System.Console.WriteLine(ex.Message);
 			System.Console.WriteLine(ex.StackTrace);

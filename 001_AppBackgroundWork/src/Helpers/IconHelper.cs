@@ -127,7 +127,7 @@ namespace App.Background.Work.Helpers
         /// the colour changes. GetPixel and SetPixel are called once per pixel, so the cost grows
         /// with width times height.
         /// </summary>
-        public static Bitmap GetColoredDrawable(BaseActivity ba, Bitmap bmp, global::Android.Graphics.Color newColor)
+        public static Bitmap GetColoredBitmap(BaseActivity ba, Bitmap bmp, global::Android.Graphics.Color newColor)
         {
 
 

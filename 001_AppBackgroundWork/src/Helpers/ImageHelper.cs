@@ -56,20 +56,20 @@ namespace App.Background.Work.Helpers
             if (img.Width > img.Height) // Width is longer - height gets maxsize
             {
                 double coef = (double)img.Width / (double)img.Height;
-                ret = ResizeImage(img, (int)(maxsize * coef), (int)maxsize);
+                ret = ResizeImage(img, (int)(maxsize * coef), maxsize);
             }
 
             if (img.Height > img.Width) // Height is longer - width gets maxsize
             {
                 double coef = (double)img.Height / (double)img.Width;
-                ret = ResizeImage(img, (int)maxsize, (int)(maxsize * coef));
+                ret = ResizeImage(img, maxsize, (int)(maxsize * coef));
             }
 
             // For a square, coef is 1, so the result is maxsize by maxsize.
             if (img.Height == img.Width) // if it's square
             {
                 double coef = (double)img.Height / (double)img.Width;
-                ret = ResizeImage(img, (int)maxsize, (int)(maxsize * coef));
+                ret = ResizeImage(img, maxsize, (int)(maxsize * coef));
             }
 
             if (ret == null)
@@ -211,11 +211,11 @@ namespace App.Background.Work.Helpers
         /// <summary>
         /// Crop bitmap to width and height
         /// </summary>
-        public static Bitmap CropImageToSize(string bmp, int width, int height)
+        public static Bitmap CropImageToSize(string filePath, int width, int height)
         {
 			Bitmap bitmapOriginal = null;
 			try
-			{	bitmapOriginal = BitmapFactory.DecodeFile(bmp);
+			{	bitmapOriginal = BitmapFactory.DecodeFile(filePath);
           	  	return CropImageToSize(bitmapOriginal, width, height);
 			}
 			finally
@@ -236,7 +236,7 @@ namespace App.Background.Work.Helpers
                 // result is returned shorter than requested.
                 if (width > height) // Width of the picture is bigger than it's height
                 {
-                    double sizeCoef = ((double)original.Height / (double)original.Width);
+                    double sizeCoef = (double)original.Height / (double)original.Width;
                     Bitmap bmpRes = ResizeImage(original, width, (int)(width * sizeCoef)); // Resizing to new "width"
                     if (bmpRes.Height > height) // This means we need to cut it
                     {
@@ -249,8 +249,8 @@ namespace App.Background.Work.Helpers
                 }
                 if (width < height) // Height of the picture is bigger than it's width
                 {
-                    double coef = ((double)original.Width / (double)original.Height);
-                    double widthHeightCoef = ((double)width / (double)height);
+                    double coef = (double)original.Width / (double)original.Height;
+                    double widthHeightCoef = (double)width / (double)height;
 
                     // The target is relatively wider than the source, so the source is cut
                     // vertically to the target ratio and then scaled. For example, a 1000x2000
@@ -289,9 +289,9 @@ namespace App.Background.Work.Helpers
         /// The ba argument is not used. A file that fails to decode yields null through
         /// GetResizedImage, which then makes CropImageSquare throw.
         /// </summary>
-        public static Bitmap MatchImageToImageView(string str, int width, BaseActivity ba)
+        public static Bitmap MatchImageToImageView(string filePath, int width, BaseActivity ba)
         {
-            return MatchImageToImageView(BitmapFactory.DecodeFile(str), width);
+            return MatchImageToImageView(BitmapFactory.DecodeFile(filePath), width);
         }
         public static Bitmap MatchImageToImageView(Bitmap bmp, int width)
         {

@@ -90,8 +90,7 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public static string GetValue(this Context context, string key)
         {
-			var str = context.GetSharedPreferences(PreferencesName, FileCreationMode.Private).GetString(key, "");
-            return str;
+			return context.GetSharedPreferences(PreferencesName, FileCreationMode.Private).GetString(key, "");
         }
 
 		public static bool GetBool(Context context, string key)

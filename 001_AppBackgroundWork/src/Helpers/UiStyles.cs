@@ -118,7 +118,6 @@ namespace App.Background.Work.Helpers
         {
             get
             {
-                var fl = new FrameLayout(_context);
                 var dm = _context.Resources.DisplayMetrics;
                 return dm.Density;
             }
@@ -139,31 +138,31 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public static ColorStateList ImageGraphiteTint(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             // Eight colours, one per state set below; the two arrays must stay the same length and
             // in the same order.
             int[] colors =new int [] {
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, ss)
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) context.Resources.GetColor(Resource.Color.graphiteTextColor, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateActivated},
-                    new int[]{(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{-(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateWindowFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused},
+                    new int[]{Android.Resource.Attribute.StateActivated},
+                    new int[]{Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateFocused},
+                    new int[]{-Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors 
       
@@ -176,29 +175,29 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList ImageWhityTint(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss)
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateActivated},
-                    new int[]{(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{-(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateWindowFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused},
+                    new int[]{Android.Resource.Attribute.StateActivated},
+                    new int[]{Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateFocused},
+                    new int[]{-Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors 
       
@@ -211,29 +210,29 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList GetPrimaryButtonColors(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorAccent, ss)
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorAccent, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateActivated},
-                    new int[]{(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{-(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateWindowFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused},
+                    new int[]{Android.Resource.Attribute.StateActivated},
+                    new int[]{Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateFocused},
+                    new int[]{-Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors 
       
@@ -241,29 +240,29 @@ namespace App.Background.Work.Helpers
         }
         public ColorStateList GetSecondaryButtonColors(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss)
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateActivated},
-                    new int[]{(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{-(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateWindowFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused},
+                    new int[]{Android.Resource.Attribute.StateActivated},
+                    new int[]{Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateFocused},
+                    new int[]{-Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors 
             );
@@ -275,7 +274,6 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList GetColorStateList(global::Android.Graphics.Color color, Context context)
         {
-            var ss = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
                 (int) color,
@@ -290,14 +288,14 @@ namespace App.Background.Work.Helpers
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateActivated},
-                    new int[]{(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{-(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateWindowFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused},
+                    new int[]{Android.Resource.Attribute.StateActivated},
+                    new int[]{Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateFocused},
+                    new int[]{-Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors 
             );
@@ -305,29 +303,29 @@ namespace App.Background.Work.Helpers
 
         public ColorStateList GetDarkButtonColors(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, ss)
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.graphiteTextColor, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateActivated},
-                    new int[]{(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{-(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateWindowFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused},
+                    new int[]{Android.Resource.Attribute.StateActivated},
+                    new int[]{Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateFocused},
+                    new int[]{-Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors 
             );  
@@ -338,16 +336,16 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList GetSelectedBackgrounds(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
                 (int)Color.Transparent};
                 // Return the color state list that will change based on the button state
                 return new ColorStateList(
                      new int[][] {
-                        new int[]{(int)Android.Resource.Attribute.StateSelected},
-                        new int[]{-(int)Android.Resource.Attribute.StateSelected}
+                        new int[]{Android.Resource.Attribute.StateSelected},
+                        new int[]{-Android.Resource.Attribute.StateSelected}
                      },
                      colors 
                 );
@@ -357,17 +355,17 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList GetSelectedTitlesLight(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor (Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, ss)
+                (int) _context.Resources.GetColor (Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor(Resource.Color.titleTextColor, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                  new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateSelected},
-                    new int[]{-(int)Android.Resource.Attribute.StateSelected}
+                    new int[]{Android.Resource.Attribute.StateSelected},
+                    new int[]{-Android.Resource.Attribute.StateSelected}
                  },
                  colors 
             );
@@ -377,17 +375,17 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList GetSelectedTitles(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor (Resource.Color.graphiteTextColor, ss),
-                (int) _context.Resources.GetColor (Resource.Color.graphiteTextColor, ss)
+                (int) _context.Resources.GetColor (Resource.Color.graphiteTextColor, theme),
+                (int) _context.Resources.GetColor (Resource.Color.graphiteTextColor, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                  new int[][] {
-                     new int[]{(int)Android.Resource.Attribute.StateSelected},
-                     new int[]{-(int)Android.Resource.Attribute.StateSelected}
+                     new int[]{Android.Resource.Attribute.StateSelected},
+                     new int[]{-Android.Resource.Attribute.StateSelected}
                  },
                  colors 
       
@@ -407,9 +405,9 @@ namespace App.Background.Work.Helpers
                 return new ColorStateList(
                     new int[][]
                     {
-                        new int[] {(int) Android.Resource.Attribute.StateWindowFocused},
-                        new int[] {(int) Android.Resource.Attribute.StateEnabled},                        
-                        new int[] {(int) Android.Resource.Attribute.StateFocused}
+                        new int[] {Android.Resource.Attribute.StateWindowFocused},
+                        new int[] {Android.Resource.Attribute.StateEnabled},                        
+                        new int[] {Android.Resource.Attribute.StateFocused}
                                               
                     },
                     colors
@@ -422,19 +420,19 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList GetDarkButtonColorStateList(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor( Resource.Color.colorSecondaryDark, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryDark, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryDark, ss)
+                (int) _context.Resources.GetColor( Resource.Color.colorSecondaryDark, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryDark, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryDark, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused}
                 },
                 colors 
             );  
@@ -442,29 +440,29 @@ namespace App.Background.Work.Helpers
 
         public ColorStateList GetSecondaryButtonColorStateList(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
                 
             int[] colors =new int [] {
-                (int) _context.Resources.GetColor( Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss)
+                (int) _context.Resources.GetColor( Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][] {
-                    new int[]{(int)Android.Resource.Attribute.StateWindowFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateEnabled},
-                    new int[]{(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{(int)Android.Resource.Attribute.StateActivated},
-                    new int[]{(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateFocused},
-                    new int[]{-(int)Android.Resource.Attribute.StatePressed},
-                    new int[]{-(int)Android.Resource.Attribute.StateWindowFocused}
+                    new int[]{Android.Resource.Attribute.StateWindowFocused},
+                    new int[]{Android.Resource.Attribute.StateEnabled},
+                    new int[]{Android.Resource.Attribute.StateFocused},
+                    new int[]{Android.Resource.Attribute.StateActivated},
+                    new int[]{Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateFocused},
+                    new int[]{-Android.Resource.Attribute.StatePressed},
+                    new int[]{-Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors 
       
@@ -478,25 +476,25 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList GetHintColorStateList(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
 
             int[] colors = new int[]
             {
-                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.secondary, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, ss)
+                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.secondary, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, theme)
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][]
                 {
-                    new int[] {(int) Android.Resource.Attribute.StatePressed},
-                    new int[] {(int) Android.Resource.Attribute.StateFocused},
-                    new int[] {(int) Android.Resource.Attribute.StateSelected},
-                    new int[] {(int) Android.Resource.Attribute.StateChecked},
-                    new int[] {(int) Android.Resource.Attribute.StateWindowFocused}
+                    new int[] {Android.Resource.Attribute.StatePressed},
+                    new int[] {Android.Resource.Attribute.StateFocused},
+                    new int[] {Android.Resource.Attribute.StateSelected},
+                    new int[] {Android.Resource.Attribute.StateChecked},
+                    new int[] {Android.Resource.Attribute.StateWindowFocused}
                 },
                 colors
             );
@@ -508,19 +506,19 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList SwitchThumbColors(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
 
             int[] colors = new int[]
             {
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, ss),
-                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, ss),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryLignht, theme),
+                (int) _context.Resources.GetColor(Resource.Color.colorBackgroundDark, theme),
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][]
                 {
-                    new int[] {(int) Android.Resource.Attribute.StateChecked},
-                    new int[] {-(int) Android.Resource.Attribute.StateChecked}
+                    new int[] {Android.Resource.Attribute.StateChecked},
+                    new int[] {-Android.Resource.Attribute.StateChecked}
                 },
                 colors
             );
@@ -532,17 +530,17 @@ namespace App.Background.Work.Helpers
         /// </summary>
         public ColorStateList SwitchThumbTrackColors(Context context)
         {
-            var ss = context.Resources.NewTheme();
+            var theme = context.Resources.NewTheme();
 
             int[] colors = new int[]
             {
-                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryDark, ss),
+                (int) _context.Resources.GetColor(Resource.Color.colorSecondaryDark, theme),
             };
             // Return the color state list that will change based on the button state
             return new ColorStateList(
                 new int[][]
                 {
-                    new int[] {(int) Android.Resource.Attribute.StateChecked},
+                    new int[] {Android.Resource.Attribute.StateChecked},
                 },
                 colors
             );

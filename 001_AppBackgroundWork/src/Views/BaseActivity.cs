@@ -46,7 +46,7 @@ namespace App.Background.Work.Views
 
 				// From API 23 a network counts only when the system has validated it. Older
 				// versions accept any connected network.
-				if ((int)Build.VERSION.SdkInt >= 23)
+				if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
 				{
 					// With no active network on API 23 and above, the result stays false.
 					if (cm.ActiveNetwork != null)
@@ -247,11 +247,11 @@ namespace App.Background.Work.Views
 							{
 								// Both projections are the same Data column, so the API 29 branch
 								// selects identical values.
-								var cursor = ContentResolver.Query(data.Data, (int)Build.VERSION.SdkInt >= 29 ? largeProjection : projection, null, null, null);
+								var cursor = ContentResolver.Query(data.Data, Build.VERSION.SdkInt >= BuildVersionCodes.Q ? largeProjection : projection, null, null, null);
 								// Without a row or a data column the path stays empty.
 								if (cursor != null && cursor.MoveToFirst())
 								{
-									int columnIndex = cursor.GetColumnIndex((int)Build.VERSION.SdkInt >= 29 ? largeProjection[0] : projection[0]);
+									int columnIndex = cursor.GetColumnIndex(Build.VERSION.SdkInt >= BuildVersionCodes.Q ? largeProjection[0] : projection[0]);
 									if (columnIndex >= 0)
 										path = cursor.GetString(columnIndex);
 								}

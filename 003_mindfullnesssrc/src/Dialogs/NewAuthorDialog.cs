@@ -72,7 +72,7 @@ namespace mindfullness.src.Dialogs
             cancel.Click -= View_Click;
             cancel.Click += View_Click;
 
-            var imageBitmap = FUI.GetTextIcon(ba, Resource.Drawable.back);
+            var imageBitmap = IconCache.GetTextIcon(ba, Resource.Drawable.back);
 
             cancel.SetCompoundDrawablesRelativeWithIntrinsicBounds(
                 new BitmapDrawable(ba.Resources, imageBitmap),

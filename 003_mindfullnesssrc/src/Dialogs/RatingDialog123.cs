@@ -111,7 +111,7 @@ namespace mindfullness.src.Dialogs
             Four.SetBackgroundColor(Color.Transparent);
             Five.SetBackgroundColor(Color.Transparent);
 
-            Bitmap starIcon = FUI.GetActionIcon(ba, Resource.Drawable.star);
+            Bitmap starIcon = IconCache.GetActionIcon(ba, Resource.Drawable.star);
             One.SetImageBitmap(starIcon);
             Two.SetImageBitmap(starIcon);
             Three.SetImageBitmap(starIcon);
@@ -307,8 +307,8 @@ namespace mindfullness.src.Dialogs
         /// </summary>
         protected void MarkStars(int mark)
         {
-            Bitmap checked_ = FUI.GetActionIcon(BA, mindfullness.Resource.Drawable.star_checked);
-            Bitmap unchecked_ = FUI.GetActionIcon(BA, mindfullness.Resource.Drawable.star);
+            Bitmap checked_ = IconCache.GetActionIcon(BA, mindfullness.Resource.Drawable.star_checked);
+            Bitmap unchecked_ = IconCache.GetActionIcon(BA, mindfullness.Resource.Drawable.star);
 
             Submit.Visibility = ViewStates.Visible;
             Mark = mark;

@@ -71,8 +71,7 @@ namespace App.Background.Work.Views.Base
             var strCgf = Helpers.PreferencesHelper.GetValue(this, "ConfigObject");
             if (!string.IsNullOrWhiteSpace(strCgf))
             {
-                var cgf = JsonConvert.DeserializeObject<App.Helpers.Settings.ApplicationConfiguration>(strCgf);
-                return cgf;
+                return JsonConvert.DeserializeObject<App.Helpers.Settings.ApplicationConfiguration>(strCgf);
             }
             else
             {
@@ -96,10 +95,7 @@ namespace App.Background.Work.Views.Base
                     // persistent message whose action logs out, and the method returns null.
                     if (configuration == null)
                     {
-                        SnackBarMessages.ShowInfiniteMessageWithAction(this, Resources.GetString(Resource.String.message_unauthorized), new Action(() =>
-                        {
-                            LogOut(); ;
-                        }));
+                        SnackBarMessages.ShowInfiniteMessageWithAction(this, Resources.GetString(Resource.String.message_unauthorized), LogOut);
                         return null;
                     }
 
@@ -108,8 +104,7 @@ namespace App.Background.Work.Views.Base
                     // and later cache reads skip decryption.
                     configuration.CdnUrl = encryptHelper.DecryptString(configuration.CdnUrl);
                     GlobalSettings.Instance.AddStore("config", configuration);
-                    var strConfig2 = JsonConvert.SerializeObject(configuration);
-                    Helpers.PreferencesHelper.SaveValue(this, "ConfigObject", strConfig2);
+                    Helpers.PreferencesHelper.SaveValue(this, "ConfigObject", JsonConvert.SerializeObject(configuration));
                     return configuration;
                 }
                 return JsonConvert.DeserializeObject<App.Helpers.Settings.ApplicationConfiguration>(strConfig);
@@ -140,7 +135,7 @@ namespace App.Background.Work.Views.Base
             if (ex is DataMessageException)
             {
                 (ex as DataMessageException).SignificantData.Add("Is View Destroyed", IsDestroyed.ToString());
-                ErrorHandler.HandleBaseError(ex.InnerException, (IDictionary<string, string>)(ex as DataMessageException).SignificantData);
+                ErrorHandler.HandleBaseError(ex.InnerException, (ex as DataMessageException).SignificantData);
             }
             else
             {
@@ -224,21 +219,21 @@ namespace App.Background.Work.Views.Base
         /// </summary>
         protected void SetupHttpErrorHandling()
         {
-            HttpConductor.Instance.HandleError = new Action<Exception>(ex =>
+            HttpConductor.Instance.HandleError = ex =>
             {
                 RunOnUiThreadSafe(() =>
                 {
                     HandleBaseError(ex);
                 });
-            });
+            };
 
-            DownloadQueue.Instance.HandleError = new Action<Exception>(ex =>
+            DownloadQueue.Instance.HandleError = ex =>
             {
                 RunOnUiThreadSafe(() =>
                 {
                     HandleBaseError(ex);
                 });
-            });
+            };
 
 
         }
@@ -282,7 +277,7 @@ namespace App.Background.Work.Views.Base
         {
             get
             {
-                var root = (FindViewById(Android.Resource.Id.Content) as ViewGroup);
+                var root = FindViewById(Android.Resource.Id.Content) as ViewGroup;
                 var progress = GetViewByIdAndType<AdjustableTextView>(_downloadStatsId, root);
                 if (progress == null)
                 {
@@ -333,7 +328,7 @@ namespace App.Background.Work.Views.Base
             {
                 var task = new Task<Drawable>(() =>
                 {
-                    var bmb = TintImage(App.Background.Work.Helpers.FUI.GetButtonIcon(this, resource), color);
+                    var bmb = TintImage(App.Background.Work.Helpers.IconCache.GetButtonIcon(this, resource), color);
                     return new BitmapDrawable(Resources, bmb);
                 });
                 task.Start();

@@ -3,7 +3,7 @@ using Android.Media;
 namespace App.Background.Work.Views.Controls
 {
     /// <summary>
-    /// Picture handling modes for the publisher view. The stored order defines the numeric values,
+    /// Picture handling modes for AdvImageView.DownloadImage. The stored order defines the numeric values,
     /// so reordering changes any persisted ints.
     /// </summary>
     public enum ImageMode

@@ -103,7 +103,7 @@ namespace mindfullness.src.Adapters.CardAdapters
                 Id = id
             };
             tv.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.detail_titleSize));
-            var drawable = FUI.GetTintIcon(Activity, imgageId, Color.White);
+            var drawable = IconCache.GetTintIcon(Activity, imgageId, Color.White);
             tv.SetCompoundDrawablesRelativeWithIntrinsicBounds(drawable, null, null, null);
             var rParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             rParams.AddRule(LayoutRules.AlignParentBottom);

@@ -12,8 +12,7 @@ using static Android.Animation.Animator;
 namespace App.Background.Work.Views.Controls
 {
     /// <summary>
-    /// Callback signatures used by the publisher views for playback events. They take no arguments
-    /// and return nothing.
+    /// Callback signatures for playback events. They take no arguments and return nothing.
     /// </summary>
     public delegate void Paused();
     public delegate void PlayStarted();

@@ -11,7 +11,7 @@ namespace App.Background.Work.Helpers
     /// Caches scaled and tinted icons for the whole process; cached bitmaps are shared and must not
     /// be disposed by callers.
     /// </summary>
-    public class FUI
+    public class IconCache
     {
         static object readLock = new object();
 
