@@ -117,11 +117,11 @@ public class LibraryJobTests
     {
         var work = Task.Delay(500);
         var view = new LoadingView(work);
-        BE.Instance.Do(() => work, view);
+        BackgroundExecuter.Instance.Do(() => work, view);
         Assert.True(await view.Hidden.Within(), "hidden while the work was still running");
 
         var failing = new LoadingView(null);
-        BE.Instance.Do<int>(() => Task.FromException<int>(new TimeoutException()), failing);
+        BackgroundExecuter.Instance.Do<int>(() => Task.FromException<int>(new TimeoutException()), failing);
         await failing.Hidden.Within(5);
     }
 
@@ -168,8 +168,8 @@ public class LibraryJobTests
     [Fact]
     public void LoggerWritesAnErrorFileItCanReadBack()
     {
-        var path = Logger1.Instance.AddError("Sync", new Exception("outer", new Exception("inner cause")));
-        var file = Assert.Single(Logger1.Instance.ReadLogFiles(), f => f.FullName == Path.GetFullPath(path));
+        var path = Logger.Instance.AddError("Sync", new Exception("outer", new Exception("inner cause")));
+        var file = Assert.Single(Logger.Instance.ReadLogFiles(), f => f.FullName == Path.GetFullPath(path));
         var text = File.ReadAllText(file.FullName);
         Assert.Contains("outer", text);
         Assert.Contains("inner cause", text);

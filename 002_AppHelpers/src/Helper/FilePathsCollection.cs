@@ -21,8 +21,7 @@ namespace App.Helpers.Helper
                 meditationUrl = meditationUrl.Remove(indexOfSas);
             }
 
-            string path = FileLocalPath(MediaCache + userid.ToString() + "/" + Worker.StringHelper.GetFileNameFromPath(meditationUrl));
-            return path;
+            return FileLocalPath(MediaCache + userid.ToString() + "/" + Worker.StringHelper.GetFileNameFromPath(meditationUrl));
         }
 
         public static string FileLocalPath(string fileName)

@@ -12,22 +12,22 @@ namespace App.Helpers.Helper
 	/// Writes each log to its own file under Documents/Logs, named from the version, the caller tag
 	/// and the time.
 	/// </summary>
-	public class Logger1
+	public class Logger
 	{
 		public static string BasePath { get; set; }
 
-		protected static Logger1 _inst;
+		protected static Logger _inst;
 
 		/// <summary>
 		/// Creating the instance also resets BasePath and creates the folder, so a BasePath set
 		/// earlier is overwritten.
 		/// </summary>
-		public static Logger1 Instance => _inst ?? (_inst = new Logger1());
+		public static Logger Instance => _inst ?? (_inst = new Logger());
 
 		public const string Trace = "::TRACE::";
 		public const string Error = "::ERROR::";
 
-		protected Logger1()
+		protected Logger()
 		{
 			BasePath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/Logs/";
 			if (!Directory.Exists(BasePath))
@@ -38,9 +38,7 @@ namespace App.Helpers.Helper
 		{
 			if (Directory.Exists(BasePath))
 			{
-				var di = new DirectoryInfo(BasePath);
-				FileInfo[] files = di.GetFiles();
-				return files;
+				return new DirectoryInfo(BasePath).GetFiles();
 			}
 			return null;
 		}

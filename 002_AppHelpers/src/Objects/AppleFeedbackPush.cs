@@ -15,13 +15,13 @@ namespace App.Helpers.Objects
         {
             // Created eagerly so that the nested Alert and Data are never null on a freshly built
             // push.
-            OOO = new Aps();
+            aps = new Aps();
         }
 
         /// <summary>
-        /// [OOO] key containing major push object.
+        /// [aps] key containing major push object.
         /// </summary>
-        public Aps OOO { get; set; }
+        public Aps aps { get; set; }
 
         /// <summary>
         /// Owned object

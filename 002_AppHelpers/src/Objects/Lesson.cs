@@ -1,3 +1,5 @@
+using App.Helpers.Enums;
+
 namespace App.Helpers.Objects
 {
     /// <summary>
@@ -86,7 +88,7 @@ namespace App.Helpers.Objects
         {
             return new ComplexMediaModel
             {
-                TypeId = 4,
+                TypeId = (int)MediaTypeEnum.Lesson,
                 MediaId = IntroRecordId,
                 Id = Id,
                 Name = Name,
@@ -109,7 +111,7 @@ namespace App.Helpers.Objects
         {
             return new ComplexMediaModel
             {
-                TypeId = 4,
+                TypeId = (int)MediaTypeEnum.Lesson,
                 MediaId = MediaRecordId,
                 Id = Id,
                 Name = Name,

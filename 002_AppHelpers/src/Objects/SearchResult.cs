@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using App.Helpers.Constants;
 
 namespace App.Helpers.Objects
 {
@@ -39,7 +40,7 @@ namespace App.Helpers.Objects
                     EntityName = med.Name,
                     EntityRating = med.AgregatedValues.Rating,
                     EntityThumbnail = med.CdnThumbUrl,
-                    EntityType = 1,
+                    EntityType = (int)ObjectType.Meditation,
                     Duration = med.Details.Duration
                 });
             }
@@ -62,7 +63,7 @@ namespace App.Helpers.Objects
                     EntityName = med.Name,
                     EntityRating = med.AgregatedValues.Rating,
                     EntityThumbnail = med.CdnThumbUrl,
-                    EntityType = 2,
+                    EntityType = (int)ObjectType.Practice,
                     Duration = med.Details.Duration
                 });
             }
@@ -111,7 +112,7 @@ namespace App.Helpers.Objects
                     EntityName = med.Name,
                     EntityRating = med.AgregatedValues.Rating,
                     EntityThumbnail = med.CdnThumbUrl,
-                    EntityType = med.TypeId == 0 ? 1 : med.TypeId,
+                    EntityType = med.TypeId == 0 ? (int)ObjectType.Meditation : med.TypeId,
                     Duration = med.Details.Duration,
                     Premium = med.Premium
                 });

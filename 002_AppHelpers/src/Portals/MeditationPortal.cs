@@ -147,12 +147,12 @@ namespace App.Helpers.Portals
         /// This request sets neither Ba nor RequestFailed, so the view argument goes unused and no
         /// failure handler is attached.
         /// </summary>
-        public static void AddWatch(Action<string> callback, IBaseView ba, WatchedMedia bm)
+        public static void AddWatch(Action<string> callback, IBaseView ba, WatchedMedia watch)
         {
             var hqo = new HttpQueueObject
             {
                 CallBack = callback,
-                Content = JsonConvert.SerializeObject(bm),
+                Content = JsonConvert.SerializeObject(watch),
                 Method = "put",
                 Url = "api/WatchedMedia"
             };
@@ -160,13 +160,13 @@ namespace App.Helpers.Portals
             HttpConductor.Instance.AddToQueue(hqo);
         }
 
-        public static void AddReaction(Action<string> callback, IBaseView ba, MeditationReaction bm, Action<HttpStatusCode, string> requestFailed)
+        public static void AddReaction(Action<string> callback, IBaseView ba, MeditationReaction reaction, Action<HttpStatusCode, string> requestFailed)
         {
             var hqo = new HttpQueueObject
             {
                 Ba = ba,
                 CallBack = callback,
-                Content = JsonConvert.SerializeObject(bm),
+                Content = JsonConvert.SerializeObject(reaction),
                 Method = "put",
                 Url = "api/MeditationReaction",
                 RequestFailed = requestFailed
@@ -178,13 +178,13 @@ namespace App.Helpers.Portals
         /// <summary>
         /// Uses the "/Comment" sub-route so a reaction and its comment text go in one request.
         /// </summary>
-        public static void AddReactionWithComments(Action<string> callback, IBaseView ba, MeditationReactionExtended bm, Action<HttpStatusCode, string> requestFailed)
+        public static void AddReactionWithComments(Action<string> callback, IBaseView ba, MeditationReactionExtended reaction, Action<HttpStatusCode, string> requestFailed)
         {
             var hqo = new HttpQueueObject
             {
                 Ba = ba,
                 CallBack = callback,
-                Content = JsonConvert.SerializeObject(bm),
+                Content = JsonConvert.SerializeObject(reaction),
                 Method = "put",
                 Url = "api/MeditationReaction/Comment",
                 RequestFailed = requestFailed
@@ -193,13 +193,13 @@ namespace App.Helpers.Portals
             HttpConductor.Instance.AddToQueue(hqo);
         }
 
-        public static void AddComment(Action<string> callback, IBaseView ba, MeditationComments bm, Action<HttpStatusCode, string> requestFailed)
+        public static void AddComment(Action<string> callback, IBaseView ba, MeditationComments comment, Action<HttpStatusCode, string> requestFailed)
         {
             var hqo = new HttpQueueObject
             {
                 Ba = ba,
                 CallBack = callback,
-                Content = JsonConvert.SerializeObject(bm),
+                Content = JsonConvert.SerializeObject(comment),
                 Method = "put",
                 Url = "api/Comments",
                 RequestFailed = requestFailed
@@ -208,13 +208,13 @@ namespace App.Helpers.Portals
             HttpConductor.Instance.AddToQueue(hqo);
         }
 
-        public static void EditComment(Action<string> callback, IBaseView ba, MeditationComments bm, Action<HttpStatusCode, string> requestFailed)
+        public static void EditComment(Action<string> callback, IBaseView ba, MeditationComments comment, Action<HttpStatusCode, string> requestFailed)
         {
             var hqo = new HttpQueueObject
             {
                 Ba = ba,
                 CallBack = callback,
-                Content = JsonConvert.SerializeObject(bm),
+                Content = JsonConvert.SerializeObject(comment),
                 Method = "post",
                 Url = "api/Comments",
                 RequestFailed = requestFailed
@@ -245,13 +245,13 @@ namespace App.Helpers.Portals
         /// <summary>
         /// Sends the same verb, route and body type as AddReaction.
         /// </summary>
-        public static void AddRating(Action<string> callback, IBaseView ba, MeditationReaction bm, Action<HttpStatusCode, string> requestFailed)
+        public static void AddRating(Action<string> callback, IBaseView ba, MeditationReaction reaction, Action<HttpStatusCode, string> requestFailed)
         {
             var hqo = new HttpQueueObject
             {
                 Ba = ba,
                 CallBack = callback,
-                Content = JsonConvert.SerializeObject(bm),
+                Content = JsonConvert.SerializeObject(reaction),
                 Method = "put",
                 Url = "api/MeditationReaction",
                 RequestFailed = requestFailed

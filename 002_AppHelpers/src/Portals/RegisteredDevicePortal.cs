@@ -13,7 +13,7 @@ namespace App.Helpers.Portals
     /// </summary>
     public class RegisteredDevicePortal
     {
-        public static void Save(Action<long> callback, DeviceRegistrationInfo med, IBaseView ba, Action<HttpStatusCode, string> requestFailed)
+        public static void Save(Action<long> callback, DeviceRegistrationInfo device, IBaseView ba, Action<HttpStatusCode, string> requestFailed)
         {
             var obj = new HttpQueueObject();
             obj.Ba = ba;
@@ -26,14 +26,14 @@ namespace App.Helpers.Portals
                 if (callback != null)
                     callback(long.Parse(strId));
                };
-            obj.Content = JsonConvert.SerializeObject(med);
+            obj.Content = JsonConvert.SerializeObject(device);
             obj.Method = "post";
             obj.Url = "api/RegisteredDevice";
             obj.RequestFailed = requestFailed;
             HttpConductor.Instance.AddToQueue(obj); 
         }
 
-        public static void SaveV2(Action<string> callback, DeviceRegistrationInfo med, IBaseView ba, Action<HttpStatusCode, string> requestFailed)
+        public static void SaveV2(Action<string> callback, DeviceRegistrationInfo device, IBaseView ba, Action<HttpStatusCode, string> requestFailed)
         {
             var obj = new HttpQueueObject();
             obj.Ba = ba;
@@ -44,7 +44,7 @@ namespace App.Helpers.Portals
                 if (callback != null)
                     callback(strId);
             };
-            obj.Content = JsonConvert.SerializeObject(med);
+            obj.Content = JsonConvert.SerializeObject(device);
             obj.Method = "post";
             obj.Url = "api/v2/RegisteredDevice";
             obj.RequestFailed = requestFailed;

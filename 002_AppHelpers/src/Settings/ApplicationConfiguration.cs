@@ -3,7 +3,7 @@ namespace App.Helpers.Settings
     public class ApplicationConfiguration
     {
         public string CdnUrl { get; set; }
-        private double _serverValue = default;
+        private double _percentWatchedServerValue = default;
         private const double _defaultValue = 70d;
         public static string AndroidGooglePlacementId => "<android-ad-unit-id>";
 
@@ -34,8 +34,8 @@ namespace App.Helpers.Settings
         public double PercentOfMediaAsBeingWatched
         {
             // Accepts a fraction or a percentage: 0 gives 0.7, 85 gives 0.85, 0.6 stays 0.6.
-            get => _serverValue == 0 ? 0.7 : _serverValue > 1 ? _serverValue / 100 : _serverValue;
-            set => _serverValue = value;
+            get => _percentWatchedServerValue == 0 ? 0.7 : _percentWatchedServerValue > 1 ? _percentWatchedServerValue / 100 : _percentWatchedServerValue;
+            set => _percentWatchedServerValue = value;
         }
 
         public const string _pubcliShareUrlDefaultValue = "https://media-share.example/media/";

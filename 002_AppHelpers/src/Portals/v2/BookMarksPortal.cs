@@ -52,8 +52,7 @@ namespace App.Helpers.Portals.v2
             var obj = new HttpQueueObject();
             obj.Ba = ba;
             obj.CallBack = (arg) => {
-                var bookmarks = JsonConvert.DeserializeObject<bool>(arg);
-                callback(bookmarks);
+                callback(JsonConvert.DeserializeObject<bool>(arg));
             };
             obj.Content = "";
             obj.Method = "get";

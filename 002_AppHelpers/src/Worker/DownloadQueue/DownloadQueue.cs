@@ -19,7 +19,7 @@ namespace App.Helpers.Worker.DownloadQueue
         /// instance and start their own timer.
         /// </summary>
         public static DownloadQueue Instance => _inst ?? (_inst = new DownloadQueue());
-        public event BE.ProgressUpdated UpdateProgressEvent;
+        public event BackgroundExecuter.ProgressUpdated UpdateProgressEvent;
         public event InternetConnectionStateChanged NetworkChanged;
         private readonly Queue<DownloadTarget> _queue;
         private QueueDownloaderStatusEnum Status { get; set; }
@@ -45,11 +45,10 @@ namespace App.Helpers.Worker.DownloadQueue
             EngineStatus = InternalDownloadStatus.Idle;
             // The timer starts at once (due time 0) and fires every 300 ms. It is kept in a field:
             // an unreferenced timer is collected and stops firing.
-            Action t = () =>
+            ThreadPool.QueueUserWorkItem(state =>
             {
                 _timer = new Timer(HandleTimerCallback, null, 0, 300);
-            };
-            ThreadPool.QueueUserWorkItem((object state) => { t(); });
+            });
         }
 
         /// <summary>
@@ -169,7 +168,7 @@ namespace App.Helpers.Worker.DownloadQueue
                         job.JobCompleted -= Job_JobCompleted;
                         job.JobCompleted += Job_JobCompleted;
 						
-						BE.Instance.Do(job.Execute);
+						BackgroundExecuter.Instance.Do(job.Execute);
                     }
 					catch (IndexOutOfRangeException ex)
 					{

@@ -43,8 +43,7 @@ namespace App.Helpers.Worker.HttpHandler {
         protected async Task<KeyValuePair<HttpStatusCode, string>> ReadHost() {
             try {
                 GetHttpHandler getter = new GetHttpHandler(HttpConductor.Instance.Token, HttpConductor.Instance.HandleError, AuthenticatedDeviceToken);
-                var result = await getter.GetRequest(Settings.GlobalSettings.HostSetting("https://cdn.example", true), "files/Common/Host/host.file");
-                return result;
+                return await getter.GetRequest(Settings.GlobalSettings.HostSetting("https://cdn.example", true), "files/Common/Host/host.file");
             }
             catch {
                 return new KeyValuePair<HttpStatusCode, string>(HttpStatusCode.InternalServerError, "");
@@ -182,7 +181,7 @@ namespace App.Helpers.Worker.HttpHandler {
         /// current shared host.
         /// </summary>
         protected void Requeue(HttpQueueObject toProcess) {
-            if (5 > toProcess.RetryCount) {
+            if (toProcess.RetryCount < HttpConductorExceptionHandlingUtility.retryTimes) {
                 toProcess.RetryCount += 1;
 
                 WithDelay.Execute(3000, delegate {
@@ -263,11 +262,11 @@ namespace App.Helpers.Worker.HttpHandler {
         }
 
         /// <summary>
-        /// The incoming state is ignored and 0 is always forwarded. The utility raises this event
+        /// The incoming state is ignored and NoInternet is always forwarded. The utility raises this event
         /// only when the connection is down.
         /// </summary>
         protected void Hcehu_NetworkChanged(int state) {
-            if (NetworkChanged != null) { NetworkChanged.Invoke(0); }
+            if (NetworkChanged != null) { NetworkChanged.Invoke(InternetConnectionStatus.NoInternet); }
         }
 
         /// <summary>

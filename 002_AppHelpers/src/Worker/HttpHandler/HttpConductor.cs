@@ -119,7 +119,7 @@ namespace App.Helpers.Worker.HttpHandler
 
         /// <summary>
         /// Drains everything queued when the tick fires. The lock only serializes handing work to
-        /// BE. Requests run asynchronously, so they are not awaited one after another.
+        /// BackgroundExecuter. Requests run asynchronously, so they are not awaited one after another.
         /// </summary>
         void DeployThreads(object state) {
             while (true) {
@@ -137,16 +137,16 @@ namespace App.Helpers.Worker.HttpHandler
                         
                         HttpHandlerFactory f = new HttpHandlerFactory();
                         // GetHandler returns null for an unknown Method, and hndlr.Request would
-                        // then fail inside the BE call.
+                        // then fail inside the BackgroundExecuter call.
                         IHttpRequestHandler hndlr = f.GetHandler(toProcess, HandleError, Token, AuthenticatedDeviceToken);
                         if (toProcess.Ba != null) {
                             Console.WriteLine($"[Dalvetra] Http request to: {toProcess.Url} initiated");
                             
-                            BE.Instance.Do(() => hndlr.Request(toProcess), toProcess.Ba, () => {
+                            BackgroundExecuter.Instance.Do(() => hndlr.Request(toProcess), toProcess.Ba, () => {
                                 Console.WriteLine($"[Dalvetra] Http request to: {toProcess.Url} done");
                             });
                         }
-                        else BE.Instance.Do(() => hndlr.Request(toProcess));
+                        else BackgroundExecuter.Instance.Do(() => hndlr.Request(toProcess));
                     }
                 }
             }

@@ -60,7 +60,7 @@ namespace App.Helpers.Worker.HttpHandler {
 
                 if (!isConnctionUP) {
                     //Invoke this event if the check shows internet is down
-                    if (NetworkChanged != null) { NetworkChanged.Invoke(0); }
+                    if (NetworkChanged != null) { NetworkChanged.Invoke(InternetConnectionStatus.NoInternet); }
 
                     dm = new DataMessageException("No Internet Connection", ex);
                     // Only reached when the connection is down, so this always records "DOWN".

@@ -324,7 +324,7 @@ namespace App.Background.Work.Views.Base
         /// </summary>
         public void PrepareImage(int resource, Action<Drawable> action, Color color)
         {
-            BE.Instance.Do(() =>
+            BackgroundExecuter.Instance.Do(() =>
             {
                 var task = new Task<Drawable>(() =>
                 {

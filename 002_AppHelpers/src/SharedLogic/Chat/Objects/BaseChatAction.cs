@@ -71,8 +71,8 @@ namespace App.Helpers.SharedLogic.Chat.Objects
             {
                 var c = JsonConvert.DeserializeObject<ConditionalAction>(con.ToString());
                 c.Condition = new List<Condition>();
-                var conditionnn = con["condition"].AsJEnumerable();
-                foreach (JToken cond in conditionnn)
+                var conditionTokens = con["condition"].AsJEnumerable();
+                foreach (JToken cond in conditionTokens)
                 {
                     // Only conditions of type "savedvalue" are kept; any other type is dropped
                     // without error, so an entry can end up with an empty condition list.

@@ -14,9 +14,9 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
     /// </summary>
     public class BinaryDownloadJob : DownloadJob, IDownloadJob
     {
-        public event BE.JobStatus UpdateProgressEvent;
-        public event BE.JobFailed JobFailedEvent;
-        public event BE.JobStatusCompleted JobCompleted;
+        public event BackgroundExecuter.JobStatus UpdateProgressEvent;
+        public event BackgroundExecuter.JobFailed JobFailedEvent;
+        public event BackgroundExecuter.JobStatusCompleted JobCompleted;
         protected BinaryDownloadTarget Target { get; set; }
 
         /// <summary>
@@ -84,10 +84,9 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
 				// name, so a target without one (AddToQueue(url, callBack)) is not saved.
 				if(data != null && data.Length > 0 && Target.Activity != null)
 				{
-					var notSecure = Target.TargetUrl;
 					var config = await Target.Activity.GetConfig();
 
-					FileOperationHelper.SaveFile(StringHelper.GetFileName(notSecure, config.CdnUrl), data);
+					FileOperationHelper.SaveFile(StringHelper.GetFileName(Target.TargetUrl, config.CdnUrl), data);
 				}
                 Target.PostDownloadAction(data);
                 JobCompleted?.Invoke(Target);

@@ -7,9 +7,9 @@ namespace App.Helpers.Worker.DownloadQueue.ExecutorJobs
 {
     public class FileDownloadJob : DownloadJob, IDownloadJob
     {
-        public event BE.JobStatus UpdateProgressEvent;
-        public event BE.JobFailed JobFailedEvent;
-        public event BE.JobStatusCompleted JobCompleted;
+        public event BackgroundExecuter.JobStatus UpdateProgressEvent;
+        public event BackgroundExecuter.JobFailed JobFailedEvent;
+        public event BackgroundExecuter.JobStatusCompleted JobCompleted;
 
         protected FileDownloadTarget Target { get; set; }
 

@@ -9,9 +9,9 @@ public interface IDownloadJob
 {
     Task Execute();
 
-    event BE.JobStatus UpdateProgressEvent;
+    event BackgroundExecuter.JobStatus UpdateProgressEvent;
 
-    event BE.JobFailed JobFailedEvent;
+    event BackgroundExecuter.JobFailed JobFailedEvent;
 
-    event BE.JobStatusCompleted JobCompleted;
+    event BackgroundExecuter.JobStatusCompleted JobCompleted;
 }

@@ -60,7 +60,7 @@ namespace App.Helpers.SharedLogic.Chat.Objects.Base
             else
             {
                 var prob = new Random().Next(0, 100);
-                chatContext.PushLeftMessage((prob > 50 ? msgF : msgM), name);
+                chatContext.PushLeftMessage(prob > 50 ? msgF : msgM, name);
             }
         }
     }

@@ -8,24 +8,23 @@ using System.Threading.Tasks;
 
 namespace App.Helpers.Worker
 {
-    // Background Executer
-    public class BE
+    public class BackgroundExecuter
     {
         /// <summary>
         /// Construction goes through Instance or a subclass.
         /// </summary>
-        protected BE()
+        protected BackgroundExecuter()
         {
         }
 
         /// <summary>
         /// Each access returns a new instance, so no state is shared between callers.
         /// </summary>
-        public static BE Instance
+        public static BackgroundExecuter Instance
         {
             get
             {
-                return new BE();
+                return new BackgroundExecuter();
             }
         }
 
@@ -401,12 +400,12 @@ namespace App.Helpers.Worker
         /// <summary>
         /// Deletes any existing file first, so Append mode always starts from an empty file.
         /// </summary>
-        public static void DeleteAndWrite(string profileFile, byte[] toSave)
+        public static void DeleteAndWrite(string filePath, byte[] toSave)
         {
-            if (System.IO.File.Exists(profileFile))
-                System.IO.File.Delete(profileFile);
+            if (System.IO.File.Exists(filePath))
+                System.IO.File.Delete(filePath);
 
-            using (var pfs = new System.IO.FileStream(profileFile, System.IO.FileMode.Append, System.IO.FileAccess.Write))
+            using (var pfs = new System.IO.FileStream(filePath, System.IO.FileMode.Append, System.IO.FileAccess.Write))
             {
                 // toSave must not be null.
                 pfs.Write(toSave, 0, toSave.Length);
@@ -638,9 +637,7 @@ namespace App.Helpers.Worker
         {
             var name = GetFileNameFromPath(url);
 
-            var result = url.Replace(name, "") + modifier + name;
-
-            return result;
+            return url.Replace(name, "") + modifier + name;
         }
 
         public static string GetFolderPath(string path)
@@ -716,7 +713,7 @@ namespace App.Helpers.Worker
                 }
             });
 
-            BE.Instance.Do(() =>
+            BackgroundExecuter.Instance.Do(() =>
             {
                 todo.Start();
                 return todo.Unwrap();
