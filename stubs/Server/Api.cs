@@ -1,5 +1,5 @@
-// Stands in for the app's REST server: every route that the portals of 002 and the direct calls
-// of 003 use, answered from the in-memory state (Db) with the status codes the app's handlers
+// Stands in for the app's REST server: every route that the portals of AppHelpers and the direct calls
+// of the app use, answered from the in-memory state (Db) with the status codes the app's handlers
 // expect. Routes need a valid Bearer token (else 401) unless they are mapped as anonymous.
 using System.Globalization;
 using App.Helpers.Objects;

@@ -34,7 +34,7 @@ static class Phone
     }
 }
 
-/// <summary>A screen of the app as 003 writes them: 001's dialog layout as content, the configuration loaded on create.</summary>
+/// <summary>A screen as the app writes them: AppBackgroundWork's dialog layout as content, the configuration loaded on create.</summary>
 public class ConfigScreen : LogicActivity
 {
     public Task<ApplicationConfiguration> Config { get; private set; }
