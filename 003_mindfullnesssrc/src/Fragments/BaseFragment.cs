@@ -8,7 +8,7 @@ namespace mindfullness.src.Fragments
 {
     public class BaseFragment : AndroidX.Fragment.App.Fragment
     {
-        protected ViewGroup MainActivity { get; set; }
+        protected ViewGroup RootView { get; set; }
         protected DalvetraBaseActivity Ctx { get; set; }
         protected int LayoutResource { get; set; }
 
@@ -32,8 +32,8 @@ namespace mindfullness.src.Fragments
             this.Ctx = this.Activity as DalvetraBaseActivity;
             // Inflating with attachToRoot false leaves the view for the fragment manager to attach
             // to the container.
-            MainActivity = (ViewGroup)inflater.Inflate(LayoutResource, container, false);
-            return MainActivity;
+            RootView = (ViewGroup)inflater.Inflate(LayoutResource, container, false);
+            return RootView;
         }
 
         public void SetProperBackgroundForTextFields(ViewGroup view, bool semitransparent = true, params int[] args)

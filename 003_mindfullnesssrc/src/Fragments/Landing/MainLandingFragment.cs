@@ -90,13 +90,13 @@ namespace mindfullness.src.Fragments.Landing
             ProcessPromoContent();
             PrepareRecomendations();
             AdjustIconsTint();
-            return MainActivity;
+            return RootView;
         }
 
         //PullToRefesh
         protected void InitPullToRefresh()
         {
-            SwipeRefreshLayout pullToRefresh = MainActivity.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh);
+            SwipeRefreshLayout pullToRefresh = RootView.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh);
 
             if (pullToRefresh != null)
             {
@@ -131,9 +131,9 @@ namespace mindfullness.src.Fragments.Landing
         {
             // Stats stay hidden until StatsPortal returns data; GetmeditationStats shows them
             // again.
-            MainActivity.FindViewById<LinearLayout>(Resource.Id.userStatsMainContainer).Visibility = ViewStates.Gone;
-            MainActivity.FindViewById<LinearLayout>(Resource.Id.userStatsContainer).Visibility = ViewStates.Gone;
-            SetProperBackgroundForTextFields(MainActivity, true, new int[]
+            RootView.FindViewById<LinearLayout>(Resource.Id.userStatsMainContainer).Visibility = ViewStates.Gone;
+            RootView.FindViewById<LinearLayout>(Resource.Id.userStatsContainer).Visibility = ViewStates.Gone;
+            SetProperBackgroundForTextFields(RootView, true, new int[]
             {
                 Resource.Id.relato1,
                 Resource.Id.trainingCheckContainer,
@@ -207,7 +207,7 @@ namespace mindfullness.src.Fragments.Landing
                 }
                 Ctx.RunOnUiThreadSafe(() =>
                 {
-                    var MeditationPins = MainActivity.FindViewById<RecyclerView>(Resource.Id.pinners);
+                    var MeditationPins = RootView.FindViewById<RecyclerView>(Resource.Id.pinners);
                     var adapter = new PinTypeAdapter(items, Ctx);
                     MeditationPins.SetLayoutManager(new GridLayoutManager(Ctx, 3));
                     // This runs on every load and refresh; the pin decorator is added only once.
@@ -232,14 +232,14 @@ namespace mindfullness.src.Fragments.Landing
                             var config = await Ctx.GetConfig();
                             // Presenting views come from the first media type built from the
                             // config's CDN url; an empty type list would throw here.
-                            var tt = MenueItem.FromSearchResults(med, Ctx, MediaTypeGenerator.GetExistingMediaTypes(config.CdnUrl)[0].GetPresentingViewByTypeId);
-                            var trendingMenue = MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.trendingMenu);
+                            var trendingItems = MenueItem.FromSearchResults(med, Ctx, MediaTypeGenerator.GetExistingMediaTypes(config.CdnUrl)[0].GetPresentingViewByTypeId);
+                            var trendingMenue = RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.trendingMenu);
                             if (trendingMenue != null)
                             {
                                 if (ActivityPicker.ElidgebleForPremium(Ctx)) {
-                                    trendingMenue.Init(new PremiumLargeCardAdapter(tt, Ctx));
+                                    trendingMenue.Init(new PremiumLargeCardAdapter(trendingItems, Ctx));
                                 } else {
-                                    trendingMenue.Init(new LargeCardAdapter(tt, Ctx));
+                                    trendingMenue.Init(new LargeCardAdapter(trendingItems, Ctx));
                                 }
                                 var offset = new AllInOffsetDecoration((int) Ctx.Resources.GetDimension(Resource.Dimension.headerHeight));
                                 if (trendingMenue.ItemDecorationCount == 0)
@@ -262,7 +262,7 @@ namespace mindfullness.src.Fragments.Landing
                             try
                             {
                                 trendingMenue =
-                                    MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.trendingMenu);
+                                    RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.trendingMenu);
                                 trendingMenue.Visibility = ViewStates.Gone;
                             }
                             catch (Exception e)
@@ -284,25 +284,25 @@ namespace mindfullness.src.Fragments.Landing
 
         protected void GetmeditationStats()
         {
-            StatsPortal.Details(art =>
+            StatsPortal.Details(stats =>
             {
-                if (art != null)
+                if (stats != null)
                 {
                     Ctx.RunOnUiThreadSafe(() =>
                     {
                         try
                         {
-                            MainActivity.FindViewById<LinearLayout>(Resource.Id.userStatsMainContainer)
+                            RootView.FindViewById<LinearLayout>(Resource.Id.userStatsMainContainer)
                                 .Visibility = ViewStates.Visible;
-                            MainActivity.FindViewById<LinearLayout>(Resource.Id.userStatsContainer).Visibility =
+                            RootView.FindViewById<LinearLayout>(Resource.Id.userStatsContainer).Visibility =
                                 ViewStates.Visible;
                                 
                             // The plural resource is picked from TotalMeditation, so the label
                             // agrees in grammatical number with the count.
                             var coursateTitle = string.Format(
                                 Ctx.Resources.GetString(Resource.String.coursesStats), 
-                                art.TotalMeditation, 
-                                Ctx.Resources.GetString(StringHelper.GetCorrectCyryllicPluralCase(art.TotalMeditation, Resource.String.coursesStatLabel2t, Resource.String.coursesStatLabel, Resource.String.coursesStatLabel1t)));
+                                stats.TotalMeditation, 
+                                Ctx.Resources.GetString(StringHelper.GetCorrectCyryllicPluralCase(stats.TotalMeditation, Resource.String.coursesStatLabel2t, Resource.String.coursesStatLabel, Resource.String.coursesStatLabel1t)));
                             GetTextFieldAndAssignText(Resource.Id.coursesTotal, coursateTitle);
                         }
                         catch (Exception e)
@@ -316,7 +316,7 @@ namespace mindfullness.src.Fragments.Landing
                         {
                             var durationTitle = string.Format(
                                 Ctx.Resources.GetString(Resource.String.duationStats),
-                                PrepareTimingString(art.TotalSeconds)
+                                PrepareTimingString(stats.TotalSeconds)
                                 );
                             GetTextFieldAndAssignText(Resource.Id.duration, durationTitle);
                         }
@@ -330,10 +330,10 @@ namespace mindfullness.src.Fragments.Landing
                             var streaktitle = "";
                             // Streaks of ten or less are shown exactly; longer streaks are rounded
                             // by MathHelper.RoundToNextDec.
-                            if (art.RowNum <= 10) {
-                                streaktitle = string.Format(Ctx.Resources.GetString(Resource.String.streakStats10), art.RowNum.ToString());
+                            if (stats.RowNum <= 10) {
+                                streaktitle = string.Format(Ctx.Resources.GetString(Resource.String.streakStats10), stats.RowNum.ToString());
                             } else {
-                                streaktitle = string.Format(Ctx.Resources.GetString(Resource.String.streakStats), MathHelper.RoundToNextDec(art.RowNum));
+                                streaktitle = string.Format(Ctx.Resources.GetString(Resource.String.streakStats), MathHelper.RoundToNextDec(stats.RowNum));
                             }
                             GetTextFieldAndAssignText(Resource.Id.streak, streaktitle);
                         }
@@ -366,7 +366,7 @@ namespace mindfullness.src.Fragments.Landing
         protected void GetCources() {
             TrainingPortal.GetList(list => {
                 Ctx.RunOnUiThreadSafe(() => {
-                    var sm = MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.cources);
+                    var sm = RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.cources);
                     if (list != null && list.Count > 0) {
                         if (sm != null) {
                             // Courses are shown newest first, as on the trainings screen.
@@ -384,7 +384,7 @@ namespace mindfullness.src.Fragments.Landing
                             SwipeRefresh.Refreshing = false;
                             // The training section is only revealed once courses have actually
                             // loaded.
-                            MainActivity.FindViewById<RelativeLayout>(Resource.Id.trainingCheckContainer).Visibility = ViewStates.Visible;
+                            RootView.FindViewById<RelativeLayout>(Resource.Id.trainingCheckContainer).Visibility = ViewStates.Visible;
                             FixScrollingConflicts();
                         } else {
                             SnackBarMessages.ShowGenericError(Ctx);
@@ -405,8 +405,8 @@ namespace mindfullness.src.Fragments.Landing
         }
 
         protected void ProcessPromoContent() {
-            var pager = MainActivity.FindViewById<ViewPager2>(App.Background.Work.Resource.Id.feature);
-            var container = MainActivity.FindViewById<RoundedRelativeLayout>(App.Background.Work.Resource.Id.featureContainer);
+            var pager = RootView.FindViewById<ViewPager2>(App.Background.Work.Resource.Id.feature);
+            var container = RootView.FindViewById<RoundedRelativeLayout>(App.Background.Work.Resource.Id.featureContainer);
             var pch = new PromoContentHandler();
             
             // Subscribing after removing the same handler attaches it exactly once.
@@ -415,23 +415,23 @@ namespace mindfullness.src.Fragments.Landing
             // The padding on both sides is subtracted, so the promo pages fit the window width
             // minus the container margins.
             var paddingDouble = (int) Ctx.Resources.GetDimension(Resource.Dimension.smallPadding) * 2;
-            var dotIndicator = MainActivity.FindViewById<PageControl>(Resource.Id.pager_indicator);
+            var dotIndicator = RootView.FindViewById<PageControl>(Resource.Id.pager_indicator);
             pch.GetPromoContentFromServer(Ctx, pager, container, dotIndicator, UiStyles.Instance.GetWindowWidth - paddingDouble);
         }
         
         protected void PrepareRecomendations() {
-            var res1 = PreferencesHelper.GetValue(Ctx, "recomendations");
-            if (!string.IsNullOrWhiteSpace(res1)) {
-                var allInfo = JsonConvert.DeserializeObject<MoodResponse>(res1);
+            var savedRecommendations = PreferencesHelper.GetValue(Ctx, "recomendations");
+            if (!string.IsNullOrWhiteSpace(savedRecommendations)) {
+                var allInfo = JsonConvert.DeserializeObject<MoodResponse>(savedRecommendations);
                 if (allInfo != null) {
                     // Saved mood recommendations expire after four hours; stale ones are deleted
                     // and not shown.
                     if (DateTime.Now - allInfo.SavedAt < TimeSpan.FromHours(4)) {
-                        var tur = MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.emoji_status_menu);
+                        var emojiStatusMenu = RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.emoji_status_menu);
                         // The stored emotions are comma-separated; replacing commas with spaces
                         // turns them into one search phrase.
-                        mindfullness.src.Activity.Search.SearchAndPopulate.Search(allInfo.Emotions.Replace(",", " "), Ctx, tur,
-                            () => { MainActivity.FindViewById<RoundedRelativeLayout>(Resource.Id.emoji_status_container).Visibility = ViewStates.Visible; });
+                        mindfullness.src.Activity.Search.SearchAndPopulate.Search(allInfo.Emotions.Replace(",", " "), Ctx, emojiStatusMenu,
+                            () => { RootView.FindViewById<RoundedRelativeLayout>(Resource.Id.emoji_status_container).Visibility = ViewStates.Visible; });
                     } else {
                         PreferencesHelper.RemoveValue(Ctx, "recomendations");
                     }
@@ -449,7 +449,7 @@ namespace mindfullness.src.Fragments.Landing
             iconsToTintList.Add(Resource.Id.iconLabel5);
 
             foreach (var r in iconsToTintList) {
-                MainActivity.FindViewById<ImageView>(r).SetColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Ctx));
+                RootView.FindViewById<ImageView>(r).SetColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Ctx));
             }
         }
         
@@ -465,8 +465,8 @@ namespace mindfullness.src.Fragments.Landing
         
         private TextView GetTextFieldAndAssignText(int id, string text)
         {
-            TextView textField = MainActivity.FindViewById<TextView>(id);
-            textField.SetTextSize(Android.Util.ComplexUnitType.Px, Ctx.Resources.GetDimension(2131099835));
+            TextView textField = RootView.FindViewById<TextView>(id);
+            textField.SetTextSize(Android.Util.ComplexUnitType.Px, Ctx.Resources.GetDimension(Resource.Dimension.stats_text_size));
             textField.Text = text;
             
             return textField;
@@ -509,12 +509,12 @@ namespace mindfullness.src.Fragments.Landing
 
         protected void FixScrollingConflicts()
         {
-            var trendingMenue = MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.trendingMenu);
-            var cources = MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.cources);
-            var defaultCources = MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.defaultCources);
+            var trendingMenue = RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.trendingMenu);
+            var cources = RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.cources);
+            var defaultCources = RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.defaultCources);
             // All four lists must be in the layout; a missing one throws a null reference.
-            var mostPopularCources = MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.emoji_status_menu);
-            var pullToRefresh = MainActivity.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh);
+            var emojiStatusMenu = RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.emoji_status_menu);
+            var pullToRefresh = RootView.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh);
 
             // Clearing before adding keeps one listener per list across repeated loads.
             trendingMenue.ClearOnScrollListeners();
@@ -526,18 +526,18 @@ namespace mindfullness.src.Fragments.Landing
             defaultCources.ClearOnScrollListeners();
             defaultCources.AddOnScrollListener(new ScrollListener(pullToRefresh));
 
-            mostPopularCources.ClearOnScrollListeners();
-            mostPopularCources.AddOnScrollListener(new ScrollListener(pullToRefresh));
+            emojiStatusMenu.ClearOnScrollListeners();
+            emojiStatusMenu.AddOnScrollListener(new ScrollListener(pullToRefresh));
         }
         
         /// <summary>
         /// Cached after the first lookup, unlike HideSwipeRefresh, which looks the view up again on
         /// every call.
         /// </summary>
-        protected SwipeRefreshLayout SwipeRefresh => _sLayout ?? (_sLayout = MainActivity.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh));
+        protected SwipeRefreshLayout SwipeRefresh => _sLayout ?? (_sLayout = RootView.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh));
 
         protected void HideSwipeRefresh() {
-            MainActivity.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh).Refreshing = false;
+            RootView.FindViewById<SwipeRefreshLayout>(Resource.Id.pullToRefresh).Refreshing = false;
         }
     }
 }

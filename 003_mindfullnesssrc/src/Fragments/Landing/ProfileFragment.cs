@@ -60,7 +60,7 @@ namespace mindfullness.src.Fragments.Landing
     protected List<WatchedMediaExt> History { get; set; }
     private GoogleAuthenticationHelper GHelper { get; set; }
     private ActivityClosedReceiver AcitivityClosed { get; set; }
-    protected const int LayoutView = 2131427496;
+    protected const int LayoutView = Resource.Layout.profile_layout;
     private Android.Net.Uri SelectedImageUri { get; set; }
     private string FileExtension { get; set; }
     private ActivityResultLauncher Launcher { get; set; }
@@ -70,9 +70,9 @@ namespace mindfullness.src.Fragments.Landing
     /// The layout resource is passed to the base class and also stored in LayoutResource.
     /// </summary>
     public ProfileFragment()
-      : base(2131427496)
+      : base(LayoutView)
     {
-      this.LayoutResource = 2131427496;
+      this.LayoutResource = LayoutView;
     }
 
     public override View OnCreateView(
@@ -81,33 +81,33 @@ namespace mindfullness.src.Fragments.Landing
       Bundle savedInstanceState)
     {
       base.OnCreateView(inflater, container, savedInstanceState);
-      this.SetProperBackgroundForTextFields((ViewGroup) this.MainActivity, true, new int[7]
+      this.SetProperBackgroundForTextFields(this.RootView, true, new int[7]
       {
-        2131230907,
-        2131231318,
-        2131231032,
-        2131231241,
-        2131231243,
-        2131230900,
-        2131230924
+        Resource.Id.profileCalendarContainer,
+        Resource.Id.profilePromoContainer,
+        Resource.Id.profileNameContainer,
+        Resource.Id.profileOrganizationContainer,
+        Resource.Id.profilePromoInputContainer,
+        Resource.Id.profileButtonsContainer,
+        Resource.Id.profileChartsContainer
       });
-      TextBackgroundHelper.SetTintForIcon((ImageView) this.MainActivity.FindViewById<ImageView>(2131230913), this.Ctx);
-      TextBackgroundHelper.SetTintForIcon((ImageView) this.MainActivity.FindViewById<ImageView>(2131230912), this.Ctx);
-      TextBackgroundHelper.SetTintForIcon((ImageView) this.MainActivity.FindViewById<ImageView>(2131231423), this.Ctx);
-      TextBackgroundHelper.SetTintForIcon((ImageView) this.MainActivity.FindViewById<ImageView>(2131231062), this.Ctx);
+      TextBackgroundHelper.SetTintForIcon(this.RootView.FindViewById<ImageView>(Resource.Id.profileCalendarIcon), this.Ctx);
+      TextBackgroundHelper.SetTintForIcon(this.RootView.FindViewById<ImageView>(Resource.Id.profileButtonsIcon), this.Ctx);
+      TextBackgroundHelper.SetTintForIcon(this.RootView.FindViewById<ImageView>(Resource.Id.profilePromoInputIcon), this.Ctx);
+      TextBackgroundHelper.SetTintForIcon(this.RootView.FindViewById<ImageView>(Resource.Id.profileNameIcon), this.Ctx);
       this.PopulateCharts();
-      this.RetreivePromoCode((ViewGroup) this.MainActivity);
+      this.RetreivePromoCode(this.RootView);
       this.InitializeAuthenticationClient();
-      this.SetupProfile((ViewGroup) this.MainActivity);
-      this.PopulateHistory((ViewGroup) this.MainActivity);
-      this.CheckPermissions((ViewGroup) this.MainActivity);
-      this.SetupButtons((ViewGroup) this.MainActivity);
-      this.SetupLogoutButton((ViewGroup) this.MainActivity);
-      this.SetupSeparator((ViewGroup) this.MainActivity);
-      this.SetupLogoutButton((ViewGroup) this.MainActivity);
-      this.SetupPromoCodeButton((ViewGroup) this.MainActivity);
-      this.SetupPromoEditText((ViewGroup) this.MainActivity);
-      return (View) this.MainActivity;
+      this.SetupProfile(this.RootView);
+      this.PopulateHistory(this.RootView);
+      this.CheckPermissions(this.RootView);
+      this.SetupButtons(this.RootView);
+      this.SetupLogoutButton(this.RootView);
+      this.SetupSeparator(this.RootView);
+      this.SetupLogoutButton(this.RootView);
+      this.SetupPromoCodeButton(this.RootView);
+      this.SetupPromoEditText(this.RootView);
+      return (View) this.RootView;
     }
 
     protected void RetreivePromoCode(ViewGroup root)
@@ -120,15 +120,15 @@ namespace mindfullness.src.Fragments.Landing
         {
           if (code == null)
             return;
-          TextView textView = (TextView) ((View) root).FindViewById<DayNightTextView>(2131231510);
-          textView.SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(2131099729));
+          TextView textView = (TextView) ((View) root).FindViewById<DayNightTextView>(Resource.Id.promoCodeText);
+          textView.SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(Resource.Dimension.profile_text_size));
           textView.Text = code.Code;
-          View view = ((View) root).FindViewById<AdvButton>(2131230865);
+          View view = ((View) root).FindViewById<AdvButton>(Resource.Id.btnCopyCode);
           // The handler is removed before it is added, so repeated setup never stacks duplicate
           // click handlers. The same pattern is used for the other buttons.
           view.Click -= new EventHandler(this.BtnPromoCode_Click);
           view.Click += new EventHandler(this.BtnPromoCode_Click);
-          ((View) ((View) root).FindViewById<RoundedRelativeLayout>(2131231318)).Visibility = ViewStates.Visible;
+          ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profilePromoContainer)).Visibility = ViewStates.Visible;
         }));
       }), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) null);
     }
@@ -137,9 +137,9 @@ namespace mindfullness.src.Fragments.Landing
     {
       // The text currently shown in the code field is copied, which is the code set by
       // RetreivePromoCode.
-      ClipData clip = ClipData.NewPlainText("Промокод", ((TextView) ((View) this.MainActivity).FindViewById<DayNightTextView>(2131231510)).Text);
+      ClipData clip = ClipData.NewPlainText("Промокод", ((TextView) ((View) this.RootView).FindViewById<DayNightTextView>(Resource.Id.promoCodeText)).Text);
       ((ClipboardManager) ((Context) this.Ctx).GetSystemService("clipboard")).PrimaryClip = clip;
-      SnackBarMessages.ShowMessage((BaseActivity) this.Ctx, this.Resources.GetString(2131820639));
+      SnackBarMessages.ShowMessage((BaseActivity) this.Ctx, this.Resources.GetString(Resource.String.profile_code_copied));
     }
 
     protected void InitializeAuthenticationClient()
@@ -150,20 +150,20 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void SetupProfile(ViewGroup root)
     {
-      RoundedRelativeLayout relativeLayout1 = (RoundedRelativeLayout) ((View) root).FindViewById<RoundedRelativeLayout>(2131231191);
-      RelativeLayout.LayoutParams layoutParams1 = relativeLayout1.LayoutParameters as RelativeLayout.LayoutParams;
-      int leftMargin = layoutParams1.LeftMargin;
-      int rightMargin = layoutParams1.RightMargin;
+      RoundedRelativeLayout photoFrame = ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profilePhotoFrame);
+      RelativeLayout.LayoutParams photoFrameParams = photoFrame.LayoutParameters as RelativeLayout.LayoutParams;
+      int leftMargin = photoFrameParams.LeftMargin;
+      int rightMargin = photoFrameParams.RightMargin;
       // The photo frame is made square, with its side equal to the window width minus the frame's
       // own side margins. For example, 1080 - 24 - 24 = 1032 px.
-      int windowWidth = UiStyles.Instance.GetWindowWidth - leftMargin - rightMargin;
-      layoutParams1.Width = windowWidth;
-      layoutParams1.Height = windowWidth;
-      relativeLayout1.LayoutParameters = (ViewGroup.LayoutParams) layoutParams1;
-      AdvImageView advImageView = ((View) root).FindViewById<AdvImageView>(2131231104);
-      ((View) advImageView).LayoutParameters = (ViewGroup.LayoutParams) new RelativeLayout.LayoutParams(windowWidth, windowWidth);
+      int photoSide = UiStyles.Instance.GetWindowWidth - leftMargin - rightMargin;
+      photoFrameParams.Width = photoSide;
+      photoFrameParams.Height = photoSide;
+      photoFrame.LayoutParameters = (ViewGroup.LayoutParams) photoFrameParams;
+      AdvImageView advImageView = ((View) root).FindViewById<AdvImageView>(Resource.Id.profileImage);
+      ((View) advImageView).LayoutParameters = (ViewGroup.LayoutParams) new RelativeLayout.LayoutParams(photoSide, photoSide);
       advImageView.DownloadImage(LocalUser.Get(this.Ctx).AuthorPick, ImageMode.Stretch);
-      AppCompatEditText appCompatEditText = ((View) root).FindViewById<AppCompatEditText>(2131231526);
+      AppCompatEditText appCompatEditText = ((View) root).FindViewById<AppCompatEditText>(Resource.Id.profileName);
       ((TextView) appCompatEditText).Text = LocalUser.Get(this.Ctx).Name;
       PorterDuffColorFilter porterDuffColorFilter = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(this.Ctx), PorterDuff.Mode.SrcIn);
       ((View) appCompatEditText).Background.SetColorFilter((ColorFilter) porterDuffColorFilter);
@@ -189,26 +189,26 @@ namespace mindfullness.src.Fragments.Landing
             {
               if (connectedOrg == null)
               {
-                ((View) ((View) root).FindViewById<RoundedRelativeLayout>(2131231241)).Visibility = ViewStates.Gone;
+                ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer)).Visibility = ViewStates.Gone;
               }
               else
               {
                 // When the organization comes only through a connection, the same button offers
                 // joining instead of opening the group.
-                MaterialButtonReverseDayNight joinButton = ((View) root).FindViewById<MaterialButtonReverseDayNight>(2131230879);
+                MaterialButtonReverseDayNight joinButton = ((View) root).FindViewById<MaterialButtonReverseDayNight>(Resource.Id.btnMyGroup);
                 joinButton.Click -= new EventHandler(this.JoinGroup_Click);
                 joinButton.Click += new EventHandler(this.JoinGroup_Click);
               }
             }));
-          }), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() => ((View) ((View) root).FindViewById<RoundedRelativeLayout>(2131231241)).Visibility = ViewStates.Gone))));
+          }), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() => ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer)).Visibility = ViewStates.Gone))));
         }
         else
         {
-          MaterialButtonReverseDayNight reverseDayNight = ((View) root).FindViewById<MaterialButtonReverseDayNight>(2131230879);
-          reverseDayNight.Click -= new EventHandler(this.ShowMyGroup);
-          reverseDayNight.Click += new EventHandler(this.ShowMyGroup);
+          MaterialButtonReverseDayNight myGroupButton = ((View) root).FindViewById<MaterialButtonReverseDayNight>(Resource.Id.btnMyGroup);
+          myGroupButton.Click -= new EventHandler(this.ShowMyGroup);
+          myGroupButton.Click += new EventHandler(this.ShowMyGroup);
         }
-      }))), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() => ((View) ((View) root).FindViewById<RoundedRelativeLayout>(2131231241)).Visibility = ViewStates.Gone))));
+      }))), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() => ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer)).Visibility = ViewStates.Gone))));
     }
 
     private void ShowMyGroup(object sender, EventArgs e)
@@ -222,20 +222,19 @@ namespace mindfullness.src.Fragments.Landing
     protected void SetupButtons(ViewGroup root)
     {
       this.SetupOrganizationButton(root);
-      AdvButton advButton1 = ((View) root).FindViewById<AdvButton>(2131230860);
-      ((View) advButton1).StateListAnimator = (StateListAnimator) null;
-      ((View) advButton1).BackgroundTintList = UiStyles.Instance.GetTransparentColor;
-      ((TextView) advButton1).Text = ((Context) this.Ctx).Resources.GetString(2131820603);
-      ((View) advButton1).Click -= new EventHandler(this.Change_Click);
-      ((View) advButton1).Click += new EventHandler(this.Change_Click);
+      AdvButton changePhotoButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnChangePhoto);
+      ((View) changePhotoButton).StateListAnimator = (StateListAnimator) null;
+      ((View) changePhotoButton).BackgroundTintList = UiStyles.Instance.GetTransparentColor;
+      ((TextView) changePhotoButton).Text = ((Context) this.Ctx).Resources.GetString(Resource.String.profile_change_photo);
+      ((View) changePhotoButton).Click -= new EventHandler(this.Change_Click);
+      ((View) changePhotoButton).Click += new EventHandler(this.Change_Click);
       this.Launcher = this.RegisterForActivityResult((ActivityResultContract) new ActivityResultContracts.StartActivityForResult(), (IActivityResultCallback) new ImagePickedInGallery((Action<ActivityResult>) (ar =>
       {
-        // -1 is Activity.RESULT_OK. A cancelled picker leaves the previous photo and URI
-        // untouched.
-        if (ar.ResultCode != -1)
+        // A cancelled picker leaves the previous photo and URI untouched.
+        if (ar.ResultCode != (int) Android.App.Result.Ok)
           return;
-        Bitmap bitmap1 = (Bitmap) null;
-        Bitmap bitmap2 = (Bitmap) null;
+        Bitmap newImage = null;
+        Bitmap bitmap = null;
         try
         {
           // Returning inside the try means an empty pick changes nothing and reports no error.
@@ -249,51 +248,51 @@ namespace mindfullness.src.Fragments.Landing
             this.FileExtension = ((Context) this.Ctx).ContentResolver.GetType(this.SelectedImageUri);
           else
             this.FileExtension = MimeTypeMap.GetFileExtensionFromUrl(Android.Net.Uri.FromFile(new Java.IO.File(this.SelectedImageUri.Path)).ToString());
-          RoundedRelativeLayout relativeLayout = ((View) this.MainActivity).FindViewById<RoundedRelativeLayout>(2131231191);
-          AdvImageView advImageView = ((View) this.MainActivity).FindViewById<AdvImageView>(2131231104);
+          RoundedRelativeLayout relativeLayout = ((View) this.RootView).FindViewById<RoundedRelativeLayout>(Resource.Id.profilePhotoFrame);
+          AdvImageView advImageView = ((View) this.RootView).FindViewById<AdvImageView>(Resource.Id.profileImage);
           using (Stream inputStream = ((Context) this.Ctx).ContentResolver.OpenInputStream(ar.Data.Data))
-            bitmap2 = BitmapFactory.DecodeStream(inputStream);
+            bitmap = BitmapFactory.DecodeStream(inputStream);
           // The picked image is scaled to the frame width computed in SetupProfile, so
           // SetupProfile must run before any image is picked.
-          bitmap1 = ImageHelper.MatchImageToImageView(bitmap2, ((View) relativeLayout).LayoutParameters.Width);
-          advImageView.SetImageBitmap(bitmap1);
+          newImage = ImageHelper.MatchImageToImageView(bitmap, ((View) relativeLayout).LayoutParameters.Width);
+          advImageView.SetImageBitmap(newImage);
         }
         catch (Exception ex)
         {
           Dictionary<string, string> theAggregateInformation = new Dictionary<string, string>();
-          theAggregateInformation.Add("newImage==null", (bitmap1 == null).ToString());
-          theAggregateInformation.Add("bitmap==null", (bitmap2 == null).ToString());
+          theAggregateInformation.Add("newImage==null", (newImage == null).ToString());
+          theAggregateInformation.Add("bitmap==null", (bitmap == null).ToString());
           theAggregateInformation.Add("SelectedImageUri", this.SelectedImageUri.ToString());
           ErrorHandler.HandleBaseError(ex, (IDictionary<string, string>) theAggregateInformation);
-          Android.App.Dialog dialog1 = (Android.App.Dialog) null;
+          Android.App.Dialog dialog1 = null;
           // The dismiss action reads dialog1 when it runs, not when the lambda is created. dialog1
           // is assigned on the next line, before the dialog is shown, so the reference is set by
           // then.
-          Android.App.Dialog dialog2 = GeneralDialog.CreateInfoDialog(this.Ctx, this.Resources.GetString(2131820717), this.Resources.GetString(2131820732), (Action) (() => dialog1.Dismiss()));
+          Android.App.Dialog dialog2 = GeneralDialog.CreateInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_error_title), this.Resources.GetString(Resource.String.profile_photo_error), (Action) (() => dialog1.Dismiss()));
           dialog1 = dialog2;
           dialog2.Show();
         }
       })));
-      ((View) ((View) root).FindViewById<AdvButton>(2131230876)).StateListAnimator = (StateListAnimator) null;
-      View view1 = ((View) root).FindViewById<AdvButton>(2131230858);
-      view1.Click -= new EventHandler(this.Bm_Click);
-      view1.Click += new EventHandler(this.Bm_Click);
-      View view2 = ((View) root).FindViewById<AdvButton>(2131230880);
-      view2.Click -= new EventHandler(this.Ol_Click);
-      view2.Click += new EventHandler(this.Ol_Click);
-      View view3 = ((View) root).FindViewById<AdvButton>(2131230891);
+      ((View) ((View) root).FindViewById<AdvButton>(Resource.Id.btnLogout)).StateListAnimator = (StateListAnimator) null;
+      View bookmarksButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnBookmarks);
+      bookmarksButton.Click -= new EventHandler(this.BtnBookmarks_Click);
+      bookmarksButton.Click += new EventHandler(this.BtnBookmarks_Click);
+      View offlineButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnOffline);
+      offlineButton.Click -= new EventHandler(this.BtnOffline_Click);
+      offlineButton.Click += new EventHandler(this.BtnOffline_Click);
+      View view3 = ((View) root).FindViewById<AdvButton>(Resource.Id.btnSubscription);
       view3.Click -= new EventHandler(this.Subs_Click);
       view3.Click += new EventHandler(this.Subs_Click);
-      View view4 = ((View) root).FindViewById<AdvButton>(2131230887);
-      view4.Click -= new EventHandler(this.BtnSave_Click);
-      view4.Click += new EventHandler(this.BtnSave_Click);
-      AdvButton advButton2 = ((View) root).FindViewById<AdvButton>(2131230867);
-      ((View) advButton2).SetBackgroundColor(((Context) this.Ctx).Resources.GetColor(2131034168, ((Context) this.Ctx).Resources.NewTheme()));
-      ((MaterialButton) advButton2).SetStrokeColorResource(2131034168);
-      ColorStateList colorStateList = UiStyles.Instance.GetColorStateList(((Context) this.Ctx).Resources.GetColor(2131034797, ((Context) this.Ctx).Resources.NewTheme()), (Context) this.Ctx);
-      ((TextView) advButton2).SetTextColor(colorStateList);
-      ((View) advButton2).Click -= new EventHandler(this.BtnDeleteProfile_Click);
-      ((View) advButton2).Click += new EventHandler(this.BtnDeleteProfile_Click);
+      View saveButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnSaveProfile);
+      saveButton.Click -= new EventHandler(this.BtnSave_Click);
+      saveButton.Click += new EventHandler(this.BtnSave_Click);
+      AdvButton deleteProfileButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnDeleteProfile);
+      ((View) deleteProfileButton).SetBackgroundColor(((Context) this.Ctx).Resources.GetColor(Resource.Color.delete_button_background, ((Context) this.Ctx).Resources.NewTheme()));
+      ((MaterialButton) deleteProfileButton).SetStrokeColorResource(Resource.Color.delete_button_background);
+      ColorStateList colorStateList = UiStyles.Instance.GetColorStateList(((Context) this.Ctx).Resources.GetColor(Resource.Color.delete_button_text, ((Context) this.Ctx).Resources.NewTheme()), (Context) this.Ctx);
+      ((TextView) deleteProfileButton).SetTextColor(colorStateList);
+      ((View) deleteProfileButton).Click -= new EventHandler(this.BtnDeleteProfile_Click);
+      ((View) deleteProfileButton).Click += new EventHandler(this.BtnDeleteProfile_Click);
     }
 
     private void JoinGroup_Click(object sender, EventArgs e)
@@ -317,9 +316,9 @@ namespace mindfullness.src.Fragments.Landing
       // An added field and a removed field both reload the organization button, because either can
       // change the membership.
       if (closedActivity.Equals("JoinOrganizationActivity", StringComparison.InvariantCultureIgnoreCase) && action.Equals("fieldremoved", StringComparison.InvariantCultureIgnoreCase))
-        this.SetupOrganizationButton((ViewGroup) this.MainActivity);
+        this.SetupOrganizationButton(this.RootView);
       if (closedActivity.Equals("JoinOrganizationActivity", StringComparison.InvariantCultureIgnoreCase) && action.Equals("fieldadded", StringComparison.InvariantCultureIgnoreCase))
-        this.SetupOrganizationButton((ViewGroup) this.MainActivity);
+        this.SetupOrganizationButton(this.RootView);
       // The receiver is unregistered after the first broadcast it gets, whatever the activity or
       // action. Each registration therefore serves one close.
       this.Activity.UnregisterReceiver((BroadcastReceiver) this.AcitivityClosed);
@@ -332,8 +331,8 @@ namespace mindfullness.src.Fragments.Landing
       // The confirm action deletes the profile on the server first. Google sign-out and the local
       // logout happen only after the server call succeeds. A failed call shows a server error and
       // keeps the user signed in.
-      Android.App.Dialog dialog1 = (Android.App.Dialog) null;
-      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(2131820692), this.Resources.GetString(2131820691), 2131820602, 2131820601, (Action) (() => App.Helpers.Portals.v2.UserPortal.DeleteLinkProfile((Action) (() => this.Ctx.ExecuteOnUIThread((Action) (() =>
+      Android.App.Dialog dialog1 = null;
+      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_delete_title), this.Resources.GetString(Resource.String.profile_delete_message), Resource.String.profile_dialog_ok, Resource.String.profile_dialog_cancel, (Action) (() => App.Helpers.Portals.v2.UserPortal.DeleteLinkProfile((Action) (() => this.Ctx.ExecuteOnUIThread((Action) (() =>
       {
         this.GHelper.SignOut();
         this.Ctx.LogOut();
@@ -352,15 +351,15 @@ namespace mindfullness.src.Fragments.Landing
       ((InputMethodManager) ((Context) this.Ctx).GetSystemService("input_method")).HideSoftInputFromWindow(focus.WindowToken, HideSoftInputFlags.None);
     }
 
-    private void Ol_Click(object sender, EventArgs e) => this.DownloadedClicked((DalvetraBaseActivity) this.Ctx, this.Ctx.ActiveSubscription());
+    private void BtnOffline_Click(object sender, EventArgs e) => this.DownloadedClicked(this.Ctx, this.Ctx.ActiveSubscription());
 
-    private void Bm_Click(object sender, EventArgs e) => this.Bookmarkclicked((DalvetraBaseActivity) this.Ctx);
+    private void BtnBookmarks_Click(object sender, EventArgs e) => this.Bookmarkclicked(this.Ctx);
 
     private void Change_Click(object sender, EventArgs e)
     {
       Intent target = new Intent("android.intent.action.PICK", MediaStore.Images.Media.ExternalContentUri);
       target.SetType("image/*");
-      this.Launcher.Launch((Java.Lang.Object) Intent.CreateChooser(target, ((Context) this.Ctx).Resources.GetString(2131820812)));
+      this.Launcher.Launch((Java.Lang.Object) Intent.CreateChooser(target, ((Context) this.Ctx).Resources.GetString(Resource.String.profile_choose_photo)));
     }
 
     protected void PopulateHistory(ViewGroup root)
@@ -376,7 +375,7 @@ namespace mindfullness.src.Fragments.Landing
 
     protected CalendarView SetupActivityCallendar(List<DateTime> sessions, ViewGroup root)
     {
-      CalendarView calendarView = ((View) root).FindViewById<CalendarView>(2131230792);
+      CalendarView calendarView = ((View) root).FindViewById<CalendarView>(Resource.Id.profileCalendar);
       calendarView.Build(sessions);
       ((View) calendarView).Clickable = true;
       calendarView.CalendarDaySelected -= new CalendarDayClicked(this.Callendar_CalendarDaySelected);
@@ -432,7 +431,7 @@ namespace mindfullness.src.Fragments.Landing
           Navigation.GoTo((Context) this.Ctx, type, parameters);
         }
         else
-          GeneralDialog.CreateInfoDialog(this.Ctx, ((Context) this.Ctx).Resources.GetString(2131821061), ((Context) this.Ctx).Resources.GetString(2131821062), (Action) (() => { })).Show();
+          GeneralDialog.CreateInfoDialog(this.Ctx, ((Context) this.Ctx).Resources.GetString(Resource.String.training_not_found_title), ((Context) this.Ctx).Resources.GetString(Resource.String.training_not_found_message), (Action) (() => { })).Show();
       }))), (IBaseView) this.Ctx, mediaId, (Action<HttpStatusCode, string>) ((code, result) =>
       {
         // Only 403 is handled here, by offering a subscription. Other error codes show nothing.
@@ -444,12 +443,12 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void CheckPermissions(ViewGroup root)
     {
-      AdvButton advButton = ((View) root).FindViewById<AdvButton>(2131230860);
+      AdvButton advButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnChangePhoto);
       if (ContextCompat.CheckSelfPermission((Context) this.Ctx, "android.permission.READ_EXTERNAL_STORAGE") != Android.Content.PM.Permission.Granted)
       {
         // The photo button is disabled until the permission prompt returns. It is then re-enabled
         // whatever the user chose.
-        this.RegisterForActivityResult((ActivityResultContract) new ActivityResultContracts.RequestPermission(), (IActivityResultCallback) new PermissionRequestCallback((Action<bool>) (res => ((View) ((View) root).FindViewById<AdvButton>(2131230860)).Enabled = true))).Launch((Java.Lang.Object) "android.permission.READ_EXTERNAL_STORAGE");
+        this.RegisterForActivityResult((ActivityResultContract) new ActivityResultContracts.RequestPermission(), (IActivityResultCallback) new PermissionRequestCallback((Action<bool>) (res => ((View) ((View) root).FindViewById<AdvButton>(Resource.Id.btnChangePhoto)).Enabled = true))).Launch((Java.Lang.Object) "android.permission.READ_EXTERNAL_STORAGE");
         ((View) advButton).Enabled = false;
       }
       else
@@ -458,12 +457,12 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void SetupSeparator(ViewGroup root)
     {
-      ((TextView) ((View) root).FindViewById<TextView>(2131231556)).SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(2131099729));
+      ((View) root).FindViewById<TextView>(Resource.Id.profileSeparator).SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(Resource.Dimension.profile_text_size));
     }
 
     protected void SetupLogoutButton(ViewGroup root)
     {
-      View view = ((View) root).FindViewById<AdvButton>(2131230876);
+      View view = ((View) root).FindViewById<AdvButton>(Resource.Id.btnLogout);
       view.Click -= new EventHandler(this.LogOut_Click);
       view.Click += new EventHandler(this.LogOut_Click);
     }
@@ -472,8 +471,8 @@ namespace mindfullness.src.Fragments.Landing
     {
       // Same deferred-capture pattern: dialog1 is filled in before Show, so the dismiss action can
       // reach it.
-      Android.App.Dialog dialog1 = (Android.App.Dialog) null;
-      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(2131820765), this.Resources.GetString(2131820764), 2131820602, 2131820601, (Action) (() =>
+      Android.App.Dialog dialog1 = null;
+      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_logout_title), this.Resources.GetString(Resource.String.profile_logout_message), Resource.String.profile_dialog_ok, Resource.String.profile_dialog_cancel, (Action) (() =>
       {
         this.GHelper.SignOut();
         this.Ctx.LogOut();
@@ -484,14 +483,14 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void SetupPromoCodeButton(ViewGroup root)
     {
-      View view = ((View) root).FindViewById<AdvButton>(2131230883);
+      View view = ((View) root).FindViewById<AdvButton>(Resource.Id.btnRedeemCode);
       view.Click -= new EventHandler(this.PromoCode_Click);
       view.Click += new EventHandler(this.PromoCode_Click);
     }
 
     private void PromoCode_Click(object sender, EventArgs e)
     {
-      EditText editText = ((View) this.MainActivity).FindViewById<EditText>(2131231317);
+      EditText editText = ((View) this.RootView).FindViewById<EditText>(Resource.Id.promoCodeInput);
       // Blank or whitespace-only input is not sent. The keyboard is hidden in both cases.
       if (!string.IsNullOrWhiteSpace(((TextView) editText).Text))
         CodesPortal.PutCode(((TextView) editText).Text, new Action<CodeRedeemResult>(this.HandleCodeSuccess), (IBaseView) this.Ctx, new Action<HttpStatusCode, string>(this.HandleError));
@@ -510,15 +509,15 @@ namespace mindfullness.src.Fragments.Landing
     private void HandleError(HttpStatusCode sCode, string str) => this.Ctx.ExecuteOnUIThread((Action) (() =>
     {
       // Only 404, 406 and 409 show a message. Any other status is ignored silently.
-      switch ((int) sCode)
+      switch (sCode)
       {
-        case 404:
+        case HttpStatusCode.NotFound:
           GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Промокод не знайдений", (Action) (() => { })).Show();
           break;
-        case 406:
+        case HttpStatusCode.NotAcceptable:
           GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Ви не можете використати власний промокод", (Action) (() => { })).Show();
           break;
-        case 409:
+        case HttpStatusCode.Conflict:
           GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Промокод уже використаний", (Action) (() => { })).Show();
           break;
       }
@@ -526,7 +525,7 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void SetupPromoEditText(ViewGroup root)
     {
-      AppCompatEditText appCompatEditText = ((View) root).FindViewById<AppCompatEditText>(2131231317);
+      AppCompatEditText appCompatEditText = ((View) root).FindViewById<AppCompatEditText>(Resource.Id.promoCodeInput);
       PorterDuffColorFilter porterDuffColorFilter = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(this.Ctx), PorterDuff.Mode.SrcIn);
       ((View) appCompatEditText).Background.SetColorFilter((ColorFilter) porterDuffColorFilter);
       ((TextView) appCompatEditText).SetHintTextColor(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(this.Ctx));
@@ -551,7 +550,7 @@ namespace mindfullness.src.Fragments.Landing
         return;
       }
       // A null type from the picker means there is nothing to open, so the tap is ignored.
-      if (!(type != (Type) null))
+      if (type == null)
         return;
       Navigation.GoTo((Context) ba, type, false);
     }
@@ -580,8 +579,8 @@ namespace mindfullness.src.Fragments.Landing
         if (this.SelectedImageUri != null)
           ErrorHandler.AddKey("SelectedImageUri", this.SelectedImageUri.ToString());
         ErrorHandler.AddKey("FileExtension", this.FileExtension);
-        byte[] numArray = (byte[]) null;
-        EditText txtAuthorName = ((View) this.MainActivity).FindViewById<EditText>(2131231526);
+        byte[] imageBytes = null;
+        EditText txtAuthorName = ((View) this.RootView).FindViewById<EditText>(Resource.Id.profileName);
         if (this.SelectedImageUri != null)
         {
           this.Ctx.ShowLoading();
@@ -595,8 +594,8 @@ namespace mindfullness.src.Fragments.Landing
             using (Bitmap bmp = ImageHelper.CropImageToSize(BitmapFactory.DecodeStream(inputStream), 1024, 1024))
             {
               ErrorHandler.AddKey("toUploadd: read image", (bmp == null).ToString());
-              numArray = ImageHelper.GetBytesFromBitmap(bmp, true);
-              ErrorHandler.AddKey("image: read image", (numArray == null).ToString());
+              imageBytes = ImageHelper.GetBytesFromBitmap(bmp, true);
+              ErrorHandler.AddKey("image: read image", (imageBytes == null).ToString());
             }
           }
           string cdnUrl = (await this.Ctx.GetConfig()).CdnUrl;
@@ -605,7 +604,7 @@ namespace mindfullness.src.Fragments.Landing
           // The file name is random and keeps the extension derived from FileExtension. On failure
           // the loading indicator is hidden here, because Save is never reached.
           string extension = this.FileExtension != null && this.FileExtension.Contains('/') ? MediaFormats.GetExtensionForString(this.FileExtension) : this.FileExtension;
-          await AzureHelper.Instance.CheckPermissionsAndUploadPicture(LocalUser.Get(this.Ctx).Email, numArray, StringHelper.GenerateRandomFileName(extension), (Action<string>) (url => this.Save(this.CloneUser(((TextView) txtAuthorName).Text.Trim(), url, LocalUser.Get(this.Ctx).Email))), (Action) (() =>
+          await AzureHelper.Instance.CheckPermissionsAndUploadPicture(LocalUser.Get(this.Ctx).Email, imageBytes, StringHelper.GenerateRandomFileName(extension), (Action<string>) (url => this.Save(this.CloneUser(((TextView) txtAuthorName).Text.Trim(), url, LocalUser.Get(this.Ctx).Email))), (Action) (() =>
           {
             this.Ctx.HideLoading();
             SnackBarMessages.ShowGenericError((BaseActivity) this.Ctx);
@@ -624,7 +623,7 @@ namespace mindfullness.src.Fragments.Landing
       catch (Exception ex)
       {
         ErrorHandler.HandleBaseError(ex, (string) null);
-        SnackBarMessages.ShowInfiniteMessage((BaseActivity) this.Ctx, ((Context) this.Ctx).Resources.GetString(2131820717));
+        SnackBarMessages.ShowInfiniteMessage((BaseActivity) this.Ctx, ((Context) this.Ctx).Resources.GetString(Resource.String.profile_error_title));
       }
     }
 
@@ -650,7 +649,7 @@ namespace mindfullness.src.Fragments.Landing
         o.AuthorPick = usr.AuthorPick;
         PreferencesHelper.SaveValue((Context) this.Ctx, "UserObject", JsonConvert.SerializeObject((object) o));
         // The save callback may run off the UI thread, so the snackbar is posted back to it.
-        this.Ctx.RunOnUiThreadSafe((Action) (() => SnackBarMessages.ShowMessage((BaseActivity) this.Ctx, ((Context) this.Ctx).Resources.GetString(2131821057))));
+        this.Ctx.RunOnUiThreadSafe((Action) (() => SnackBarMessages.ShowMessage((BaseActivity) this.Ctx, ((Context) this.Ctx).Resources.GetString(Resource.String.profile_saved))));
       }), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((httpStatus, err) => this.Ctx.RunOnUiThreadSafe((Action) (() => SnackBarMessages.ShowGenericError((BaseActivity) this.Ctx)))));
     }
 
@@ -659,15 +658,15 @@ namespace mindfullness.src.Fragments.Landing
       // A null result hides the chart section. It is shown only once the survey details load.
       if (res == null)
       {
-        ((View) ((View) this.MainActivity).FindViewById<RelativeLayout>(2131230924)).Visibility = ViewStates.Gone;
+        ((View) ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer)).Visibility = ViewStates.Gone;
       }
       else
       {
         SurveyPortal.Details((Action<CompleteSurvey>) (cs => this.Ctx.ExecuteOnUIThread((Action) (() =>
         {
-          RelativeLayout chartContainer = ((View) this.MainActivity).FindViewById<RelativeLayout>(2131230924);
+          RelativeLayout chartContainer = ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
           ((View) chartContainer).Visibility = ViewStates.Visible;
-          TextView chartTitle = (TextView) ((View) this.MainActivity).FindViewById<DayNightTextView>(2131231536);
+          TextView chartTitle = (TextView) ((View) this.RootView).FindViewById<DayNightTextView>(Resource.Id.profileChartTitle);
           chartTitle.SetTypeface(chartTitle.Typeface, TypefaceStyle.Bold);
           List<ChartEntry> entries = this.PopulateChartData(res);
           // The radar chart's upper bound is the highest single answer score of the survey. For
@@ -675,23 +674,23 @@ namespace mindfullness.src.Fragments.Landing
           int maxValue = ((IEnumerable<Answer>) cs.Answers).Select<Answer, int>((Func<Answer, int>) (a => a.Score)).OrderByDescending<int, int>((Func<int, int>) (a => a)).Take<int>(1).FirstOrDefault<int>();
           Chart chart = this.GetChart(res, entries, maxValue);
           ChartView chartView = new ChartView((Context) this.Ctx);
-          ((View) chartView).LayoutParameters = (ViewGroup.LayoutParams) new RelativeLayout.LayoutParams(-1, ((BaseActivity) this.Ctx).GetPxFromDP(300.0));
-          (((View) chartView).LayoutParameters as RelativeLayout.LayoutParams).AddRule(LayoutRules.Below, 2131231457);
+          ((View) chartView).LayoutParameters = (ViewGroup.LayoutParams) new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ((BaseActivity) this.Ctx).GetPxFromDP(300.0));
+          (((View) chartView).LayoutParameters as RelativeLayout.LayoutParams).AddRule(LayoutRules.Below, Resource.Id.profileChartHeader);
           chartView.Chart = chart;
           ((View) chartView).SetBackgroundColor(Color.Transparent);
           ((ViewGroup) chartContainer).AddView((View) chartView);
         }))), (IBaseView) this.Ctx, res.SurveyId, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() =>
         {
-          RelativeLayout thisTarget2 = ((View) this.MainActivity).FindViewById<RelativeLayout>(2131230924);
-          ((View) thisTarget2).Visibility = ViewStates.Gone;
-          ((Java.Lang.Object) thisTarget2).Dispose();
+          RelativeLayout chartContainer = ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
+          ((View) chartContainer).Visibility = ViewStates.Gone;
+          ((Java.Lang.Object) chartContainer).Dispose();
         }))));
       }
     }))), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, res) => this.Ctx.ExecuteOnUIThread((Action) (() =>
     {
-      RelativeLayout thisTarget1 = ((View) this.MainActivity).FindViewById<RelativeLayout>(2131230924);
-      ((View) thisTarget1).Visibility = ViewStates.Gone;
-      ((Java.Lang.Object) thisTarget1).Dispose();
+      RelativeLayout chartContainer = ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
+      ((View) chartContainer).Visibility = ViewStates.Gone;
+      ((Java.Lang.Object) chartContainer).Dispose();
     }))));
 
     protected List<ChartEntry> PopulateChartData(SurveyHistoryResult shr)
@@ -743,7 +742,7 @@ namespace mindfullness.src.Fragments.Landing
 
     protected Chart GetChart(SurveyHistoryResult shr, List<ChartEntry> l, int maxValue)
     {
-      Chart chart = (Chart) null;
+      Chart chart = null;
       // Survey type 2 is drawn as a line chart and type 1 as a radar chart. Only these two type
       // values produce a chart object.
       if (shr.SurveyType == 2)
@@ -753,10 +752,10 @@ namespace mindfullness.src.Fragments.Landing
           Entries = (IEnumerable<ChartEntry>) l
         };
         ((LineChart) chart).LineSize = 5f;
-        ((Chart) (LineChart) chart).LabelTextSize = (float) ((BaseActivity) this.Ctx).GetPxFromDP(10.0);
-        ((Chart) (LineChart) chart).Margin = ((Context) this.Ctx).Resources.GetDimension(2131099765);
-        ((PointChart) (LineChart) chart).PointSize = 8f;
-        ((Chart) (LineChart) chart).LabelColor = SKColor.Parse(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColorsAsString(this.Ctx));
+        chart.LabelTextSize = (float) ((BaseActivity) this.Ctx).GetPxFromDP(10.0);
+        chart.Margin = ((Context) this.Ctx).Resources.GetDimension(Resource.Dimension.chart_margin);
+        ((LineChart) chart).PointSize = 8f;
+        chart.LabelColor = SKColor.Parse(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColorsAsString(this.Ctx));
       }
       if (shr.SurveyType == 1)
       {
@@ -765,9 +764,9 @@ namespace mindfullness.src.Fragments.Landing
           Entries = (IEnumerable<ChartEntry>) l
         };
         ((RadarChart) chart).LineSize = 5f;
-        ((Chart) (RadarChart) chart).LabelTextSize = 20f;
-        ((Chart) (RadarChart) chart).Margin = 80f;
-        ((Chart) (RadarChart) chart).MaxValue = (float) maxValue;
+        chart.LabelTextSize = 20f;
+        chart.Margin = 80f;
+        chart.MaxValue = (float) maxValue;
       }
       // The typeface is looked up by family name. SkiaSharp substitutes a default if the family is
       // not found.

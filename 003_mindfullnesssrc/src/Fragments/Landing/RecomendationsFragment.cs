@@ -30,41 +30,41 @@ namespace mindfullness.src.Fragments.Landing
         private NotificationSchedule Schedule { get; set; }
 
         #region Controll properties
-        protected global::Google.Android.Material.SwitchMaterial.SwitchMaterial SwitchButton { get => MainActivity.FindViewById<global::Google.Android.Material.SwitchMaterial.SwitchMaterial>(Resource.Id.switchButton); }
+        protected global::Google.Android.Material.SwitchMaterial.SwitchMaterial SwitchButton { get => RootView.FindViewById<global::Google.Android.Material.SwitchMaterial.SwitchMaterial>(Resource.Id.switchButton); }
 
-        protected global::AndroidX.AppCompat.Widget.AppCompatSpinner Cadence { get => MainActivity.FindViewById<global::AndroidX.AppCompat.Widget.AppCompatSpinner>(Resource.Id.cadence); }
+        protected global::AndroidX.AppCompat.Widget.AppCompatSpinner Cadence { get => RootView.FindViewById<global::AndroidX.AppCompat.Widget.AppCompatSpinner>(Resource.Id.cadence); }
 
-        protected global::AndroidX.AppCompat.Widget.AppCompatSpinner TurnOffTimeSpinner { get => MainActivity.FindViewById<global::AndroidX.AppCompat.Widget.AppCompatSpinner>(Resource.Id.turnOffTime); }
+        protected global::AndroidX.AppCompat.Widget.AppCompatSpinner TurnOffTimeSpinner { get => RootView.FindViewById<global::AndroidX.AppCompat.Widget.AppCompatSpinner>(Resource.Id.turnOffTime); }
 
-        protected global::Android.Widget.TimePicker NotificationSpice { get => MainActivity.FindViewById<global::Android.Widget.TimePicker>(Resource.Id.notificationTime); }
+        protected global::Android.Widget.TimePicker NotificationSpice { get => RootView.FindViewById<global::Android.Widget.TimePicker>(Resource.Id.notificationTime); }
 
-        protected global::Android.Widget.ImageView IconNotification { get => MainActivity.FindViewById<global::Android.Widget.ImageView>(Resource.Id.notificationMore); }
+        protected global::Android.Widget.ImageView IconNotification { get => RootView.FindViewById<global::Android.Widget.ImageView>(Resource.Id.notificationMore); }
 
-        protected MaterialButtonReverseDayNight Save { get => MainActivity.FindViewById<MaterialButtonReverseDayNight>(Resource.Id.saveNotification); }
+        protected MaterialButtonReverseDayNight Save { get => RootView.FindViewById<MaterialButtonReverseDayNight>(Resource.Id.saveNotification); }
 
-        protected DayNightTextView NotificationEnd { get => MainActivity.FindViewById<DayNightTextView>(Resource.Id.notificationEndsValue); }
+        protected DayNightTextView NotificationEnd { get => RootView.FindViewById<DayNightTextView>(Resource.Id.notificationEndsValue); }
 
-        protected DayNightTextView TextResultsHeader { get => MainActivity.FindViewById<DayNightTextView>(Resource.Id.questionaryHeaderText); }
+        protected DayNightTextView TextResultsHeader { get => RootView.FindViewById<DayNightTextView>(Resource.Id.questionaryHeaderText); }
 
-        protected DayNightTextView Results { get => MainActivity.FindViewById<DayNightTextView>(Resource.Id.questionaryResultsText); }
+        protected DayNightTextView Results { get => RootView.FindViewById<DayNightTextView>(Resource.Id.questionaryResultsText); }
 
-        protected DayNightTextView MeditationRecomendation { get => MainActivity.FindViewById<DayNightTextView>(Resource.Id.meditationRecomendationHeader); }
+        protected DayNightTextView MeditationRecomendation { get => RootView.FindViewById<DayNightTextView>(Resource.Id.meditationRecomendationHeader); }
 
-        protected DayNightTextView CourcesRecomendation { get => MainActivity.FindViewById<DayNightTextView>(Resource.Id.courcesRecomendationHeader); }
+        protected DayNightTextView CourcesRecomendation { get => RootView.FindViewById<DayNightTextView>(Resource.Id.courcesRecomendationHeader); }
 
-        protected HorizontalScrollMenu Cources { get => MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.courcesRecomendationList); }
+        protected HorizontalScrollMenu Cources { get => RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.courcesRecomendationList); }
 
-        protected HorizontalScrollMenu Meditations { get => MainActivity.FindViewById<HorizontalScrollMenu>(Resource.Id.meditationRecomendationList); }
+        protected HorizontalScrollMenu Meditations { get => RootView.FindViewById<HorizontalScrollMenu>(Resource.Id.meditationRecomendationList); }
 
-        protected RelativeLayout NoResultTextContainer { get => MainActivity.FindViewById<RelativeLayout>(Resource.Id.noQuestionaryResultsContainer); }
+        protected RelativeLayout NoResultTextContainer { get => RootView.FindViewById<RelativeLayout>(Resource.Id.noQuestionaryResultsContainer); }
 
-        protected RelativeLayout ResultsContainer { get => MainActivity.FindViewById<RelativeLayout>(Resource.Id.questionaryResultsContainer); }
+        protected RelativeLayout ResultsContainer { get => RootView.FindViewById<RelativeLayout>(Resource.Id.questionaryResultsContainer); }
 
-        protected RelativeLayout MeditationListContainer { get => MainActivity.FindViewById<RelativeLayout>(Resource.Id.meditationRecomendationListContainer); }
+        protected RelativeLayout MeditationListContainer { get => RootView.FindViewById<RelativeLayout>(Resource.Id.meditationRecomendationListContainer); }
 
-        protected RelativeLayout CourcesListContainer { get => MainActivity.FindViewById<RelativeLayout>(Resource.Id.courcesRecomendationListContainer); }
+        protected RelativeLayout CourcesListContainer { get => RootView.FindViewById<RelativeLayout>(Resource.Id.courcesRecomendationListContainer); }
 
-        protected MaterialButtonDayNight RefreshButton { get => MainActivity.FindViewById<MaterialButtonDayNight>(Resource.Id.refreshQuestionariesButton); }
+        protected MaterialButtonDayNight RefreshButton { get => RootView.FindViewById<MaterialButtonDayNight>(Resource.Id.refreshQuestionariesButton); }
         #endregion
 
         #region Ctor
@@ -77,26 +77,25 @@ namespace mindfullness.src.Fragments.Landing
         {
             // POST_NOTIFICATIONS is a runtime permission only from API 33. Older versions skip the
             // request.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 bool shouldProvideRationale = ShouldShowRequestPermissionRationale(Android.Manifest.Permission.PostNotifications);
                 // With no rationale to show, which is also the case on first ask, the permission
                 // is requested directly.
                 if (!shouldProvideRationale)
                 {
-                    (Ctx as Android.App.Activity).RequestPermissions((new string[] { Android.Manifest.Permission.PostNotifications }), 97663);
+                    Ctx.RequestPermissions(new string[] { Android.Manifest.Permission.PostNotifications }, 97663);
                 }
                 else
                 {
-                    // A rationale dialog is shown only if the permission is not yet granted. 0 is
-                    // PackageManager's Granted value.
-                    if ((int)(Ctx as Android.App.Activity).CheckSelfPermission(Android.Manifest.Permission.PostNotifications) != 0)
+                    // A rationale dialog is shown only if the permission is not yet granted.
+                    if (Ctx.CheckSelfPermission(Android.Manifest.Permission.PostNotifications) != Android.Content.PM.Permission.Granted)
                     {
                         if (shouldProvideRationale)
                         {
                             mindfullness.src.Dialogs.GeneralDialog.CreateDualOptionsInfoDialog(Ctx, this.Resources.GetString(Resource.String.NeedsNotificationPermission), this.Resources.GetString(Resource.String.EnableNotificationPermission), Resource.String.Ok, Resource.String.Cancel, () =>
                             {
-                                (Ctx as Android.App.Activity).RequestPermissions((new string[] { Android.Manifest.Permission.PostNotifications }), 97663);
+                                Ctx.RequestPermissions(new string[] { Android.Manifest.Permission.PostNotifications }, 97663);
                             }, null).Show();
                         }
                     }
@@ -124,9 +123,9 @@ namespace mindfullness.src.Fragments.Landing
             GetMeditationProgram();
             AdjustIconsTint();
             RequestPermission();
-            // The base class inflates the layout into MainActivity, and that view is what this
+            // The base class inflates the layout into RootView, and that view is what this
             // method returns.
-            return MainActivity;
+            return RootView;
         }
         #endregion
 
@@ -144,15 +143,14 @@ namespace mindfullness.src.Fragments.Landing
 
             foreach (var item in controlls)
             {
-                MainActivity.FindViewById<ImageView>(item).SetColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Ctx));
+                RootView.FindViewById<ImageView>(item).SetColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Ctx));
             }
         }
 
         protected void SetupUi()
         {
-            // Gives the listed containers the dark text-field background. The first id is used as
-            // a raw literal.
-            SetProperBackgroundForTextFields(MainActivity, semitransparent: true, new int[] { 2131231265, Resource.Id.noQuestionaryResultsContainer, Resource.Id.questionaryResultsContainer, Resource.Id.meditationRecomendationListContainer, Resource.Id.courcesRecomendationListContainer });
+            // Gives the listed containers the semitransparent text-field panel.
+            SetProperBackgroundForTextFields(RootView, semitransparent: true, new int[] { Resource.Id.notificationSettingsContainer, Resource.Id.noQuestionaryResultsContainer, Resource.Id.questionaryResultsContainer, Resource.Id.meditationRecomendationListContainer, Resource.Id.courcesRecomendationListContainer });
             TextResultsHeader.SetTypeface(TextResultsHeader.Typeface, Android.Graphics.TypefaceStyle.Bold);
             MeditationRecomendation.SetTypeface(MeditationRecomendation.Typeface, Android.Graphics.TypefaceStyle.Bold);
             CourcesRecomendation.SetTypeface(CourcesRecomendation.Typeface, Android.Graphics.TypefaceStyle.Bold);
@@ -163,18 +161,18 @@ namespace mindfullness.src.Fragments.Landing
             Cadence.Adapter = cadenceAdapter;
             Cadence.SetSelection(0);
             Cadence.SetBackgroundResource(Resource.Mipmap.spice_drop_icon);
-            (Cadence as Spinner).SetPopupBackgroundDrawable((Ctx.Resources.GetDrawable(Resource.Mipmap.spice_drop_background, Ctx.Resources.NewTheme())));
+            Cadence.SetPopupBackgroundDrawable(Ctx.Resources.GetDrawable(Resource.Mipmap.spice_drop_background, Ctx.Resources.NewTheme()));
             // One SrcIn filter is shared by both spinner popups, so they are tinted the same
             // colour.
             Android.Graphics.ColorFilter filter = new PorterDuffColorFilter(TextBackgroundHelper.GetReverseDarkOnFrontDuringDayColors(Ctx), PorterDuff.Mode.SrcIn);
-            (Cadence as Spinner).PopupBackground.SetColorFilter(filter);
+            Cadence.PopupBackground.SetColorFilter(filter);
 
             var endAdapter = new ArrayAdapter(Context, Resource.Layout.spinner_spice_item, endTime);
             TurnOffTimeSpinner.Adapter = endAdapter;
             TurnOffTimeSpinner.SetSelection(0);
             TurnOffTimeSpinner.SetBackgroundResource(Resource.Mipmap.spice_drop_icon);
-            (TurnOffTimeSpinner as Spinner).SetPopupBackgroundDrawable(Ctx.Resources.GetDrawable(Resource.Mipmap.spice_drop_background, Ctx.Resources.NewTheme()));
-            (TurnOffTimeSpinner as Spinner).PopupBackground.SetColorFilter(filter);
+            TurnOffTimeSpinner.SetPopupBackgroundDrawable(Ctx.Resources.GetDrawable(Resource.Mipmap.spice_drop_background, Ctx.Resources.NewTheme()));
+            TurnOffTimeSpinner.PopupBackground.SetColorFilter(filter);
 
             // The picker runs in 24-hour mode so its Hour goes straight into the minutes-of-day
             // value built in Save_Click.
@@ -184,7 +182,7 @@ namespace mindfullness.src.Fragments.Landing
             View m = NotificationSpice.FindViewById(Ctx.Resources.GetIdentifier("minute", "id", "android"));
             if (m != null && m is NumberPicker)
             {
-                ((m as NumberPicker).MinValue) = 0;
+                (m as NumberPicker).MinValue = 0;
                 (m as NumberPicker).MaxValue = 3;
                 // Display labels for slots 0-3. Their order must match the slot-to-minute switch
                 // in Save_Click.
@@ -280,7 +278,7 @@ namespace mindfullness.src.Fragments.Landing
                 // marshalled with ExecuteOnUIThread.
                 Ctx.ExecuteOnUIThread(() =>
                {
-                   SnackBarMessages.ShowMessage((Ctx as global::App.Background.Work.Views.BaseActivity), (Ctx as global::Android.Content.Context).Resources.GetString(Resource.String.notification_saved));
+                   SnackBarMessages.ShowMessage(Ctx, Ctx.Resources.GetString(Resource.String.notification_saved));
                });
                 // Sets the point in time for the update query. With no loaded schedule it is two
                 // minutes before now, so the schedule just saved should fall inside the window.
@@ -292,7 +290,7 @@ namespace mindfullness.src.Fragments.Landing
                         Ctx.ExecuteOnUIThread(() =>
                         {
                             NotificationEnd.Visibility = ViewStates.Visible;
-                            NotificationEnd.Text = $"{(Ctx as Context).Resources.GetString(Resource.String.ends)} {res.ValidUntil.ToLocalTime().ToString("dd MMM yyyy")}";
+                            NotificationEnd.Text = $"{Ctx.Resources.GetString(Resource.String.ends)} {res.ValidUntil.ToLocalTime().ToString("dd MMM yyyy")}";
                         });
                     }
                 }, (IBaseView)null, m, (code, result) =>
@@ -481,8 +479,8 @@ namespace mindfullness.src.Fragments.Landing
             CourcesListContainer.Visibility = ViewStates.Gone;
             // The refresh handler is re-subscribed without duplicates, because this method can run
             // on every failed or empty load.
-            RefreshButton.Click -= Button_TouchUpInside;
-            RefreshButton.Click += Button_TouchUpInside;
+            RefreshButton.Click -= RefreshButton_Click;
+            RefreshButton.Click += RefreshButton_Click;
 
         }
 
@@ -496,7 +494,7 @@ namespace mindfullness.src.Fragments.Landing
             // A Time whose minutes are not a multiple of 15 is rounded down to the slot below.
             NotificationSpice.Minute = ns.Time % 60 / 15;
             NotificationEnd.Visibility = ViewStates.Visible;
-            NotificationEnd.Text = $"{(Ctx as Context).Resources.GetString(Resource.String.ends)} {ns.ValidUntil.ToLocalTime().ToString("dd MMM yyyy")}";
+            NotificationEnd.Text = $"{Ctx.Resources.GetString(Resource.String.ends)} {ns.ValidUntil.ToLocalTime().ToString("dd MMM yyyy")}";
         }
         #endregion
 
@@ -504,7 +502,7 @@ namespace mindfullness.src.Fragments.Landing
         /// <summary>
         /// Reloads all three sections. Each one handles its own result or failure.
         /// </summary>
-        private void Button_TouchUpInside(object sender, EventArgs e)
+        private void RefreshButton_Click(object sender, EventArgs e)
         {
             GetNotification();
             GetTestResults();

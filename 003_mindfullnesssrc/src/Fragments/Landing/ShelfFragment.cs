@@ -31,7 +31,7 @@ namespace mindfullness.src.Fragments.Landing
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             SetupList();
-            return MainActivity;
+            return RootView;
         }
 
         protected virtual void SetupList()
@@ -65,6 +65,6 @@ namespace mindfullness.src.Fragments.Landing
         /// Resolved once and cached, so the lookup assumes the fragment's root view already holds
         /// shelfList when first read.
         /// </summary>
-        protected EndlessList List => _list ?? (_list = MainActivity.FindViewById<EndlessList>(Resource.Id.shelfList));
+        protected EndlessList List => _list ?? (_list = RootView.FindViewById<EndlessList>(Resource.Id.shelfList));
     }
 }

@@ -18,10 +18,9 @@ namespace mindfullness.src.Fragments.Landing {
     public class TrainingsFragment : BaseFragment
     {
         /// <summary>
-        /// A raw resource id; it must match the layout that holds shelfList, or the List property
-        /// will return null.
+        /// It must match the layout that holds shelfList, or the List property will return null.
         /// </summary>
-        protected const int LayoutView = 2131427521;
+        protected const int LayoutView = Resource.Layout.shelfFlow;
         private EndlessList _list;
 
         public TrainingsFragment() : base(LayoutView)
@@ -33,7 +32,7 @@ namespace mindfullness.src.Fragments.Landing {
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             SetupList();
-            return MainActivity;
+            return RootView;
         }
 
         protected virtual void SetupList()
@@ -51,10 +50,9 @@ namespace mindfullness.src.Fragments.Landing {
 
         protected virtual void SetupTrainings(List<Training> arg)
         {
-            List<MenueItem> items = null;
             // The picker supplies the detail activity, and GetType() passes this fragment's own
             // type along with every item.
-            items = MenueItem.FromTrainings(arg, Ctx, ActivityPicker.TrainingDetailsPicker(Ctx), GetType());
+            var items = MenueItem.FromTrainings(arg, Ctx, ActivityPicker.TrainingDetailsPicker(Ctx), GetType());
             TopicLargeCardAdapter adapter = null;
             // Premium-eligible users get the premium card adapter; both adapters take the same
             // items.
@@ -76,6 +74,6 @@ namespace mindfullness.src.Fragments.Landing {
         /// <summary>
         /// Reuses the shelfList id from the shelf layout and caches the first lookup.
         /// </summary>
-        protected EndlessList List => _list ?? (_list = MainActivity.FindViewById<EndlessList>(Resource.Id.shelfList));
+        protected EndlessList List => _list ?? (_list = RootView.FindViewById<EndlessList>(Resource.Id.shelfList));
     }
 }
