@@ -5,6 +5,7 @@ using Android.Net;
 using App.Background.Work.Helpers;
 using App.Background.Work.Views.Base;
 using App.Helpers.Entities;
+using App.Helpers.Enums;
 using App.Helpers.Objects.Organization;
 using App.Helpers.Portals;
 using App.Helpers.Settings;
@@ -54,7 +55,7 @@ namespace mindfullness.src.Helpers
             }
             else if (!string.IsNullOrWhiteSpace(activity.Intent.Action) && activity.Intent.Action.Equals("com.full.mind.mindfullness.DeepLink", StringComparison.InvariantCultureIgnoreCase))
             {
-                // Long ID + long TypeID (4 is training)
+                // Long ID + long TypeID (a lesson opens within its training)
                 long deepTypeId = -1;
                 long deepId = -1;
 
@@ -69,8 +70,8 @@ namespace mindfullness.src.Helpers
                 if (!long.TryParse(deepIdS, out deepId))
                     return false;
 
-                // training
-                if (deepTypeId == 4)
+                // a lesson of a training
+                if (deepTypeId == (long)MediaTypeEnum.Lesson)
                 {
                     // The training branch reads its own extras and ignores "id". The extra key is
                     // "lessonId" with a capital I, unlike "typeid" and "trainingid".

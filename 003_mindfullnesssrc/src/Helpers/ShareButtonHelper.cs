@@ -55,9 +55,9 @@ namespace mindfullness.src.Helpers
 
                     // A new callback manager is created and registered on each share. It is not
                     // passed to the activity's result handling here.
-                    ICallbackManager managerKut = CallbackManagerFactory.Create();
+                    ICallbackManager callbackManager = CallbackManagerFactory.Create();
 
-                    shareDialog.RegisterCallback(managerKut, impl);
+                    shareDialog.RegisterCallback(callbackManager, impl);
 
                     shareDialog.Show(shareLinkContent as Java.Lang.Object);
                 });

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using App.Background.Work.Views.Base;
+using App.Helpers.Enums;
 using App.Helpers.Objects;
 
 namespace mindfullness.src.Permissions
@@ -18,7 +19,7 @@ namespace mindfullness.src.Permissions
                 ba.RunOnUiThreadSafe(() =>
                 {
                     if (m != null)
-                        m.TypeId = 1;
+                        m.TypeId = (int)MediaTypeEnum.Meditation;
                     success?.Invoke(m);
                 });
             }, ba, id, onFail);

@@ -64,8 +64,8 @@ namespace mindfullness.src.Services
             // The notification must be fully built before StartForeground; on Android 8+ the
             // service has to call it soon after starting, or the system stops it.
             UpdateNotification(service, obj, isPlaying, builder);
-            // Later updates through Notify(10101, ...) rely on this same id.
-            service.StartForeground(10101, builder.Build());
+            // Later updates through Notify(MediaServiceConstants.ServiceId, ...) rely on this same id.
+            service.StartForeground(MediaServiceConstants.ServiceId, builder.Build());
         }
         
         /// <summary>
@@ -182,10 +182,10 @@ namespace mindfullness.src.Services
         {
             // Its action differs from PlayPause, so the two PendingIntents stay distinct even
             // though both use request code 0.
-            Intent playpauseIntent = new Intent(service, service.GetType());
-            playpauseIntent.SetAction("com.full.mind.mindfullness.StopService");
+            Intent stopIntent = new Intent(service, service.GetType());
+            stopIntent.SetAction("com.full.mind.mindfullness.StopService");
             PendingIntent pendingIntent =
-                PendingIntent.GetService(service, 0, playpauseIntent, PendingIntentFlags.Immutable);
+                PendingIntent.GetService(service, 0, stopIntent, PendingIntentFlags.Immutable);
             return new Notification.Action.Builder(
                 Resource.Drawable.pause_circle_7,
                 "Stop",

@@ -169,35 +169,34 @@ namespace mindfullness.src.Services
         }
 
         /// <summary>
-        /// Toggles playback and returns the new playing state. The local named isPaused actually
-        /// holds "is now playing": false after Pause, true after Start.
+        /// Toggles playback and returns the new playing state.
         /// </summary>
         public bool OnPlayPause(bool isPlaying, MediaPlayer player, Service service, MediaServiceObject media)
         {
-            var isPaused = false;
+            var nowPlaying = false;
             if (isPlaying)
             {
                 player.Pause();
-                isPaused = false;
+                nowPlaying = false;
             }
             else
             {
                 player.Start();
-                isPaused = true;
+                nowPlaying = true;
             }
 
-            var inttt = new Android.Content.Intent("com.full.mind.mindfullness.PlayPauseBroadcast")
-                .PutExtra("isPlaying", isPaused);
+            var playPauseBroadcast = new Android.Content.Intent("com.full.mind.mindfullness.PlayPauseBroadcast")
+                .PutExtra("isPlaying", nowPlaying);
             // The app UI listens for this broadcast to keep its play button in step with the
             // service.
-            service.SendBroadcast(inttt);
+            service.SendBroadcast(playPauseBroadcast);
 
-            var p_not = new MediaPlaybackServiceNotification
-                        ().UpdateNotification(service, media, isPaused);
-            // 10101 must match the id passed to StartForeground, so this replaces the foreground
-            // notification instead of adding a second one.
-            new MediaPlaybackServiceNotification().GetNotificationManager(service).Notify(10101, p_not.Build());
-            return isPaused;
+            var notification = new MediaPlaybackServiceNotification
+                        ().UpdateNotification(service, media, nowPlaying);
+            // MediaServiceConstants.ServiceId must match the id passed to StartForeground, so this
+            // replaces the foreground notification instead of adding a second one.
+            new MediaPlaybackServiceNotification().GetNotificationManager(service).Notify(MediaServiceConstants.ServiceId, notification.Build());
+            return nowPlaying;
         }
 
     }

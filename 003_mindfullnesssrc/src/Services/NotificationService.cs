@@ -214,18 +214,18 @@ namespace mindfullness.src.Services {
 
             // Android 8 and later require a channel; creating an existing channel again is a
             // no-op. The sound is switched off.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26) {
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O) {
 
                 string channelDescription = channelID;
                 var importance = Android.App.NotificationImportance.Default;
 
-                NotificationChannel name = new
+                NotificationChannel channel = new
                     NotificationChannel(this.Resources.GetString(Resource.String.mindfulness), channelID, importance) {
                         Description = channelDescription
                     };
 
-                name.SetSound(null, null);
-                NotManager.CreateNotificationChannel(name);
+                channel.SetSound(null, null);
+                NotManager.CreateNotificationChannel(channel);
 
                 notificationBuilder = new Android.App.Notification.Builder(this, channelID);
             } else {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Globalization;
 using App.Background.Work.Views;
 using App.Helpers.Entities;
+using App.Helpers.Enums;
 using App.Helpers.Objects;
 using App.Helpers.Portals;
 using App.Helpers.Settings;
@@ -30,8 +31,8 @@ namespace mindfullness.src.Helpers.AnxilaryObjects
             var typeId = 0;
             if (med.TypeId == 0)
             {
-                if (med is Meditation) typeId = 1;
-                if (med is Practice) typeId = 2;
+                if (med is Meditation) typeId = (int)MediaTypeEnum.Meditation;
+                if (med is Practice) typeId = (int)MediaTypeEnum.Practice;
             }
             else
             {
@@ -89,7 +90,7 @@ namespace mindfullness.src.Helpers.AnxilaryObjects
                 PracticePortal.GetListByAuthor(practices =>
                 {
 
-                    if (typeId == 1)
+                    if (typeId == (long)MediaTypeEnum.Meditation)
                     {
                         var itemToRemove = meditations.Where(a => a.Id == itemId).FirstOrDefault();
                         if (itemToRemove != null)
@@ -98,7 +99,7 @@ namespace mindfullness.src.Helpers.AnxilaryObjects
                         }
                     }
 
-                    if (typeId == 2)
+                    if (typeId == (long)MediaTypeEnum.Practice)
                     {
                         var itemToRemove = practices.Where(a => a.Id == itemId).FirstOrDefault();
                         if (itemToRemove != null)

@@ -27,8 +27,7 @@ namespace mindfullness.src.Helpers.SizedImage
             var imgpath = FilePathsCollection.FileLocalPath(urlPath);
             if (File.Exists(imgpath))
             {
-                var drawable = new BitmapDrawable(activity.Resources, imgpath);
-                return drawable;
+                return new BitmapDrawable(activity.Resources, imgpath);
             }
             BitmapShrinker shrinker = new BitmapShrinker();
             // Scales the resource to the current window size; with a 1080x1920 window the saved
@@ -39,8 +38,7 @@ namespace mindfullness.src.Helpers.SizedImage
                 Height = UiStyles.Instance.GetWindowHeight,
             }, resoutce);
             FileOperationHelper.SaveFile(urlPath, mainbitmap.GetBytesFromBitmap());
-            var drwa = new BitmapDrawable(activity.Resources, mainbitmap);
-            return drwa;
+            return new BitmapDrawable(activity.Resources, mainbitmap);
         }
 
         public const string FilePathTemplate = "/images/bg/";
@@ -113,13 +111,12 @@ namespace mindfullness.src.Helpers.SizedImage
                     // The shrunk file path, not the download result, is what gets stored and
                     // shown, so the saved choice points at the screen-sized copy.
                     var localFile = await ShrinkImage(darks[bgIndex].Item2, "bg/dark");
-                    var imgStr = localFile;
-                    ab.Image = imgStr;
+                    ab.Image = localFile;
                     activity.SaveValue("currentbackground", JsonConvert.SerializeObject(ab));
                     // The callback may run off the UI thread, and views may only be changed on it.
                     activity.RunOnUiThreadSafe(() =>
                     {
-                        activity.RootView.Background = new BitmapDrawable(activity.Resources, imgStr);
+                        activity.RootView.Background = new BitmapDrawable(activity.Resources, localFile);
                     });
                 }, false);
                 return;
@@ -129,12 +126,11 @@ namespace mindfullness.src.Helpers.SizedImage
             ImageDownloader.DownloadImage(lights[bgInde].Item2, activity, "bg/light", async str =>
             {
                 var localFile = await ShrinkImage(lights[bgInde].Item2, "bg/light");
-                var imgStr = localFile;
-                ab.Image = imgStr;
+                ab.Image = localFile;
                 activity.SaveValue("currentbackground", JsonConvert.SerializeObject(ab));
                 activity.RunOnUiThreadSafe(() =>
                 {
-                    activity.RootView.Background = new BitmapDrawable(activity.Resources, imgStr);
+                    activity.RootView.Background = new BitmapDrawable(activity.Resources, localFile);
                 });
             }, false);
         }

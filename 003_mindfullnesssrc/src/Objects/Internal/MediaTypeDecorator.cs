@@ -1,6 +1,7 @@
 using App.Background.Work.Helpers;
 using App.Background.Work.Views.Base;
 using App.Helpers.Entities;
+using App.Helpers.Enums;
 using App.Helpers.Objects;
 using App.Helpers.Portals;
 using App.Helpers.Worker;
@@ -39,7 +40,7 @@ namespace mindfullness.src.Objects.Internal
             var ret = new List<MediaTypeDecoration>();
             ret.Add(new MediaTypeDecoration
             {
-                MediaType = 1,
+                MediaType = (int)MediaTypeEnum.Meditation,
                 MainImagePlaceholder = Resource.Drawable.AppIcon_512,
                 UserVisibleName = Resource.String.meditation,
                 Save = (rec, ba, success, failed) => {
@@ -69,7 +70,7 @@ namespace mindfullness.src.Objects.Internal
             });
             ret.Add(new MediaTypeDecoration
             {
-                MediaType = 2,
+                MediaType = (int)MediaTypeEnum.Practice,
                 MainImagePlaceholder = Resource.Drawable.neuron,
                 UserVisibleName = Resource.String.practice,
 
@@ -87,7 +88,7 @@ namespace mindfullness.src.Objects.Internal
                            {
                                // TypeId is set here because the practice detail response is given
                                // type 2 at this point.
-                               p.TypeId = 2;
+                               p.TypeId = (int)MediaTypeEnum.Practice;
                                // On load, the CDN prefix is added back so the URLs can be played.
                                p.CdnMediaUrl = AzureHelper.Instance.GetPublicString(p.CdnMediaUrl, cdnUrl);
                                p.CdnThumbUrl = AzureHelper.Instance.GetPublicString(p.CdnThumbUrl, cdnUrl);
@@ -120,11 +121,11 @@ namespace mindfullness.src.Objects.Internal
             var typeId = 0;
             if (mod is Meditation)
             {
-                typeId = 1;
+                typeId = (int)MediaTypeEnum.Meditation;
             }
             if (mod is Practice)
             {
-                typeId = 2;
+                typeId = (int)MediaTypeEnum.Practice;
             }
             return GetExistingMediaTypes(cdnUrl).Where(mt => mt.MediaType == typeId).FirstOrDefault();
         }

@@ -29,10 +29,7 @@ namespace mindfullness.src.Services.ServicePlayers
             // The file and the crypto stream are closed once copying ends; only ReadStream stays
             // open.
             using (Stream fs = new FileStream(fileUrl, FileMode.Open))
-            using (DecryptedStream = AesCryptoStreamHandler.CreateCryptoStreamAESRead((size) =>
-                                                                                            {
-                                                                                                return generator(size);
-                                                                                            }, fs))
+            using (DecryptedStream = AesCryptoStreamHandler.CreateCryptoStreamAESRead(generator, fs))
             {
                 DecryptedStream.CopyTo(ReadStream);
             }

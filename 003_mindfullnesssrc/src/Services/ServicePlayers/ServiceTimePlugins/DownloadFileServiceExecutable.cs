@@ -31,18 +31,18 @@ namespace mindfullness.src.Services.ServicePlayers.ServiceTimePlugins
 
         private bool HasExecuted { get; set; }
 
-        public DownloadFileServiceExecutable(MediaPlayer player, User user, string url1)
+        public DownloadFileServiceExecutable(MediaPlayer player, User user, string url)
         {
             Player = player;
-            Url = url1;
+            Url = url;
 
             // This must strip the URL the same way ConsumeDataSource does, or the cached file
             // would never be found.
             var stripUrl = "";
-            if (url1.Contains("?sv="))
+            if (url.Contains("?sv="))
             {
-                var index = url1.IndexOf("?sv=", System.StringComparison.OrdinalIgnoreCase);
-                stripUrl = url1.Remove(index);
+                var index = url.IndexOf("?sv=", System.StringComparison.OrdinalIgnoreCase);
+                stripUrl = url.Remove(index);
             }
             else
             {

@@ -40,12 +40,12 @@ namespace mindfullness.src.Services.ServicePlayers.ServiceTimePlugins
         /// </summary>
         public void Execute()
         {
-            var inttt = new Android.Content.Intent("com.full.mind.mindfullness.TimingBrodadcast");
+            var timeBroadcast = new Android.Content.Intent("com.full.mind.mindfullness.TimingBrodadcast");
             // Whole seconds, rounded down by integer division. Example: 600000 - 125500 ms gives
             // 474 s.
             var timeInSecs = (Player.Duration - Player.CurrentPosition) / 1000;
-            inttt.PutExtra("time", timeInSecs);
-            CurrentContext.SendBroadcast(inttt);
+            timeBroadcast.PutExtra("time", timeInSecs);
+            CurrentContext.SendBroadcast(timeBroadcast);
         }
 
         /// <summary>

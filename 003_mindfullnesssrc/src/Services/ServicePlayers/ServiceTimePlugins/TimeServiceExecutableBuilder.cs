@@ -63,13 +63,13 @@ namespace mindfullness.src.Services.ServicePlayers.ServiceTimePlugins
         public void Execute()
         {
             //lock the execution because a multi-threaded resource can turn it onto a conflicting resource.
-            foreach (ITimeServiceExecutable sex in _plugins)
+            foreach (ITimeServiceExecutable plugin in _plugins)
             {
                 lock (_lock)
                 {
-                    if (sex.ShouldExecute)
+                    if (plugin.ShouldExecute)
                     {
-                        sex.Execute();
+                        plugin.Execute();
                     }
                 }
             }
@@ -80,9 +80,9 @@ namespace mindfullness.src.Services.ServicePlayers.ServiceTimePlugins
         /// </summary>
         public void Reset()
         {
-            foreach (ITimeServiceExecutable sex in _plugins)
+            foreach (ITimeServiceExecutable plugin in _plugins)
             {
-                sex.Reset();
+                plugin.Reset();
             }
         }
 
