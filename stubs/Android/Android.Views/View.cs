@@ -224,6 +224,7 @@ namespace Android.Views.Animations
 
     public class Animation : Java.Lang.Object
     {
+        public const int Infinite = -1;
         int _runs;
         public long Duration { get; set; }
         public bool FillAfter { get; set; }

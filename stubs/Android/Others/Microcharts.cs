@@ -7,8 +7,6 @@ using SkiaSharp;
 
 namespace Microcharts
 {
-    public enum TextAlignment { Left, Center, Right }
-
     public class ChartEntry
     {
         public ChartEntry(float? value) { Value = value; }

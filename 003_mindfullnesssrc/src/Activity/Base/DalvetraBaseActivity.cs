@@ -95,18 +95,18 @@ namespace mindfullness.src.Activity.Base
 		}
 
 		/// <summary>
-		/// State 0 shows the offline notice, state 1 hides it; any other value is ignored.
+		/// NoInternet shows the offline notice, Connected hides it; any other value is ignored.
 		/// </summary>
 		private void Instance_NetworkChanged(int state) 
 		{
-			if (state == 0)
+			if (state == InternetConnectionStatus.NoInternet)
 			{
 				RunOnUiThreadSafe(() => 
 				{
 					GenerateNoInternetMessage();
 				});
 			}
-			else if (state == 1)
+			else if (state == InternetConnectionStatus.Connected)
 			{
 				RunOnUiThreadSafe(() => 
 				{

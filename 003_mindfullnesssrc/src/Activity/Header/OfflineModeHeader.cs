@@ -44,23 +44,23 @@ namespace mindfullness.src.Activity.Header
         {
             // Returns this header with the layout attached. Context must be a BaseActivity, or the
             // null from the as-cast makes LayoutInflater throw.
-            var v = (View) (((Android.App.Activity) (Context as BaseActivity)).LayoutInflater.Inflate(
-                Resource.Layout.header_offline_mode, this));
+            var v = (Context as BaseActivity).LayoutInflater.Inflate(
+                Resource.Layout.header_offline_mode, this);
             var button = v.FindViewById<ImageButton>(Resource.Id.header_button);
             var image = v.FindViewById<ImageView>(Resource.Id.image);
-            var text = (TextView) v.FindViewById<DayNightTextView>(Resource.Id.text);
+            var text = v.FindViewById<DayNightTextView>(Resource.Id.text);
             text.SetTypeface(text.Typeface, TypefaceStyle.Bold);
 
             // The square icon side is smaller_margin in px plus GetPxFromDP(20), truncated. For
             // example, 8.75 + 60 gives 68.
             image.LayoutParameters.Width = (int) (Resources.GetDimension(Resource.Dimension.smaller_margin) +
-                                                  ((BaseActivity) (Context as BaseActivity)).GetPxFromDP(20));
+                                                  (Context as BaseActivity).GetPxFromDP(20));
             image.LayoutParameters.Height = (int) (Resources.GetDimension(Resource.Dimension.smaller_margin) +
-                                                   ((BaseActivity) (Context as BaseActivity)).GetPxFromDP(20));
+                                                   (Context as BaseActivity).GetPxFromDP(20));
             image.SetImageResource(Resource.Drawable.save);
             // Unsubscribing first leaves one handler however often Setup runs.
-            button.Click -= Save_Click;
-            button.Click += Save_Click;
+            button.Click -= HeaderButton_Click;
+            button.Click += HeaderButton_Click;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace mindfullness.src.Activity.Header
         /// A null ClickAction makes the tap a no-op. A value set later is picked up on the next
         /// tap.
         /// </summary>
-        private void Save_Click(object sender, EventArgs e) =>
+        private void HeaderButton_Click(object sender, EventArgs e) =>
             ClickAction?.Invoke();
     }
 }

@@ -45,31 +45,31 @@ namespace mindfullness.src.Activity.Header
         {
             // Attaches the layout to this header, which it returns. Context must be a
             // BaseActivity, or reading LayoutInflater throws on the null from the as-cast.
-            var v = (View) (((Android.App.Activity) (Context as BaseActivity)).LayoutInflater.Inflate(
-                Resource.Layout.header_offline_mode_not_available, this));
+            var v = (Context as BaseActivity).LayoutInflater.Inflate(
+                Resource.Layout.header_offline_mode_not_available, this);
             var button = v.FindViewById<ImageButton>(Resource.Id.header_button);
             var image = v.FindViewById<ImageView>(Resource.Id.image);
-            var text = (TextView) v.FindViewById<DayNightTextView>(Resource.Id.text);
+            var text = v.FindViewById<DayNightTextView>(Resource.Id.text);
             text.SetTypeface(text.Typeface, TypefaceStyle.Bold);
 
             // Width and height use the same sum, smaller_margin plus GetPxFromDP(20), cut to int,
             // so the icon stays square.
             image.LayoutParameters.Width = (int) (Resources.GetDimension(Resource.Dimension.smaller_margin) +
-                                                  ((BaseActivity) (Context as BaseActivity)).GetPxFromDP(20));
+                                                  (Context as BaseActivity).GetPxFromDP(20));
             image.LayoutParameters.Height = (int) (Resources.GetDimension(Resource.Dimension.smaller_margin) +
-                                                   ((BaseActivity) (Context as BaseActivity)).GetPxFromDP(20));
+                                                   (Context as BaseActivity).GetPxFromDP(20));
             image.SetImageResource(Resource.Drawable.save);
             // Removing before adding stops repeated Setup calls from stacking handlers on the
             // button.
-            button.Click -= Save_Click;
-            button.Click += Save_Click;
+            button.Click -= HeaderButton_Click;
+            button.Click += HeaderButton_Click;
         }
 
         /// <summary>
         /// ClickAction is read when tapped, so it can be set or replaced at any time. When it is
         /// null, the tap is ignored.
         /// </summary>
-        private void Save_Click(object sender, EventArgs e) =>
+        private void HeaderButton_Click(object sender, EventArgs e) =>
             ClickAction?.Invoke();
     }
 }

@@ -44,19 +44,19 @@ namespace mindfullness.src.Activity.Header
             // Inflating with this as root attaches the layout to the header and returns the
             // header. Context must be a BaseActivity: otherwise the as-cast yields null and
             // reading LayoutInflater throws.
-            var v = (View) (((Android.App.Activity) (Context as BaseActivity)).LayoutInflater.Inflate(Resource.Layout.header_save_text,
-                this));
+            var v = (Context as BaseActivity).LayoutInflater.Inflate(Resource.Layout.header_save_text,
+                this);
             var button = v.FindViewById<ImageButton>(Resource.Id.header_button);
             var image = v.FindViewById<ImageView>(Resource.Id.image);
-            var text = (TextView) v.FindViewById<DayNightTextView>(Resource.Id.text);
+            var text = v.FindViewById<DayNightTextView>(Resource.Id.text);
             text.SetTypeface(text.Typeface, TypefaceStyle.Bold);
 
             // The icon is square: smaller_margin in px plus GetPxFromDP(20), truncated to int. For
             // example, 12.5 + 40 gives 52.
             image.LayoutParameters.Width = (int) (Resources.GetDimension(Resource.Dimension.smaller_margin) +
-                                                  ((BaseActivity) (Context as BaseActivity)).GetPxFromDP(20));
+                                                  (Context as BaseActivity).GetPxFromDP(20));
             image.LayoutParameters.Height = (int) (Resources.GetDimension(Resource.Dimension.smaller_margin) +
-                                                   ((BaseActivity) (Context as BaseActivity)).GetPxFromDP(20));
+                                                   (Context as BaseActivity).GetPxFromDP(20));
             image.SetImageResource(Resource.Drawable.save);
             // Removing first keeps one handler per button if Setup runs again. Removing a handler
             // that was never added does nothing.

@@ -8,7 +8,7 @@ namespace mindfullness.src.Activity.Header
 {
     /// <summary>
     /// Screen header: a back button, the screen's title and the mini player (playerControl), which
-    /// MelveNexActivity shows while the media service runs. Subclasses inflate their own layout in
+    /// DalvetraMenuActivity shows while the media service runs. Subclasses inflate their own layout in
     /// Setup.
     /// </summary>
     public class TextHeader : RelativeLayout

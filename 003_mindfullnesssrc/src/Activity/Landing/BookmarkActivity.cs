@@ -19,7 +19,7 @@ namespace mindfullness.src.Activity.Landing
     /// The user's bookmarked media as cards; reloaded whenever the screen comes back.
     /// </summary>
     [Android.App.Activity(Label = "BookmarkActivity")]
-    public class BookmarkActivity : MelveNexActivity
+    public class BookmarkActivity : DalvetraMenuActivity
     {
         protected EndlessList List => FindViewById<EndlessList>(Resource.Id.bookmarksList);
 

@@ -18,7 +18,7 @@ namespace mindfullness.src.Activity.Landing
     /// while the server asks for one.
     /// </summary>
     [Android.App.Activity(Label = "LandingMenuActivity")]
-    public class LandingMenuActivity : MelveNexActivity
+    public class LandingMenuActivity : DalvetraMenuActivity
     {
         private static readonly int[] Tabs = { Resource.Id.navHome, Resource.Id.navTopics, Resource.Id.navCourses, Resource.Id.navRecommendations, Resource.Id.navProfile };
 

@@ -27,7 +27,7 @@ namespace mindfullness.src.Activity.MeditationDetails
     /// plays to its end the user is asked for a rating once.
     /// </summary>
     [Android.App.Activity(Label = "SoundActivity")]
-    public class SoundActivity : MelveNexActivity
+    public class SoundActivity : DalvetraMenuActivity
     {
         const string TutorialShownKey = "MeditationDetailsTutorialShown";
 

@@ -22,7 +22,7 @@ using Object = Java.Lang.Object;
 namespace mindfullness.src.Activity.Org;
 
 [Activity(Label = "GroupMembersActivity")]
-public class GroupMembersActivity: MelveNexActivity
+public class GroupMembersActivity: DalvetraMenuActivity
 {
     private MembersAdapter _userAdapter;
     

@@ -22,7 +22,7 @@ namespace mindfullness.src.Activity.Search
     /// phrase as a mood.
     /// </summary>
     [Android.App.Activity(Label = "SearchActivity")]
-    public class SearchActivity : MelveNexActivity
+    public class SearchActivity : DalvetraMenuActivity
     {
         protected EndlessList Results => FindViewById<EndlessList>(Resource.Id.searchResults);
 
@@ -69,7 +69,7 @@ namespace mindfullness.src.Activity.Search
         /// </summary>
         protected void Open(long id, int typeId)
         {
-            if (typeId == 3)
+            if (typeId == (int)App.Helpers.Enums.MediaTypeEnum.Topic)
                 Navigation.GoTo(this, typeof(Topic.TopicDetailsActivity), new Dictionary<string, string> { { "id", id.ToString() } });
             else if (typeId == (int)App.Helpers.Constants.ObjectType.Training)
                 Navigation.GoTo(this, ActivityPicker.TrainingDetailsPicker(this), new Dictionary<string, string> { { "trainingid", id.ToString() } });

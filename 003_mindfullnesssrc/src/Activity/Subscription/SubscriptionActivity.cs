@@ -24,7 +24,7 @@ using IList = System.Collections.Generic.IList<Android.BillingClient.Api.Product
 namespace mindfullness.src.Activity.Subscription
 {
     [Android.App.Activity(Label = "SubscriptionActivity")]
-    public class SubscriptionActivity : MelveNexActivity
+    public class SubscriptionActivity : DalvetraMenuActivity
     {
         protected override async void OnCreate(Bundle savedInstanceState)
         {

@@ -22,7 +22,7 @@ namespace mindfullness.src.Activity.Topic
     /// share its key words as cards; users who see ads get the ad row first.
     /// </summary>
     [Android.App.Activity(Label = "TopicDetailsActivity")]
-    public class TopicDetailsActivity : MelveNexActivity
+    public class TopicDetailsActivity : DalvetraMenuActivity
     {
         protected EndlessList List => FindViewById<EndlessList>(Resource.Id.topicMedia);
 

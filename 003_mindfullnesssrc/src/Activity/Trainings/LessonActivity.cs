@@ -37,7 +37,6 @@ using Org.Json;
 using Newtonsoft.Json;
 using App.Helpers.Portals;
 using AndroidX.ViewPager2.Widget;
-using static Microcharts.TextAlignment;
 using mindfullness.src.Dialogs;
 using mindfullness.src.Controls.PageCOntrolls;
 using mindfullness.src.Adapters;
@@ -57,7 +56,7 @@ namespace mindfullness.src.Activity.Trainings
     /// "trainingid" extra.
     /// </summary>
     [Android.App.Activity(Label = "LessonActivity")]
-    public class LessonActivity : MelveNexActivity
+    public class LessonActivity : DalvetraMenuActivity
     {
         #region Properties
         private ViewPager2 LessonPager { get; set; }

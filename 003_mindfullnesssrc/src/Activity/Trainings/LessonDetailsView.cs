@@ -21,6 +21,7 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using App.Helpers.Objects;
 using App.Helpers.Entities;
+using App.Helpers.Enums;
 using mindfullness.src.Activity.Base;
 using AndroidX.ConstraintLayout.Core.Motion.Parse;
 using mindfullness.src.Adapters;
@@ -192,9 +193,9 @@ namespace mindfullness.src.Activity.Trainings
             Receiver.PlayerPlayedOrPaused += Receiver_PlayerPlayedOrPaused;
             Receiver.PlayerPlaybackFinished -= Receiver_PlayerPlaybackFinished;
             Receiver.PlayerPlaybackFinished += Receiver_PlayerPlaybackFinished;
-            // Type id 4 marks lesson media in the service info; the lesson id and the record id
+            // The Lesson type id marks lesson media in the service info; the lesson id and the record id
             // together pick out which of the two buttons is active.
-            if(MediaPlaybackServicePicker.GetServiceInfo != null && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == 4 && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id)
+            if(MediaPlaybackServicePicker.GetServiceInfo != null && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == (int)MediaTypeEnum.Lesson && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id)
             {
                 if(MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaMediaId == CurrentLesson.IntroRecordId)
                 {
@@ -221,7 +222,7 @@ namespace mindfullness.src.Activity.Trainings
         {
             if(MediaPlaybackServicePicker.IsPlaying && CurrentLesson != null && MediaPlaybackServicePicker.GetServiceInfo != null)
             {
-                if (!(MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == 4 && MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaId == CurrentLesson.Id 
+                if (!(MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == (int)MediaTypeEnum.Lesson && MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaId == CurrentLesson.Id 
                     && MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.IntroRecordId))
                 {
                     IntroPlayPause.SetImageDrawable(Play);
@@ -229,7 +230,7 @@ namespace mindfullness.src.Activity.Trainings
             }
             if (MediaPlaybackServicePicker.IsPlaying && CurrentLesson != null && MediaPlaybackServicePicker.GetServiceInfo != null)
             {
-                if (!(MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == 4 
+                if (!(MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == (int)MediaTypeEnum.Lesson 
                     && MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaId == CurrentLesson.Id 
                     && MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.MediaRecordId))
                 {
@@ -284,7 +285,7 @@ namespace mindfullness.src.Activity.Trainings
             {
                 if (MediaPlaybackServicePicker.GetServiceInfo != null)
                 {
-                    if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == 4)
+                    if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == (int)MediaTypeEnum.Lesson)
                     {
                         if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaId == CurrentLesson.Id)
                         {
@@ -313,7 +314,7 @@ namespace mindfullness.src.Activity.Trainings
         private void Receiver_PlayerReady(string time)
         {
             if (MediaPlaybackServicePicker.GetServiceInfo != null && 
-                MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == 4 && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id &&
+                MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == (int)MediaTypeEnum.Lesson && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id &&
                 MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.IntroRecordId)
             {
                 ToglleLoading(false, IntroLoading, IntroPlayPause);
@@ -324,7 +325,7 @@ namespace mindfullness.src.Activity.Trainings
                 }
             }
             if (MediaPlaybackServicePicker.GetServiceInfo != null &&
-                MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == 4 && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id &&
+                MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaTypeId == (int)MediaTypeEnum.Lesson && MediaPlaybackServicePicker.GetServiceInfo.PlayingMediaId == CurrentLesson.Id &&
                 MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaMediaId == CurrentLesson.MediaRecordId)
             {
                 ToglleLoading(false, MediaLoading, MediaPlayPause);
@@ -345,7 +346,7 @@ namespace mindfullness.src.Activity.Trainings
             {
                 if (CurrentLesson != null && time > 0 && MediaPlaybackServicePicker.GetServiceInfo != null)
                 {
-                    if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == 4)
+                    if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaTypeId == (int)MediaTypeEnum.Lesson)
                     {
                         if (MediaPlaybackServicePicker.GetServiceInfo?.PlayingMediaId == CurrentLesson.Id)
                         {

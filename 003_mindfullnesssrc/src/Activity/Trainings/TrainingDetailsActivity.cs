@@ -22,7 +22,7 @@ namespace mindfullness.src.Activity.Trainings
     /// its page.
     /// </summary>
     [Android.App.Activity(Label = "TrainingDetailsActivity")]
-    public class TrainingDetailsActivity : MelveNexActivity
+    public class TrainingDetailsActivity : DalvetraMenuActivity
     {
         protected Training Training { get; set; }
 

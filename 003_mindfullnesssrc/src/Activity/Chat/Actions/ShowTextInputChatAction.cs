@@ -42,9 +42,7 @@ namespace mindfullness.src.Activity.Chat.Actions
 			try {
 				var l = new List<IAppChatAction> ();
 
-				// The model is read as ShowButtonsActionType to reach its Buttons; the cast throws
-				// if it is not one, and that is reported via OnError.
-				foreach (var b in ((ShowButtonsActionType)this.Model).Buttons) {
+				foreach (var b in this.Model.Buttons) {
 					l.Add (new CreateSignleButtonActionChatAction (b, this.Controller));
 				}
 

@@ -35,9 +35,8 @@ namespace mindfullness.src.Activity.Chat.Actions
 			try {
 				var l = new List<IAppChatAction> ();
 
-				// The buttons are shown together with the time picker; a model that is not
-				// ShowButtonsActionType throws and is reported through OnError.
-				foreach (var b in ((ShowButtonsActionType)this.Model).Buttons) {
+				// The buttons are shown together with the time picker.
+				foreach (var b in this.Model.Buttons) {
 					l.Add (new CreateSignleButtonActionChatAction (b, this.Controller));
 				}
 

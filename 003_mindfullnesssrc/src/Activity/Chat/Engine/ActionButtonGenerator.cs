@@ -116,7 +116,7 @@ namespace mindfullness.src.Activity.Chat.Engine
         /// each button is 516px.
         /// </summary>
         protected ViewGroup Place2HorizontalButtons(List<IAppChatAction> actions, out int heigh) {
-            float width = UiStyles.Instance.GetWindowWidth / 2 - ((float)Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) * 3f / 2f) ;
+            float width = UiStyles.Instance.GetWindowWidth / 2 - (Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) * 3f / 2f) ;
             heigh = ButtonHeigh + (int)(Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) * 4f);
             // The second action is created first, but it is passed as the right-hand button, so on
             // screen the order still follows the list.
@@ -129,7 +129,7 @@ namespace mindfullness.src.Activity.Chat.Engine
             return container;
         }
         protected ViewGroup Place4HorizontalButtons(List<IAppChatAction> actions, out int heigh) {
-            float width = UiStyles.Instance.GetWindowWidth / 2 - ((float)Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) * 3f / 2f);
+            float width = UiStyles.Instance.GetWindowWidth / 2 - (Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) * 3f / 2f);
             var margin = (int)Controller.Resources.GetDimension(Resource.Dimension.base_default_margin);
             var b = CreateButton(actions[0], (int)width);
             var b1 = CreateButton(actions[1], (int)width);
@@ -146,7 +146,7 @@ namespace mindfullness.src.Activity.Chat.Engine
             return PushViewsToContainer(new List<View>() { container, container2 });
         }
         protected ViewGroup Place6HorizontalButtons(List<IAppChatAction> actions, out int heigh) {
-            float width = UiStyles.Instance.GetWindowWidth / 2 -((float)Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) * 3f / 2f);
+            float width = UiStyles.Instance.GetWindowWidth / 2 -(Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) * 3f / 2f);
             var margin = (int)Controller.Resources.GetDimension(Resource.Dimension.base_default_margin);
             var b = CreateButton(actions[0], (int)width);
             var b1 = CreateButton(actions[1], (int)width);
@@ -168,7 +168,7 @@ namespace mindfullness.src.Activity.Chat.Engine
         }
 
         protected ViewGroup Place7HorizontalButtons(List<IAppChatAction> actions, out int heigh) {
-            float width = UiStyles.Instance.GetWindowWidth / 2 - ((float)Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) *3f/2f);
+            float width = UiStyles.Instance.GetWindowWidth / 2 - (Controller.Resources.GetDimension(Resource.Dimension.base_default_margin) *3f/2f);
             var margin = (int)Controller.Resources.GetDimension(Resource.Dimension.base_default_margin);
             var b = CreateButton(actions[0], (int)width);
             var b1 = CreateButton(actions[1], (int)width);

@@ -210,11 +210,11 @@ namespace mindfullness.src.Activity.Chat.Engine
                     // compute.
                     btn.NextAction = (e.Next == -1)? 992 : actShowBtns.NextItem;
 
-                    ProcessSurveyAnswer survey = new ProcessSurveyAnswer();
-                    survey.Name = "Ви";
-                    survey.Text = (sex == 0) ? t.TitleFemale : t.TitleMale;
-                    survey.Score = t.Score;
-                    survey.QuetionId = (int)e.Id;
+                    ProcessSurveyAnswer answer = new ProcessSurveyAnswer();
+                    answer.Name = "Ви";
+                    answer.Text = (sex == 0) ? t.TitleFemale : t.TitleMale;
+                    answer.Score = t.Score;
+                    answer.QuetionId = (int)e.Id;
 
                     SayAction say = new SayAction();
                     say.Name = "Ви";
@@ -223,12 +223,11 @@ namespace mindfullness.src.Activity.Chat.Engine
                     // The SayAction is listed before the score record, so the chosen answer is
                     // echoed as the user's message and then recorded with its Score against this
                     // question's Id.
-                    btn.Action = new List<IButtonAction>() { say, survey};
+                    btn.Action = new List<IButtonAction>() { say, answer};
                     actShowBtns.Buttons.Add(btn);
                 }
 
-                ShowButtonsChatAction ret = new ShowButtonsChatAction(actShowBtns, cntrl);
-                actionsList.Add(ret);
+                actionsList.Add(new ShowButtonsChatAction(actShowBtns, cntrl));
             }
 
             return actionsList;

@@ -91,8 +91,7 @@ namespace mindfullness.src.Activity.Chat.Engine
                 // Raised as in PushRightMessage: the handler scrolls to the bottom after the new
                 // bubble is laid out, so it is visible.
                 ViewNeedResize(0);
-                var a = PerformMessageAnimation(rnl);
-                rnl.StartAnimation(a);
+                rnl.StartAnimation(PerformMessageAnimation(rnl));
             });
         }
 
@@ -104,7 +103,7 @@ namespace mindfullness.src.Activity.Chat.Engine
                 var width = (int)(UiStyles.Instance.GetWindowWidth * 0.8);
                 // Pushes the right bubble to the right side. The left margin is whatever the 80%
                 // text width leaves over: for a 1080 px window, 1080 - 864 = 216 px.
-                var leftMargin = (int)UiStyles.Instance.GetWindowWidth - width;
+                var leftMargin = UiStyles.Instance.GetWindowWidth - width;
                 var margins = 5;
                 var tv = PrepareMessageLabel(margins, width, message);
                 var tv2 = PrepareUserLabel(margins, width, userName);
@@ -134,8 +133,7 @@ namespace mindfullness.src.Activity.Chat.Engine
                 // Raised without a null check, so a handler must be attached before a right
                 // message is pushed.
                 ViewNeedResize(0);
-                var a = PerformMessageAnimation(rnl);
-                rnl.StartAnimation(a);
+                rnl.StartAnimation(PerformMessageAnimation(rnl));
             });
         }
 
@@ -315,9 +313,9 @@ namespace mindfullness.src.Activity.Chat.Engine
                 0, 360,
                 Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f);
             animation.Duration = 1000;
-            // -1 repeats the rotation without end. It stops only when RemoveAllViews clears the
+            // Infinite repeats the rotation without end. It stops only when RemoveAllViews clears the
             // emoji's animation.
-            animation.RepeatCount = -1;
+            animation.RepeatCount = Animation.Infinite;
             emoji.StartAnimation(animation);
             ActionContatiner.StartAnimation(PerformActionContatinerAnimation(emoji, null));
         }

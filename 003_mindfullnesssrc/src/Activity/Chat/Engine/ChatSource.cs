@@ -46,15 +46,15 @@ namespace mindfullness.src.Activity.Chat.Engine
 
         protected async Task RequestChat(DalvetraBaseActivity controller)
         {
-            var upro = await new GetHttpHandler(HttpConductor.Instance.Token, HttpConductor.Instance.HandleError, HttpConductor.Instance.AuthenticatedDeviceToken).GetRequest(HttpConductor.Instance.Host, "api/Chat/");
-            if (upro.Key == HttpStatusCode.OK)
+            var response = await new GetHttpHandler(HttpConductor.Instance.Token, HttpConductor.Instance.HandleError, HttpConductor.Instance.AuthenticatedDeviceToken).GetRequest(HttpConductor.Instance.Host, "api/Chat/");
+            if (response.Key == HttpStatusCode.OK)
             {
-                Actions = ChatAssembler.ParseChatSource(controller, upro.Value, GetSex(controller));
+                Actions = ChatAssembler.ParseChatSource(controller, response.Value, GetSex(controller));
             }
             else
             {
                 // A status other than OK is thrown so that TaskExecuter reports it as a failure.
-                throw new TaskExecutionFailedException($"Response code {upro.Key.ToString()}; Server URL api/Chat/");
+                throw new TaskExecutionFailedException($"Response code {response.Key.ToString()}; Server URL api/Chat/");
             }
         }
 
@@ -75,13 +75,13 @@ namespace mindfullness.src.Activity.Chat.Engine
 
         public void AddDynamicTextItem(DalvetraBaseActivity controller, string ftext, string mtext, string name, int order, int nextItem)
         {
-            ChatActionTypeText sbca = new ChatActionTypeText();
-            sbca.MessageFemale = ftext;
-            sbca.MessageMale = mtext;
-            sbca.Name = name;
-            sbca.Order = order;
-            sbca.NextItem = nextItem;
-            AddDynamicItem(new PushTextAppChatAction(sbca, GetSex(controller)));
+            ChatActionTypeText textAction = new ChatActionTypeText();
+            textAction.MessageFemale = ftext;
+            textAction.MessageMale = mtext;
+            textAction.Name = name;
+            textAction.Order = order;
+            textAction.NextItem = nextItem;
+            AddDynamicItem(new PushTextAppChatAction(textAction, GetSex(controller)));
         }
         /// <summary>
         /// Needs a loaded source, since Actions is null before BuildSource.
@@ -97,23 +97,23 @@ namespace mindfullness.src.Activity.Chat.Engine
         protected int GetSex(DalvetraBaseActivity controller)
         {
             var sex = PreferencesHelper.GetValue(controller, "UserSex");
-            var isFemale = -1;
+            var result = -1;
             if (string.IsNullOrWhiteSpace(sex))
             {
-                isFemale = -1;
+                result = -1;
             }
             else
             {
                 if (sex.Equals("0"))
                 {
-                    isFemale = 0;
+                    result = 0;
                 }
                 if (sex.Equals("1"))
                 {
-                    isFemale = 1;
+                    result = 1;
                 }
             }
-            return isFemale;
+            return result;
         }
     }
 }

@@ -58,14 +58,14 @@ namespace mindfullness.src.Activity.Chat.Actions.Base
 		/// Only "null" and "!null" are supported; any other value returns false. An empty or blank
 		/// stored value and "[]" both count as null. An empty value string throws on the index.
 		/// </summary>
-		protected bool PerformComparison(string value, string key) {
+		protected bool PerformComparison(string value, string actual) {
 			if (value [0] == '!') {
-				if (value.Equals ("!null") && !string.IsNullOrWhiteSpace (key) && !key.Equals ("[]", StringComparison.CurrentCultureIgnoreCase)) {
+				if (value.Equals ("!null") && !string.IsNullOrWhiteSpace (actual) && !actual.Equals ("[]", StringComparison.CurrentCultureIgnoreCase)) {
 					return true;
 				}
 			} else {
 				if (value.Equals ("null")) {
-					if (string.IsNullOrWhiteSpace (key) || key.Equals ("[]", StringComparison.CurrentCultureIgnoreCase)) {
+					if (string.IsNullOrWhiteSpace (actual) || actual.Equals ("[]", StringComparison.CurrentCultureIgnoreCase)) {
 						return true;
 					}
 				}

@@ -53,8 +53,7 @@ namespace mindfullness.src.Activity.Chat.Actions.ButtonAction
                 // {"3":2}.
                 var dit = new Dictionary<int, int>();
                 dit.Add(Action.QuetionId, Action.Score);
-                var result = JsonConvert.SerializeObject(dit);
-                Properties.Add("SurveyAnswers", result);
+                Properties.Add("SurveyAnswers", JsonConvert.SerializeObject(dit));
             }
             return false;
         }

@@ -10,23 +10,23 @@ namespace mindfullness.src.Activity.Chat.Actions.ButtonAction
     /// </summary>
     public class SaveToLocalPropertiesCommand : IExecutableResult
     {
-        private SaveTmpAction Condition { get; set; }
+        private SaveTmpAction TmpAction { get; set; }
         private IChatContext Chat { get; set; }
 
-        public SaveToLocalPropertiesCommand(SaveTmpAction spv, IChatContext context)
+        public SaveToLocalPropertiesCommand(SaveTmpAction tmpAction, IChatContext context)
         {
-            Condition = spv;
+            TmpAction = tmpAction;
             Chat = context;
         }
 
         public bool Execute()
         {
-            if (Chat.Properties.ContainsKey(Condition.SavePropertyKey))
+            if (Chat.Properties.ContainsKey(TmpAction.SavePropertyKey))
             {
                 // Removing first lets Add succeed, since Add throws on a duplicate key.
-                Chat.Properties.Remove(Condition.SavePropertyKey);
+                Chat.Properties.Remove(TmpAction.SavePropertyKey);
             }
-            Chat.Properties.Add(Condition.SavePropertyKey, Condition.SavePropertyValue);
+            Chat.Properties.Add(TmpAction.SavePropertyKey, TmpAction.SavePropertyValue);
             return false;
         }
     }

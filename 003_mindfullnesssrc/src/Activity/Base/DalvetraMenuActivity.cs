@@ -9,9 +9,9 @@ using mindfullness.src.Helpers.PlayerSimplified;
 namespace mindfullness.src.Activity.Base
 {
 	[Android.App.Activity(Label = "DalvetraMenuActivity")]
-	public class MelveNexActivity : DalvetraBaseActivity
+	public class DalvetraMenuActivity : DalvetraBaseActivity
 	{
-		public MelveNexActivity()
+		public DalvetraMenuActivity()
 		{
 		}
 
@@ -55,8 +55,8 @@ namespace mindfullness.src.Activity.Base
 				var playerControl = headerLayout.FindViewById<PlayerControl>(Resource.Id.playerControl);
 				
 				// Removing before adding keeps one close handler across repeated ShowPlayer calls.
-				playerControl.PlayerClosedEvent -= C_PlayerClosedEvent;
-				playerControl.PlayerClosedEvent += C_PlayerClosedEvent;
+				playerControl.PlayerClosedEvent -= PlayerControl_PlayerClosedEvent;
+				playerControl.PlayerClosedEvent += PlayerControl_PlayerClosedEvent;
 				// Users without plus get a read-only player.
 				playerControl.ReadOnly = !ActivityPicker.ElidgebleForPlus(this);
 
@@ -70,7 +70,7 @@ namespace mindfullness.src.Activity.Base
 			}
 		}
 
-		private void C_PlayerClosedEvent()
+		private void PlayerControl_PlayerClosedEvent()
 		{
 			// Closing the player also stops playback, so it does not keep running hidden.
 			StopPlayback();
