@@ -93,7 +93,7 @@ public class MediaTests
 
         AppPhone.Until(() => Text(screen, R.Id.TimePlayed) is "0:01" or "0:02", 10, "the elapsed time");
         Assert.Contains(Device.Notifications, n => n.Id == MediaServiceConstants.ServiceId && n.Text == "Ранкове пробудження");
-        var rating = Shown<RatingDialog123>(20);
+        var rating = Shown<RatingDialog>(20);
         Assert.Equal(views + 1, Views(101));
         Assert.False(MediaPlaybackServicePicker.IsUp);
 
@@ -123,7 +123,7 @@ public class MediaTests
 
         AppPhone.Until(() => !MediaPlaybackServicePicker.IsUp, 5, "the player to stop");
         Assert.DoesNotContain(Device.Notifications, n => n.Id == MediaServiceConstants.ServiceId);
-        Assert.DoesNotContain(Device.Dialogs, d => d is RatingDialog123 && d.IsShowing);
+        Assert.DoesNotContain(Device.Dialogs, d => d is RatingDialog && d.IsShowing);
         Assert.Equal(views, Views(102));
     }
 

@@ -85,7 +85,7 @@ public class MeditationScreenTests
         Signed.In("sound-four");
         var screen = Open<SoundActivity>("22", "1");
         Device.RunOnMain(() => typeof(SoundActivity).GetMethod("ShowRating", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(screen, null));
-        var rating = Device.Dialogs.OfType<RatingDialog123>().Last(d => d.IsShowing);
+        var rating = Device.Dialogs.OfType<RatingDialog>().Last(d => d.IsShowing);
 
         Device.RunOnMain(() => rating.FindViewById(R.Id.four).PerformClick());
 

@@ -40,22 +40,22 @@ namespace mindfullness.src.Adapters
 
         public override int ItemCount => Items.Count;
 
-        protected MeditationComments CurrentMenuItem { get; set; }
+        protected MeditationComments CurrentComment { get; set; }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            var pager = holder as MenueItemViewHolder;
+            var row = holder as MenueItemViewHolder;
             // Holds the item being bound; it changes on every bind, so click handlers look items
             // up by Id instead.
-            CurrentMenuItem = Items[position];
-            AdvImageView imageProfile = pager.Container.FindViewById<AdvImageView>(Resource.Id.image);
-            DayNightTextView nameText = pager.Container.FindViewById<DayNightTextView>(Resource.Id.nameText);
-            DayNightTextView commentText = pager.Container.FindViewById<DayNightTextView>(Resource.Id.commentText);
-            CardView profileHolder = pager.Container.FindViewById<CardView>(Resource.Id.profile_holder);
-            RelativeLayout mainContainer = pager.Container.FindViewById<RelativeLayout>(Resource.Id.mainContainer);
-            Button btnDelete = pager.Container.FindViewById<Button>(Resource.Id.btnDelete);
-            Button btnEdit = pager.Container.FindViewById<Button>(Resource.Id.btnEdit);
-            RelativeLayout actionMenu = pager.Container.FindViewById<RelativeLayout>(Resource.Id.actionMenu);
+            CurrentComment = Items[position];
+            AdvImageView imageProfile = row.Container.FindViewById<AdvImageView>(Resource.Id.image);
+            DayNightTextView nameText = row.Container.FindViewById<DayNightTextView>(Resource.Id.nameText);
+            DayNightTextView commentText = row.Container.FindViewById<DayNightTextView>(Resource.Id.commentText);
+            CardView profileHolder = row.Container.FindViewById<CardView>(Resource.Id.profile_holder);
+            RelativeLayout mainContainer = row.Container.FindViewById<RelativeLayout>(Resource.Id.mainContainer);
+            Button btnDelete = row.Container.FindViewById<Button>(Resource.Id.btnDelete);
+            Button btnEdit = row.Container.FindViewById<Button>(Resource.Id.btnEdit);
+            RelativeLayout actionMenu = row.Container.FindViewById<RelativeLayout>(Resource.Id.actionMenu);
             var filter = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Activity), PorterDuff.Mode.SrcIn);
             mainContainer.Background.SetColorFilter(filter);
 
@@ -77,11 +77,11 @@ namespace mindfullness.src.Adapters
             nameText.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.reg_size));
             nameText.SetTypeface(nameText.Typeface, Android.Graphics.TypefaceStyle.Bold);
             commentText.SetTextSize(ComplexUnitType.Px, Activity.Resources.GetDimension(Resource.Dimension.reg_size));
-            imageProfile.DownloadImage(CurrentMenuItem.AuthorPick, ImageMode.Brand);
+            imageProfile.DownloadImage(CurrentComment.AuthorPick, ImageMode.Brand);
             profileHolder.Radius = 15;
             // Comments by other users hide the action menu; recycled views must reset it both
             // ways.
-            if (UserId != CurrentMenuItem.UserId)
+            if (UserId != CurrentComment.UserId)
             {
                 actionMenu.Visibility = Android.Views.ViewStates.Gone;
             }
@@ -101,8 +101,8 @@ namespace mindfullness.src.Adapters
                 btnDelete.Click += BtnDelete_Click;
             }
 
-            nameText.Text = CurrentMenuItem.AuthorFullName;
-            commentText.Text = CurrentMenuItem.Text;
+            nameText.Text = CurrentComment.AuthorFullName;
+            commentText.Text = CurrentComment.Text;
         }
 
         private void BtnDelete_Click(object sender, EventArgs e)
@@ -132,7 +132,7 @@ namespace mindfullness.src.Adapters
 
             // Inflated without a parent, so the root's layout attributes are dropped and set
             // explicitly below.
-            View view = Activity.LayoutInflater.Inflate(Resource.Layout.comments_item_block_holder, null) as RelativeLayout;
+            View view = Activity.LayoutInflater.Inflate(Resource.Layout.comments_item_block_holder, null);
             view.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 
             return new MenueItemViewHolder(view);

@@ -22,7 +22,7 @@ namespace mindfullness.src.BroadcaseReceivers
 
             // Below API 24, a negative time is turned into its absolute value times 100. For
             // example, −25 becomes 2500. Other values pass through unchanged.
-            if((int)Build.VERSION.SdkInt < 24 && time < 0)
+            if(Build.VERSION.SdkInt < BuildVersionCodes.N && time < 0)
             {
                 time = Math.Abs(time) * 100;
             }

@@ -110,13 +110,13 @@ namespace mindfullness.src.Controls
 
         protected void LoadIcons()
         {
-            ColorFilter mode = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Context), PorterDuff.Mode.SrcIn);
+            ColorFilter tint = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Context), PorterDuff.Mode.SrcIn);
             // Each icon gets its own fresh theme and the same tint, matching the rewind, close and
             // progress colours.
             Play = Resources.GetDrawable(Resource.Drawable.play, Resources.NewTheme());
-            Play.SetColorFilter(mode);
+            Play.SetColorFilter(tint);
             Pause = Resources.GetDrawable(Resource.Drawable.pause, Resources.NewTheme());
-            Pause.SetColorFilter(mode);
+            Pause.SetColorFilter(tint);
         }
 
         protected void SendDurationRequestToService()
@@ -132,7 +132,7 @@ namespace mindfullness.src.Controls
         protected void StartIntent(Intent intent)
         {
             // From API 26 (O) a background start must go through StartForegroundService.
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 Context.StartForegroundService(intent);
             }
@@ -145,19 +145,19 @@ namespace mindfullness.src.Controls
         protected virtual void SetupControls()
         {
             var color = TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Context);
-            var mode = new PorterDuffColorFilter(color, PorterDuff.Mode.SrcIn);
+            var tint = new PorterDuffColorFilter(color, PorterDuff.Mode.SrcIn);
 
             // Unsubscribing before subscribing keeps one handler per control even if SetupControls
             // runs again from a subclass.
             RewindLeft.Click -= RewindLeft_Click;
             RewindLeft.Click += RewindLeft_Click;
 
-            RewindLeft.Drawable.SetColorFilter(mode);
+            RewindLeft.Drawable.SetColorFilter(tint);
 
             RewindRight.Click -= RewindRight_Click;
             RewindRight.Click += RewindRight_Click;
 
-            RewindRight.Drawable.SetColorFilter(mode);
+            RewindRight.Drawable.SetColorFilter(tint);
 
             PlayPauseButton.Click -= PlayPauseButton_Click;
             PlayPauseButton.Click += PlayPauseButton_Click;
@@ -167,7 +167,7 @@ namespace mindfullness.src.Controls
                 CloseButton.Click -= CloseButton_Click;
                 CloseButton.Click += CloseButton_Click;
 
-                CloseButton.Drawable.SetColorFilter(mode);
+                CloseButton.Drawable.SetColorFilter(tint);
             }
 
             var colorP = TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(Context);
@@ -238,7 +238,7 @@ namespace mindfullness.src.Controls
         {
             PlayPauseButton.SetImageDrawable(Play);
             // The animated SetProgress overload is only used above API 24.
-            if ((int)Build.VERSION.SdkInt > 24)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.N)
             {
                 Progress.SetProgress(0, true);
             }
@@ -298,13 +298,13 @@ namespace mindfullness.src.Controls
         /// </summary>
         protected virtual void HandlePlaybackTimeChange(int time)
         {
-            if ((int)Build.VERSION.SdkInt > 24)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.N)
             {
-                Progress.SetProgress((((MeditationTotalTime - time) * 100) / MeditationTotalTime), true);
+                Progress.SetProgress((MeditationTotalTime - time) * 100 / MeditationTotalTime, true);
             }
             else
             {
-                Progress.Progress = (((MeditationTotalTime - time) * 100) / MeditationTotalTime);
+                Progress.Progress = (MeditationTotalTime - time) * 100 / MeditationTotalTime;
             }
         }
 
@@ -337,7 +337,8 @@ namespace mindfullness.src.Controls
             }
             catch (ObjectDisposedException)
             {
-                //Need to capture it here because of unknown bug regarding removing broadacast receivers without initing them
+                // The context or a receiver may already be disposed when this control is; then
+                // there is nothing left to unregister.
             }
             base.Dispose(disposing);
         }

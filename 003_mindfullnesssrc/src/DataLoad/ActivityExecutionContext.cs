@@ -50,7 +50,7 @@ namespace mindfullness.src.DataLoad
                 }
                 if (UiBuildCompleted != null)
                     UiBuildCompleted();
-                ((App.Background.Work.Views.BaseActivity)(object)Activity).HideLoading();
+                Activity.HideLoading();
             });
         }
 
@@ -81,7 +81,7 @@ namespace mindfullness.src.DataLoad
 
         public void Execute()
         {
-            ((App.Background.Work.Views.BaseActivity)(object)Activity).ShowLoading();
+            Activity.ShowLoading();
             // Preliminary setup runs on the calling thread before any load starts, so flows are
             // prepared before results arrive.
             foreach (var item in UiFlow)
@@ -96,7 +96,7 @@ namespace mindfullness.src.DataLoad
 
         public void Enqueue(ILoadData loadData, bool refreshOnSuccess)
         {
-            ((App.Background.Work.Views.BaseActivity)(object)Activity).ShowLoading();
+            Activity.ShowLoading();
             loadData.LoadFinished += (DataLoadResult result) =>
             {
                 // On success with a refresh, all cached models are dropped and the full load
@@ -112,7 +112,7 @@ namespace mindfullness.src.DataLoad
 
         public void Enqueue(Type loaderType, Action<DataLoadResult> callBack)
         {
-            ((App.Background.Work.Views.BaseActivity)(object)Activity).ShowLoading();
+            Activity.ShowLoading();
             // First throws InvalidOperationException if no loader of this type was registered.
             var dataLoader = DataLoad.Where(dl => dl.Key == loaderType).First().Value;
             (dataLoader as IEnqueryLoadData).CallBack = callBack;
@@ -129,7 +129,7 @@ namespace mindfullness.src.DataLoad
             // only to its own listeners.
             if (callBack != null)
             {
-                ((App.Background.Work.Views.BaseActivity)(object)Activity).ShowLoading();
+                Activity.ShowLoading();
                 (loadData as IEnqueryLoadData).CallBack = callBack;
 
                 var loaderType = loadData.GetType();

@@ -75,8 +75,8 @@ namespace mindfullness.src.Dialogs
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // 1 is Window.FeatureNoTitle and must precede SetContentView.
-            this.RequestWindowFeature(1);
+            // NoTitle must precede SetContentView.
+            this.RequestWindowFeature((int)WindowFeatures.NoTitle);
             this.SetContentView(Resource.Layout.comments_dialog_layout);
             FindViewById<ViewGroup>(Resource.Id.dialog).Background = TextBackgroundHelper.GetDialogBackground(Context);
         }

@@ -59,7 +59,7 @@ namespace mindfullness.src.Dialogs
                 AddContent(inflatedLayout);
 
                 var objTitle = inflatedLayout.FindViewById<AdjustableTextView>(Resource.Id.obj_title);
-                var cancel = (View)inflatedLayout.FindViewById<AdvButton>(Resource.Id.cancel);
+                var cancel = inflatedLayout.FindViewById<AdvButton>(Resource.Id.cancel);
                 var delete = inflatedLayout.FindViewById<AdvButton>(Resource.Id.delete_button);
 
                 delete.BackgroundTintList = UiStyles.Instance.GetDarkButtonColorStateList(Context);

@@ -56,8 +56,8 @@ namespace mindfullness.src.Dialogs
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // 1 is Window.FeatureNoTitle; it has to come before SetContentView.
-            this.RequestWindowFeature(1);
+            // NoTitle has to come before SetContentView.
+            this.RequestWindowFeature((int)WindowFeatures.NoTitle);
             this.SetContentView(Resource.Layout.create_author);
         }
 
@@ -69,8 +69,8 @@ namespace mindfullness.src.Dialogs
         public void Show(LogicActivity ba, System.Action<string> saveAuthor)
         {
             var cancel = FindViewById<AdjustableTextView>(Resource.Id.cancel);
-            cancel.Click -= View_Click;
-            cancel.Click += View_Click;
+            cancel.Click -= Cancel_Click;
+            cancel.Click += Cancel_Click;
 
             var imageBitmap = IconCache.GetTextIcon(ba, Resource.Drawable.back);
 
@@ -108,7 +108,7 @@ namespace mindfullness.src.Dialogs
             Show();
         }
 
-        private void View_Click(object sender, EventArgs e)
+        private void Cancel_Click(object sender, EventArgs e)
         {
             // After Dispose this instance cannot be shown again; a new dialog must be created.
             Hide();

@@ -11,7 +11,7 @@ namespace Android.OS
         public void PutLong(string key, long value) => Values[key] = value;
     }
 
-    public enum BuildVersionCodes { M = 23, O = 26, Q = 29, R = 30, Tiramisu = 33 }
+    public enum BuildVersionCodes { M = 23, N = 24, O = 26, Q = 29, R = 30, Tiramisu = 33 }
 
     public static class Build
     {

@@ -177,7 +177,7 @@ namespace mindfullness.src.Activity.MeditationDetails
         protected void ShowRating()
         {
             var userId = LocalUser.Get(this).Id;
-            var dialog = new RatingDialog123(this);
+            var dialog = new RatingDialog(this);
             dialog.Create();
             dialog.LeaveComment = (mark, comment) => Operations.AddreactionWithComments(userId, Model.MediaId, mark, comment, ShowRatingResult);
             dialog.RateUsAction = () =>

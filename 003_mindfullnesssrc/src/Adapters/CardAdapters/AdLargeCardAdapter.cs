@@ -61,7 +61,7 @@ namespace mindfullness.src.Adapters.CardAdapters
 
         public override Size Size()
         {
-            var width = UiStyles.Instance.GetWindowWidth - ((BaseActivity)Activity).GetPxFromDP(30);
+            var width = UiStyles.Instance.GetWindowWidth - Activity.GetPxFromDP(30);
             var height = width / 16 * 9;
 
             return new Size { Width = width, Height = height };

@@ -79,10 +79,10 @@ namespace mindfullness.src.Adapters.CardAdapters
         {
             var imageButton = sender as ImageButton;
             var id = (imageButton.Tag as MediaIdentifier).Id;
-            var typeId = (imageButton.Tag as MediaIdentifier).Title;
+            var title = (imageButton.Tag as MediaIdentifier).Title;
             // Both Id and Text must match, with Text compared case-insensitively. Null entries are
             // skipped.
-            var item = (FullMediaMenuItem)Items.Where(i => i != null && i.Id == id && typeId.Equals((i as FullMediaMenuItem).Text, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            var item = (FullMediaMenuItem)Items.Where(i => i != null && i.Id == id && title.Equals((i as FullMediaMenuItem).Text, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 
             // An item without a ClickAction, or no longer in the list, does nothing when its trash
             // button is tapped.

@@ -107,8 +107,8 @@ namespace mindfullness.src.Adapters.CardAdapters
             tv.SetCompoundDrawablesRelativeWithIntrinsicBounds(drawable, null, null, null);
             var rParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             rParams.AddRule(LayoutRules.AlignParentBottom);
-            (rParams as ViewGroup.MarginLayoutParams).BottomMargin = Activity.GetPxFromDP(5);
-            (rParams as ViewGroup.MarginLayoutParams).LeftMargin = Activity.GetPxFromDP(5);
+            rParams.BottomMargin = Activity.GetPxFromDP(5);
+            rParams.LeftMargin = Activity.GetPxFromDP(5);
 
             tv.LayoutParameters = rParams;
             return tv;

@@ -70,8 +70,8 @@ namespace mindfullness.src.Adapters.CardAdapters
                 var parms = new RelativeLayout.LayoutParams(Activity.GetPxFromDP(40), Activity.GetPxFromDP(40));
                 parms.AddRule(LayoutRules.AlignParentTop);
                 parms.AddRule(LayoutRules.AlignParentRight);
-                (parms as ViewGroup.MarginLayoutParams).TopMargin = (int)Activity.Resources.GetDimension(Resource.Dimension.card_layout_side_margin);
-                (parms as ViewGroup.MarginLayoutParams).RightMargin = (int)Activity.Resources.GetDimension(Resource.Dimension.card_layout_side_margin);
+                parms.TopMargin = (int)Activity.Resources.GetDimension(Resource.Dimension.card_layout_side_margin);
+                parms.RightMargin = (int)Activity.Resources.GetDimension(Resource.Dimension.card_layout_side_margin);
 
                 rrlMedal = new RoundedRelativeLayout(Activity);
                 rrlMedal.LayoutParameters = parms;

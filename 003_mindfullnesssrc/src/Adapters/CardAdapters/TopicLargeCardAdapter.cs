@@ -37,7 +37,7 @@ namespace mindfullness.src.Adapters.CardAdapters
         /// </summary>
         public override Size Size()
         {
-            var width = (UiStyles.Instance.GetWindowWidth - ((BaseActivity)Activity).GetPxFromDP(30));
+            var width = UiStyles.Instance.GetWindowWidth - Activity.GetPxFromDP(30);
             var height = width / 16 * 9;
 
             return new Size { Width = width, Height = height };

@@ -15,12 +15,12 @@ namespace mindfullness.src.BroadcaseReceivers.NetworkChanges {
 
         }
 
-        // Status is computed only when someone is subscribed; subscribers get 1 for connected and
-        // 0 otherwise.
+        // Status is computed only when someone is subscribed; subscribers get Connected or
+        // NoInternet.
         public override void OnReceive(Android.Content.Context context, Intent intent) {
             if (NetworkChanged != null) {
                 var status = GetConnectivityStatus(context);
-                NetworkChanged(status ? 1 : 0);
+                NetworkChanged(status ? InternetConnectionStatus.Connected : InternetConnectionStatus.NoInternet);
             }
         }
 
@@ -33,7 +33,7 @@ namespace mindfullness.src.BroadcaseReceivers.NetworkChanges {
 
                 // API 23 and later use ActiveNetwork and capabilities; older versions fall back to
                 // ActiveNetworkInfo.
-                if ((int)Build.VERSION.SdkInt >= 23) {
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M) {
                     isConnected = cm.ActiveNetwork != null;
                     
                     if (isConnected) {

@@ -64,8 +64,8 @@ namespace mindfullness.src.Controls.Calendar
         /// </summary>
         public void Build(List<DateTime> media)
         {
-            View inflate = (Context as LogicActivity).LayoutInflater.Inflate(mindfullness.Resource.Layout.calendar_view, (ViewGroup)null);
-            inflate.LayoutParameters = (ViewGroup.LayoutParams)new LayoutParams(-1, -2);
+            View inflate = (Context as LogicActivity).LayoutInflater.Inflate(mindfullness.Resource.Layout.calendar_view, null);
+            inflate.LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             this.AddView(inflate);
             SessionDates = media;
             SetMonth(DateTime.Now);
@@ -113,26 +113,26 @@ namespace mindfullness.src.Controls.Calendar
             // Fill days
             for (int d = 0; d < offsetFromFirst; d++)
             {
-                var tv = GetTextViewByTag(d + 1);
-                GetTextFromContainer(tv).Text = string.Empty;
-                ResetDayView(tv);
+                var cell = GetCellByTag(d + 1);
+                GetTextFromContainer(cell).Text = string.Empty;
+                ResetDayView(cell);
             }
 
             for (int d = 0; d < daysInMonth; d++)
             {
                 var currentDate = new DateTime(SelectedDateMonth.Year, SelectedDateMonth.Month, d + 1);
-                var tv = GetTextViewByTag(offsetFromFirst + d);
-                GetTextFromContainer(tv).Text = currentDate.Day.ToString();
-                ResetDayView(tv);
+                var cell = GetCellByTag(offsetFromFirst + d);
+                GetTextFromContainer(cell).Text = currentDate.Day.ToString();
+                ResetDayView(cell);
             }
 
             // 43 is one past the last cell tag (6 rows × 7 = 42), so every cell after the month's
             // last day is blanked.
             for (int d = offsetFromFirst + daysInMonth; d < 43; d++)
             {
-                var tv = GetTextViewByTag(d);
-                GetTextFromContainer(tv).Text = string.Empty;
-                ResetDayView(tv);
+                var cell = GetCellByTag(d);
+                GetTextFromContainer(cell).Text = string.Empty;
+                ResetDayView(cell);
             }
 
             // This must run after the cell texts are set, because it reads them to decide whether
@@ -151,7 +151,7 @@ namespace mindfullness.src.Controls.Calendar
             {
                 if (rl.GetChildAt(i) is TextView)
                 {
-                    return (rl.GetChildAt(i) as TextView);
+                    return rl.GetChildAt(i) as TextView;
                 }
             }
 
@@ -173,7 +173,7 @@ namespace mindfullness.src.Controls.Calendar
 
                     foreach (var day in thisMonth)
                     {
-                        var rl = GetTextViewByTag(offset + day.Day);
+                        var rl = GetCellByTag(offset + day.Day);
                         var imageView = new ImageView(Context);
                         imageView.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                         imageView.SetScaleType(ImageView.ScaleType.FitCenter);
@@ -238,12 +238,12 @@ namespace mindfullness.src.Controls.Calendar
         /// </summary>
         private void CheckLastRowForBeingFilled()
         {
-            var linLayout = ((this.GetChildAt(0) as LinearLayout).GetChildAt(7) as LinearLayout);
+            var linLayout = (this.GetChildAt(0) as LinearLayout).GetChildAt(7) as LinearLayout;
             bool toMakeChildrenGone = true;
 
             for (int rlCount = 0; rlCount < linLayout.ChildCount; rlCount++)
             {
-                var tv = ((linLayout.GetChildAt(rlCount) as RelativeLayout).GetChildAt(0) as TextView);
+                var tv = (linLayout.GetChildAt(rlCount) as RelativeLayout).GetChildAt(0) as TextView;
                 var value = tv.Text;
 
                 toMakeChildrenGone = toMakeChildrenGone && string.IsNullOrWhiteSpace(value);
@@ -264,7 +264,7 @@ namespace mindfullness.src.Controls.Calendar
         /// example, tag 7 gives 7 / 7 = 1, minus 1 = row 0; tag 8 gives row 1. The +2 skips the
         /// first two children of the layout. Returns null if no cell in that row carries the tag.
         /// </summary>
-        private RelativeLayout GetTextViewByTag(int tag)
+        private RelativeLayout GetCellByTag(int tag)
         {
             // This is integer division, done before the result is stored in the double, so the
             // value is always a whole row number.

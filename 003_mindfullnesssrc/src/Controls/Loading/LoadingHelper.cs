@@ -49,11 +49,11 @@ namespace mindfullness.src.Controls.Loading
         /// </summary>
         public static Android.Views.View GetBlockingScreenMessage(AppCompatActivity activity, int imageResource)
         {
-            var noColor = new PorterDuffColorFilter(activity.Resources.GetColor(Resource.Color.MaterialDarkishGreen, activity.Resources.NewTheme()), PorterDuff.Mode.SrcIn);
+            var tint = new PorterDuffColorFilter(activity.Resources.GetColor(Resource.Color.MaterialDarkishGreen, activity.Resources.NewTheme()), PorterDuff.Mode.SrcIn);
 
             var result = new RoundedRelativeLayout(activity);
             result.SetBackgroundResource(Resource.Drawable.MyRoundedCorner);
-            result.Background.SetColorFilter(noColor);
+            result.Background.SetColorFilter(tint);
             var dialogLayout = new RelativeLayout.LayoutParams(
                 ViewGroup.LayoutParams.WrapContent,
                 ViewGroup.LayoutParams.WrapContent);
@@ -70,11 +70,11 @@ namespace mindfullness.src.Controls.Loading
             int displayWidth = 0;
             // From API 30 the width comes from the current window metrics. Older versions read the
             // default display's metrics instead.
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
-                var testing = (activity.GetSystemService(Context.WindowService) as Android.Views.IWindowManager);
-                displayWidth = testing.CurrentWindowMetrics.Bounds.Width();
-                testing.CurrentWindowMetrics.Bounds.Height();
+                var windowManager = activity.GetSystemService(Context.WindowService) as Android.Views.IWindowManager;
+                displayWidth = windowManager.CurrentWindowMetrics.Bounds.Width();
+                windowManager.CurrentWindowMetrics.Bounds.Height();
             }
             else
             {

@@ -142,9 +142,9 @@ namespace mindfullness.src.Controls.MoodEmotions {
                     if (ChildCount == 0) {
                         AddView(linearLayout);
                     } else {
-                        var prevI = GetChildAt(ChildCount - 1).Id;
+                        var prevId = GetChildAt(ChildCount - 1).Id;
                         var rLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                        rLayoutParams.AddRule(LayoutRules.Below, prevI);
+                        rLayoutParams.AddRule(LayoutRules.Below, prevId);
                         linearLayout.LayoutParameters = rLayoutParams;
                         AddView(linearLayout);
                     }
@@ -167,8 +167,8 @@ namespace mindfullness.src.Controls.MoodEmotions {
                 button.SetTextSize(ComplexUnitType.Sp, 12F);
                 button.SetMinimumWidth(0);
                 button.SetMinWidth(0);
-                button.SetMinHeight(((BaseActivity)(Context as DalvetraBaseActivity)).GetPxFromDP(35));
-                button.SetMinimumHeight(((BaseActivity)(Context as DalvetraBaseActivity)).GetPxFromDP(35));
+                button.SetMinHeight((Context as DalvetraBaseActivity).GetPxFromDP(35));
+                button.SetMinimumHeight((Context as DalvetraBaseActivity).GetPxFromDP(35));
                 // Measure(0, 0) is an unspecified measure, giving the natural size of the text.
                 // Setup packs rows from this width, so it must follow the text size and padding
                 // settings.

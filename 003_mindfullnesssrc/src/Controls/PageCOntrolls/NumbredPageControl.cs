@@ -45,9 +45,9 @@ namespace mindfullness.src.Controls.PageCOntrolls
             // This must exist before base.Setup runs, since AddViewToContainer adds into it. A
             // HorizontalScrollView accepts only one direct child.
             ScrollView = new HorizontalScrollView(la);
-            // -2 is WrapContent, so the row is centred horizontally until it is wider than the
+            // WrapContent, so the row is centred horizontally until it is wider than the
             // control and starts scrolling.
-            ScrollView.LayoutParameters = new RelativeLayout.LayoutParams(-2, -2);
+            ScrollView.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             (ScrollView.LayoutParameters as RelativeLayout.LayoutParams).AddRule(LayoutRules.CenterHorizontal);
             ScrollView.ScrollBarStyle = ScrollbarStyles.InsideInset;
             AddView(ScrollView);
@@ -83,9 +83,9 @@ namespace mindfullness.src.Controls.PageCOntrolls
             txt.SetTextColor(global::Android.Graphics.Color.Black);
             txt.Text = position.ToString();
             txt.SetTypeface(txt.Typeface, TypefaceStyle.Bold);
-            txt.LayoutParameters = new RelativeLayout.LayoutParams(-2,-2);
+            txt.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             (txt.LayoutParameters as RelativeLayout.LayoutParams).AddRule(LayoutRules.CenterInParent);
-            (v).AddView(txt);
+            v.AddView(txt);
             // The tag holds the position shown in the text, and V_Click reports it back.
             v.Tag = position;
             // Removing the handler before adding it keeps repeated setup of the same view from
@@ -115,10 +115,10 @@ namespace mindfullness.src.Controls.PageCOntrolls
                     // unchanged.
                     try
                     {
-                        var isHaveElem = l.FindViewWithTag(new Java.Lang.Integer(i+1));
-                        if(isHaveElem is RelativeLayout)
+                        var bubble = l.FindViewWithTag(new Java.Lang.Integer(i+1));
+                        if(bubble is RelativeLayout)
                         {
-                            ((isHaveElem as RelativeLayout).GetChildAt(0) as LightTextView).SetTextColor(Resources.GetColor(Resource.Color.colorPrimary, Resources.NewTheme()));
+                            ((bubble as RelativeLayout).GetChildAt(0) as LightTextView).SetTextColor(Resources.GetColor(Resource.Color.colorPrimary, Resources.NewTheme()));
                         }
                     }
                     catch
@@ -130,10 +130,10 @@ namespace mindfullness.src.Controls.PageCOntrolls
                     (l.GetChildAt(i).Background.Mutate() as GradientDrawable).SetColor((int)ActiveBackground());
                     try
                     {
-                        var isHaveElem = l.FindViewWithTag(new Java.Lang.Integer(i + 1));
-                        if (isHaveElem is RelativeLayout)
+                        var bubble = l.FindViewWithTag(new Java.Lang.Integer(i + 1));
+                        if (bubble is RelativeLayout)
                         {
-                            ((isHaveElem as RelativeLayout).GetChildAt(0) as LightTextView).SetTextColor(Resources.GetColor(Resource.Color.controlGray, Resources.NewTheme()));
+                            ((bubble as RelativeLayout).GetChildAt(0) as LightTextView).SetTextColor(Resources.GetColor(Resource.Color.controlGray, Resources.NewTheme()));
                         }
                     }
                     catch

@@ -62,9 +62,8 @@ namespace mindfullness.src.Controls.Player {
             MainImage.SetImageBitmap(await BitmapFactory.DecodeFileAsync(filePath));
         }
 
-        public void DisablePlayButton(bool value) {
-            // The argument goes straight to Enabled: true enables the button.
-            PlayPauseButton.Enabled = value;
+        public void EnablePlayButton(bool enabled) {
+            PlayPauseButton.Enabled = enabled;
         }
 
         public void CalibrateBookmarkImage(bool isBookmarked) {

@@ -93,19 +93,19 @@ namespace mindfullness.src.DataLoad.Authentication
 			int actualimageheight = (265 * windowheight) / 1800;
 			logo.LayoutParameters.Width = UiStyles.Instance.GetWindowWidth;
 			logo.LayoutParameters.Height = windowheight;
-			((logo.LayoutParameters as RelativeLayout.LayoutParams) as ViewGroup.MarginLayoutParams).TopMargin = 70 - actualimageheight;
+			(logo.LayoutParameters as RelativeLayout.LayoutParams).TopMargin = 70 - actualimageheight;
 
 			var textView = container.FindViewById<LightTextView>(Resource.Id.login_sub_title);
 			textView.SetTextSize(Android.Util.ComplexUnitType.Px, container.Resources.GetDimension(Resource.Dimension.UiFontSizeAppWidgetLoginSubTitle));
 
-			((textView.LayoutParameters as RelativeLayout.LayoutParams) as ViewGroup.MarginLayoutParams).TopMargin = 70 - actualimageheight;
+			(textView.LayoutParameters as RelativeLayout.LayoutParams).TopMargin = 70 - actualimageheight;
 
 			textView.SetTypeface(textView.Typeface, TypefaceStyle.Bold);
 
 
 			PackageInfo pInfo;
 
-			if ((int)Build.VERSION.SdkInt >= 33)
+			if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
 				pInfo = container.PackageManager.GetPackageInfo(container.PackageName, PackageManager.PackageInfoFlags.Of(0));
 			else
 #pragma warning disable 618
@@ -114,7 +114,7 @@ namespace mindfullness.src.DataLoad.Authentication
 
 			var versionName = pInfo.VersionName;
 
-			(container.FindViewById<LightTextView>(Resource.Id.app_version_name)).Text = versionName;
+			container.FindViewById<LightTextView>(Resource.Id.app_version_name).Text = versionName;
 
 			LoginGg.Visibility = ViewStates.Visible;
 			var font = Typeface.CreateFromAsset(Ctx.Assets, "Roboto-Medium.ttf");
@@ -157,12 +157,12 @@ namespace mindfullness.src.DataLoad.Authentication
 		{
 			// Both keys must be present in the model. The indexer throws if a load did not
 			// contribute its result.
-			var Images2Cache = m[typeof(GetAllImagesDataLoad)] as List<string>;
+			var imagesToCache = m[typeof(GetAllImagesDataLoad)] as List<string>;
 			var googleProductResult = m[typeof(GetProductsDataLoad)] as IList<ProductDetails>;
 
 			GlobalSettings.Instance.AddStore("sku_list", googleProductResult);
 
-			this.FilesToDownload = CheckWhetherFilesNeedTobeDownloaded(Images2Cache);
+			this.FilesToDownload = CheckWhetherFilesNeedTobeDownloaded(imagesToCache);
 
 			bool foundGoogleCall;
 			// A missing or unparsable extra keeps the default of true.
@@ -190,18 +190,18 @@ namespace mindfullness.src.DataLoad.Authentication
 			// AuthenticationData is kept so AuthenticationCompleted can read UserId after the
 			// server replies.
 			Instance.Enqueue(new AuthenticationDataLoad(this.Ctx, this.Ctx, AuthenticationData.Token, AuthenticationData.Provider), 
-				new Action<DataLoadResult>(AuthenticationCompleted));
+				AuthenticationCompleted);
 		}
 
 		protected void AuthenticationCompleted(DataLoadResult result)
 		{
-			var Jwt = result.Value as JWTToken;
+			var jwt = result.Value as JWTToken;
 
-			AuthenticationHelper.InitHttpConductor(Jwt);
-			AuthenticationHelper.SaveToken(JsonConvert.SerializeObject(Jwt), this.Ctx);
+			AuthenticationHelper.InitHttpConductor(jwt);
+			AuthenticationHelper.SaveToken(JsonConvert.SerializeObject(jwt), this.Ctx);
 
 			// If no user can be resolved, the chain stops here and the loading indicator stays up.
-			var apuser = AuthenticationTokenHelper.GetUserFromToken(Jwt, AuthenticationData.UserId); // load user using token.
+			var apuser = AuthenticationTokenHelper.GetUserFromToken(jwt, AuthenticationData.UserId); // load user using token.
 
 			if (apuser == null)
 			{

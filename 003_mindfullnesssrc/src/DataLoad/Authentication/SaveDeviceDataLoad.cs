@@ -21,15 +21,15 @@ namespace mindfullness.src.DataLoad.Authentication
 
 		public class SaveDeviceDataLoad : BaseLoadData, IEnqueryLoadData
 		{
-			private long UserInfo { get; set; }
+			private long UserId { get; set; }
 
 			private String ProviderDeviceToken { get; set; }
 
 			public Action<DataLoadResult> CallBack { get; set; }
 
-			public SaveDeviceDataLoad(Context ctx, DalvetraBaseActivity view, long userInfo) : base(ctx, view)
+			public SaveDeviceDataLoad(Context ctx, DalvetraBaseActivity view, long userId) : base(ctx, view)
 			{
-				UserInfo = userInfo;
+				UserId = userId;
 				// The device token comes from the "FCNToken" preference written during device
 				// registration.
 				var storedRegistrationInfo = new StoredRegistrationInfo(PreferencesHelper.GetValue(Ctx, "FCNToken"));
@@ -52,9 +52,7 @@ namespace mindfullness.src.DataLoad.Authentication
 						{
 							View.ExecuteOnUIThread(() =>
 							{
-								{
-									CommenceLinkDevice(ProviderDeviceToken, View);
-								}
+								CommenceLinkDevice(ProviderDeviceToken, View);
 							});
 						});
 
@@ -69,7 +67,7 @@ namespace mindfullness.src.DataLoad.Authentication
 
 			public override void LoadData()
 			{
-				((BaseActivity)View).ShowLoading();
+				View.ShowLoading();
 
 				// If a registration is still queued, authentication waits for its status. The key
 				// is removed once an entity id exists, so later loads do not poll again.
@@ -144,9 +142,7 @@ namespace mindfullness.src.DataLoad.Authentication
 								UserDevicePortal.GetLink(s => {
 									view.ExecuteOnUIThread(() =>
 									{
-										{
-											DeviceLinked(deviceToken, view);
-										}
+										DeviceLinked(deviceToken, view);
 									});
 								}, deviceToken, view, (c, s) =>
 								{
@@ -193,7 +189,7 @@ namespace mindfullness.src.DataLoad.Authentication
 
 				View.ExecuteOnUIThread(() =>
 				{
-					((BaseActivity)View).HideLoading();
+					View.HideLoading();
 				});
 			}
 		}

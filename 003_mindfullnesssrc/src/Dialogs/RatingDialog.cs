@@ -17,7 +17,7 @@ namespace mindfullness.src.Dialogs
     /// Five-star rating prompt. Marks 1 to 3 need a written comment before submitting; marks 4 and
     /// 5 close at once, and only 5 shows the store-review button.
     /// </summary>
-    public class RatingDialog123 : Android.App.Dialog
+    public class RatingDialog : Android.App.Dialog
     {
 
         System.Action<int> OnSelect { get; set; }
@@ -25,24 +25,24 @@ namespace mindfullness.src.Dialogs
         int Mark { get; set; }
         public System.Action RateUsAction { get; set; }
         public System.Action<int, string> LeaveComment { get; set; }
-        public RatingDialog123(Context context) : base(context)
+        public RatingDialog(Context context) : base(context)
         {
         }
 
-        public RatingDialog123(Context context, int themeResId) : base(context, themeResId)
+        public RatingDialog(Context context, int themeResId) : base(context, themeResId)
         {
         }
 
-        protected RatingDialog123(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        protected RatingDialog(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
-        protected RatingDialog123(Context context, bool cancelable, IDialogInterfaceOnCancelListener cancelListener)
+        protected RatingDialog(Context context, bool cancelable, IDialogInterfaceOnCancelListener cancelListener)
             : base(context, cancelable, cancelListener)
         {
         }
 
-        protected RatingDialog123(Context context, bool cancelable, EventHandler cancelHandler)
+        protected RatingDialog(Context context, bool cancelable, EventHandler cancelHandler)
             : base(context, cancelable, cancelHandler)
         {
         }
@@ -51,9 +51,8 @@ namespace mindfullness.src.Dialogs
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // 1 is the value of Window.FeatureNoTitle; it must be requested before SetContentView
-            // or Android throws.
-            this.RequestWindowFeature(1);
+            // NoTitle must be requested before SetContentView or Android throws.
+            this.RequestWindowFeature((int)WindowFeatures.NoTitle);
             this.SetContentView(Resource.Layout.rating_dialog);
         }
 
@@ -153,7 +152,7 @@ namespace mindfullness.src.Dialogs
                 // Feedback must be at least 20 characters after trimming and contain a space, so a
                 // single long word is rejected. Example: "bad" fails, "too many ads in it" (18
                 // chars) fails, "the audio keeps cutting out" passes.
-                if (Comment.Text.Trim().Length >= 20 && Comment.Text.Trim().Contains((" ")))
+                if (Comment.Text.Trim().Length >= 20 && Comment.Text.Trim().Contains(" "))
                 {
                     Comment.Error = null;
                     One.Enabled = false;

@@ -62,20 +62,20 @@ namespace mindfullness.src.DataLoad.Authentication
 
 	public class RegisterDeviceDataLoad : BaseLoadData, IEnqueryLoadData
 	{
-		private long UserInfo { get; set; }
+		private long UserId { get; set; }
 
 		public Action<DataLoadResult> CallBack { get; set; }
 
-		public RegisterDeviceDataLoad(Context ctx, DalvetraBaseActivity view, long userInfo) : base(ctx, view)
+		public RegisterDeviceDataLoad(Context ctx, DalvetraBaseActivity view, long userId) : base(ctx, view)
 		{
-			UserInfo = userInfo;
+			UserId = userId;
 		}
 
 		protected void SaveDevice(StoredRegistrationInfo info)
 		{
 			var pnHelper = new mindfullness.src.Helpers.PushNotificationHelper();
 
-			var regobj = pnHelper.GenerateObject(UserInfo, info.DeviceToken);
+			var regobj = pnHelper.GenerateObject(UserId, info.DeviceToken);
 			pnHelper.RegisterDevice(regobj, this.Ctx);
 
 
@@ -102,7 +102,7 @@ namespace mindfullness.src.DataLoad.Authentication
 			return new StoredRegistrationInfo()
 			{
 				DeviceToken = PreferencesHelper.GetValue(this.View, "ProviderDeviceToken"),
-				UserId = UserInfo
+				UserId = UserId
 			};
 		}
 
