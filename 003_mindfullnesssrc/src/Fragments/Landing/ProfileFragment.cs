@@ -107,39 +107,39 @@ namespace mindfullness.src.Fragments.Landing
       this.SetupLogoutButton(this.RootView);
       this.SetupPromoCodeButton(this.RootView);
       this.SetupPromoEditText(this.RootView);
-      return (View) this.RootView;
+      return this.RootView;
     }
 
     protected void RetreivePromoCode(ViewGroup root)
     {
       // The code card is made visible only when a code comes back. A null code leaves it as the
       // layout set it.
-      CodesPortal.GetMyCode((Action<CodeRecord>) (code =>
+      CodesPortal.GetMyCode(code =>
       {
-        this.Ctx.ExecuteOnUIThread((Action) (() =>
+        this.Ctx.ExecuteOnUIThread(() =>
         {
           if (code == null)
             return;
-          TextView textView = (TextView) ((View) root).FindViewById<DayNightTextView>(Resource.Id.promoCodeText);
-          textView.SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(Resource.Dimension.profile_text_size));
+          TextView textView = root.FindViewById<DayNightTextView>(Resource.Id.promoCodeText);
+          textView.SetTextSize(Android.Util.ComplexUnitType.Px, this.Ctx.Resources.GetDimension(Resource.Dimension.profile_text_size));
           textView.Text = code.Code;
-          View view = ((View) root).FindViewById<AdvButton>(Resource.Id.btnCopyCode);
+          View view = root.FindViewById<AdvButton>(Resource.Id.btnCopyCode);
           // The handler is removed before it is added, so repeated setup never stacks duplicate
           // click handlers. The same pattern is used for the other buttons.
           view.Click -= new EventHandler(this.BtnPromoCode_Click);
           view.Click += new EventHandler(this.BtnPromoCode_Click);
-          ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profilePromoContainer)).Visibility = ViewStates.Visible;
-        }));
-      }), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) null);
+          root.FindViewById<RoundedRelativeLayout>(Resource.Id.profilePromoContainer).Visibility = ViewStates.Visible;
+        });
+      }, this.Ctx, null);
     }
 
     private void BtnPromoCode_Click(object sender, EventArgs e)
     {
       // The text currently shown in the code field is copied, which is the code set by
       // RetreivePromoCode.
-      ClipData clip = ClipData.NewPlainText("Промокод", ((TextView) ((View) this.RootView).FindViewById<DayNightTextView>(Resource.Id.promoCodeText)).Text);
-      ((ClipboardManager) ((Context) this.Ctx).GetSystemService("clipboard")).PrimaryClip = clip;
-      SnackBarMessages.ShowMessage((BaseActivity) this.Ctx, this.Resources.GetString(Resource.String.profile_code_copied));
+      ClipData clip = ClipData.NewPlainText("Промокод", this.RootView.FindViewById<DayNightTextView>(Resource.Id.promoCodeText).Text);
+      ((ClipboardManager) this.Ctx.GetSystemService("clipboard")).PrimaryClip = clip;
+      SnackBarMessages.ShowMessage(this.Ctx, this.Resources.GetString(Resource.String.profile_code_copied));
     }
 
     protected void InitializeAuthenticationClient()
@@ -150,7 +150,7 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void SetupProfile(ViewGroup root)
     {
-      RoundedRelativeLayout photoFrame = ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profilePhotoFrame);
+      RoundedRelativeLayout photoFrame = root.FindViewById<RoundedRelativeLayout>(Resource.Id.profilePhotoFrame);
       RelativeLayout.LayoutParams photoFrameParams = photoFrame.LayoutParameters as RelativeLayout.LayoutParams;
       int leftMargin = photoFrameParams.LeftMargin;
       int rightMargin = photoFrameParams.RightMargin;
@@ -159,14 +159,14 @@ namespace mindfullness.src.Fragments.Landing
       int photoSide = UiStyles.Instance.GetWindowWidth - leftMargin - rightMargin;
       photoFrameParams.Width = photoSide;
       photoFrameParams.Height = photoSide;
-      photoFrame.LayoutParameters = (ViewGroup.LayoutParams) photoFrameParams;
-      AdvImageView advImageView = ((View) root).FindViewById<AdvImageView>(Resource.Id.profileImage);
-      ((View) advImageView).LayoutParameters = (ViewGroup.LayoutParams) new RelativeLayout.LayoutParams(photoSide, photoSide);
+      photoFrame.LayoutParameters = photoFrameParams;
+      AdvImageView advImageView = root.FindViewById<AdvImageView>(Resource.Id.profileImage);
+      advImageView.LayoutParameters = new RelativeLayout.LayoutParams(photoSide, photoSide);
       advImageView.DownloadImage(LocalUser.Get(this.Ctx).AuthorPick, ImageMode.Stretch);
-      AppCompatEditText appCompatEditText = ((View) root).FindViewById<AppCompatEditText>(Resource.Id.profileName);
-      ((TextView) appCompatEditText).Text = LocalUser.Get(this.Ctx).Name;
+      AppCompatEditText appCompatEditText = root.FindViewById<AppCompatEditText>(Resource.Id.profileName);
+      appCompatEditText.Text = LocalUser.Get(this.Ctx).Name;
       PorterDuffColorFilter porterDuffColorFilter = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(this.Ctx), PorterDuff.Mode.SrcIn);
-      ((View) appCompatEditText).Background.SetColorFilter((ColorFilter) porterDuffColorFilter);
+      appCompatEditText.Background.SetColorFilter(porterDuffColorFilter);
       this.SetTextColor(appCompatEditText, this.Ctx);
     }
 
@@ -175,60 +175,60 @@ namespace mindfullness.src.Fragments.Landing
       // The organization is looked up first by the user. If there is none, it is looked up by
       // connection. The group card is hidden only when both lookups find nothing, or when either
       // request fails.
-      OrganizationPortal.GetOrgByUser((Action<Organization>) (org => this.Ctx.ExecuteOnUIThread((Action) (() =>
+      OrganizationPortal.GetOrgByUser(org => this.Ctx.ExecuteOnUIThread(() =>
       {
         // Org is set even when it is null, so later clicks serialize whatever the latest lookup
         // returned.
         this.Org = org;
         if (org == null)
         {
-          OrganizationPortal.GetOrganizationByConnection((Action<Organization>) (connectedOrg =>
+          OrganizationPortal.GetOrganizationByConnection(connectedOrg =>
           {
             this.Org = connectedOrg;
-            this.Ctx.ExecuteOnUIThread((Action) (() =>
+            this.Ctx.ExecuteOnUIThread(() =>
             {
               if (connectedOrg == null)
               {
-                ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer)).Visibility = ViewStates.Gone;
+                root.FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer).Visibility = ViewStates.Gone;
               }
               else
               {
                 // When the organization comes only through a connection, the same button offers
                 // joining instead of opening the group.
-                MaterialButtonReverseDayNight joinButton = ((View) root).FindViewById<MaterialButtonReverseDayNight>(Resource.Id.btnMyGroup);
+                MaterialButtonReverseDayNight joinButton = root.FindViewById<MaterialButtonReverseDayNight>(Resource.Id.btnMyGroup);
                 joinButton.Click -= new EventHandler(this.JoinGroup_Click);
                 joinButton.Click += new EventHandler(this.JoinGroup_Click);
               }
-            }));
-          }), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() => ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer)).Visibility = ViewStates.Gone))));
+            });
+          }, this.Ctx, (code, str) => this.Ctx.ExecuteOnUIThread(() => root.FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer).Visibility = ViewStates.Gone));
         }
         else
         {
-          MaterialButtonReverseDayNight myGroupButton = ((View) root).FindViewById<MaterialButtonReverseDayNight>(Resource.Id.btnMyGroup);
+          MaterialButtonReverseDayNight myGroupButton = root.FindViewById<MaterialButtonReverseDayNight>(Resource.Id.btnMyGroup);
           myGroupButton.Click -= new EventHandler(this.ShowMyGroup);
           myGroupButton.Click += new EventHandler(this.ShowMyGroup);
         }
-      }))), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() => ((View) ((View) root).FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer)).Visibility = ViewStates.Gone))));
+      }), this.Ctx, (code, str) => this.Ctx.ExecuteOnUIThread(() => root.FindViewById<RoundedRelativeLayout>(Resource.Id.profileOrganizationContainer).Visibility = ViewStates.Gone));
     }
 
     private void ShowMyGroup(object sender, EventArgs e)
     {
       // The organization is passed to the group screen through the global store under
       // "userorganization", which must be written before navigating.
-      GlobalSettings.Instance.AddStore("userorganization", (object) JsonConvert.SerializeObject((object) this.Org));
-      Navigation.GoTo((Context) this.Ctx, typeof (MyGroupActivity), false);
+      GlobalSettings.Instance.AddStore("userorganization", JsonConvert.SerializeObject(this.Org));
+      Navigation.GoTo(this.Ctx, typeof (MyGroupActivity), false);
     }
 
     protected void SetupButtons(ViewGroup root)
     {
       this.SetupOrganizationButton(root);
-      AdvButton changePhotoButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnChangePhoto);
-      ((View) changePhotoButton).StateListAnimator = (StateListAnimator) null;
-      ((View) changePhotoButton).BackgroundTintList = UiStyles.Instance.GetTransparentColor;
-      ((TextView) changePhotoButton).Text = ((Context) this.Ctx).Resources.GetString(Resource.String.profile_change_photo);
-      ((View) changePhotoButton).Click -= new EventHandler(this.Change_Click);
-      ((View) changePhotoButton).Click += new EventHandler(this.Change_Click);
-      this.Launcher = this.RegisterForActivityResult((ActivityResultContract) new ActivityResultContracts.StartActivityForResult(), (IActivityResultCallback) new ImagePickedInGallery((Action<ActivityResult>) (ar =>
+      AdvButton changePhotoButton = root.FindViewById<AdvButton>(Resource.Id.btnChangePhoto);
+      changePhotoButton.StateListAnimator = null;
+      changePhotoButton.BackgroundTintList = UiStyles.Instance.GetTransparentColor;
+      changePhotoButton.Text = this.Ctx.Resources.GetString(Resource.String.profile_change_photo);
+      changePhotoButton.Click -= new EventHandler(this.Change_Click);
+      changePhotoButton.Click += new EventHandler(this.Change_Click);
+      this.Launcher = this.RegisterForActivityResult(new ActivityResultContracts.StartActivityForResult(), new ImagePickedInGallery(ar =>
       {
         // A cancelled picker leaves the previous photo and URI untouched.
         if (ar.ResultCode != (int) Android.App.Result.Ok)
@@ -241,20 +241,20 @@ namespace mindfullness.src.Fragments.Landing
           if (ar.Data == null || ar.Data.Data == null)
             return;
           this.SelectedImageUri = ar.Data.Data;
-          ((Context) this.Ctx).ContentResolver.GetType(this.SelectedImageUri);
+          this.Ctx.ContentResolver.GetType(this.SelectedImageUri);
           // For content URIs the resolver returns a MIME type. For file URIs an extension is taken
           // from the path. FileExtension can therefore hold either form; the save takes both.
           if (this.SelectedImageUri.Scheme.Equals("content", StringComparison.InvariantCultureIgnoreCase))
-            this.FileExtension = ((Context) this.Ctx).ContentResolver.GetType(this.SelectedImageUri);
+            this.FileExtension = this.Ctx.ContentResolver.GetType(this.SelectedImageUri);
           else
             this.FileExtension = MimeTypeMap.GetFileExtensionFromUrl(Android.Net.Uri.FromFile(new Java.IO.File(this.SelectedImageUri.Path)).ToString());
-          RoundedRelativeLayout relativeLayout = ((View) this.RootView).FindViewById<RoundedRelativeLayout>(Resource.Id.profilePhotoFrame);
-          AdvImageView advImageView = ((View) this.RootView).FindViewById<AdvImageView>(Resource.Id.profileImage);
-          using (Stream inputStream = ((Context) this.Ctx).ContentResolver.OpenInputStream(ar.Data.Data))
+          RoundedRelativeLayout relativeLayout = this.RootView.FindViewById<RoundedRelativeLayout>(Resource.Id.profilePhotoFrame);
+          AdvImageView advImageView = this.RootView.FindViewById<AdvImageView>(Resource.Id.profileImage);
+          using (Stream inputStream = this.Ctx.ContentResolver.OpenInputStream(ar.Data.Data))
             bitmap = BitmapFactory.DecodeStream(inputStream);
           // The picked image is scaled to the frame width computed in SetupProfile, so
           // SetupProfile must run before any image is picked.
-          newImage = ImageHelper.MatchImageToImageView(bitmap, ((View) relativeLayout).LayoutParameters.Width);
+          newImage = ImageHelper.MatchImageToImageView(bitmap, relativeLayout.LayoutParameters.Width);
           advImageView.SetImageBitmap(newImage);
         }
         catch (Exception ex)
@@ -268,41 +268,41 @@ namespace mindfullness.src.Fragments.Landing
           // The dismiss action reads dialog1 when it runs, not when the lambda is created. dialog1
           // is assigned on the next line, before the dialog is shown, so the reference is set by
           // then.
-          Android.App.Dialog dialog2 = GeneralDialog.CreateInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_error_title), this.Resources.GetString(Resource.String.profile_photo_error), (Action) (() => dialog1.Dismiss()));
+          Android.App.Dialog dialog2 = GeneralDialog.CreateInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_error_title), this.Resources.GetString(Resource.String.profile_photo_error), () => dialog1.Dismiss());
           dialog1 = dialog2;
           dialog2.Show();
         }
-      })));
-      ((View) ((View) root).FindViewById<AdvButton>(Resource.Id.btnLogout)).StateListAnimator = (StateListAnimator) null;
-      View bookmarksButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnBookmarks);
+      }));
+      root.FindViewById<AdvButton>(Resource.Id.btnLogout).StateListAnimator = null;
+      View bookmarksButton = root.FindViewById<AdvButton>(Resource.Id.btnBookmarks);
       bookmarksButton.Click -= new EventHandler(this.BtnBookmarks_Click);
       bookmarksButton.Click += new EventHandler(this.BtnBookmarks_Click);
-      View offlineButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnOffline);
+      View offlineButton = root.FindViewById<AdvButton>(Resource.Id.btnOffline);
       offlineButton.Click -= new EventHandler(this.BtnOffline_Click);
       offlineButton.Click += new EventHandler(this.BtnOffline_Click);
-      View view3 = ((View) root).FindViewById<AdvButton>(Resource.Id.btnSubscription);
+      View view3 = root.FindViewById<AdvButton>(Resource.Id.btnSubscription);
       view3.Click -= new EventHandler(this.Subs_Click);
       view3.Click += new EventHandler(this.Subs_Click);
-      View saveButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnSaveProfile);
+      View saveButton = root.FindViewById<AdvButton>(Resource.Id.btnSaveProfile);
       saveButton.Click -= new EventHandler(this.BtnSave_Click);
       saveButton.Click += new EventHandler(this.BtnSave_Click);
-      AdvButton deleteProfileButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnDeleteProfile);
-      ((View) deleteProfileButton).SetBackgroundColor(((Context) this.Ctx).Resources.GetColor(Resource.Color.delete_button_background, ((Context) this.Ctx).Resources.NewTheme()));
+      AdvButton deleteProfileButton = root.FindViewById<AdvButton>(Resource.Id.btnDeleteProfile);
+      deleteProfileButton.SetBackgroundColor(this.Ctx.Resources.GetColor(Resource.Color.delete_button_background, this.Ctx.Resources.NewTheme()));
       ((MaterialButton) deleteProfileButton).SetStrokeColorResource(Resource.Color.delete_button_background);
-      ColorStateList colorStateList = UiStyles.Instance.GetColorStateList(((Context) this.Ctx).Resources.GetColor(Resource.Color.delete_button_text, ((Context) this.Ctx).Resources.NewTheme()), (Context) this.Ctx);
+      ColorStateList colorStateList = UiStyles.Instance.GetColorStateList(this.Ctx.Resources.GetColor(Resource.Color.delete_button_text, this.Ctx.Resources.NewTheme()), this.Ctx);
       ((TextView) deleteProfileButton).SetTextColor(colorStateList);
-      ((View) deleteProfileButton).Click -= new EventHandler(this.BtnDeleteProfile_Click);
-      ((View) deleteProfileButton).Click += new EventHandler(this.BtnDeleteProfile_Click);
+      deleteProfileButton.Click -= new EventHandler(this.BtnDeleteProfile_Click);
+      deleteProfileButton.Click += new EventHandler(this.BtnDeleteProfile_Click);
     }
 
     private void JoinGroup_Click(object sender, EventArgs e)
     {
-      GlobalSettings.Instance.AddStore("userorganization", (object) JsonConvert.SerializeObject((object) this.Org));
+      GlobalSettings.Instance.AddStore("userorganization", JsonConvert.SerializeObject(this.Org));
       // The join screen is opened with both the inherit-benefits flag and the owner flag set to
       // "0".
-      GlobalSettings.Instance.AddStore("userorganizationinheritbenefits", (object) "0");
-      GlobalSettings.Instance.AddStore("organizationOwner", (object) "0");
-      Navigation.GoTo((Context) this.Ctx, typeof (JoinOrganizationActivity), false);
+      GlobalSettings.Instance.AddStore("userorganizationinheritbenefits", "0");
+      GlobalSettings.Instance.AddStore("organizationOwner", "0");
+      Navigation.GoTo(this.Ctx, typeof (JoinOrganizationActivity), false);
       // The receiver is registered at the moment of each join, so the fragment learns when the
       // join screen closes.
       this.AcitivityClosed = new ActivityClosedReceiver();
@@ -332,11 +332,11 @@ namespace mindfullness.src.Fragments.Landing
       // logout happen only after the server call succeeds. A failed call shows a server error and
       // keeps the user signed in.
       Android.App.Dialog dialog1 = null;
-      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_delete_title), this.Resources.GetString(Resource.String.profile_delete_message), Resource.String.profile_dialog_ok, Resource.String.profile_dialog_cancel, (Action) (() => App.Helpers.Portals.v2.UserPortal.DeleteLinkProfile((Action) (() => this.Ctx.ExecuteOnUIThread((Action) (() =>
+      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_delete_title), this.Resources.GetString(Resource.String.profile_delete_message), Resource.String.profile_dialog_ok, Resource.String.profile_dialog_cancel, () => App.Helpers.Portals.v2.UserPortal.DeleteLinkProfile(() => this.Ctx.ExecuteOnUIThread(() =>
       {
         this.GHelper.SignOut();
         this.Ctx.LogOut();
-      }))), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((a,  b) => this.Ctx.ExecuteOnUIThread((Action) (() => SnackBarMessages.ShowServerError((BaseActivity) this.Ctx)))))), (Action) (() => dialog1.Dismiss()));
+      }), this.Ctx, (a,  b) => this.Ctx.ExecuteOnUIThread(() => SnackBarMessages.ShowServerError(this.Ctx))), () => dialog1.Dismiss());
       dialog1 = dialog2;
       dialog2.Show();
     }
@@ -348,7 +348,7 @@ namespace mindfullness.src.Fragments.Landing
       View focus = this.Ctx.CurrentFocus;
       if (focus == null)
         return;
-      ((InputMethodManager) ((Context) this.Ctx).GetSystemService("input_method")).HideSoftInputFromWindow(focus.WindowToken, HideSoftInputFlags.None);
+      ((InputMethodManager) this.Ctx.GetSystemService("input_method")).HideSoftInputFromWindow(focus.WindowToken, HideSoftInputFlags.None);
     }
 
     private void BtnOffline_Click(object sender, EventArgs e) => this.DownloadedClicked(this.Ctx, this.Ctx.ActiveSubscription());
@@ -359,25 +359,25 @@ namespace mindfullness.src.Fragments.Landing
     {
       Intent target = new Intent("android.intent.action.PICK", MediaStore.Images.Media.ExternalContentUri);
       target.SetType("image/*");
-      this.Launcher.Launch((Java.Lang.Object) Intent.CreateChooser(target, ((Context) this.Ctx).Resources.GetString(Resource.String.profile_choose_photo)));
+      this.Launcher.Launch(Intent.CreateChooser(target, this.Ctx.Resources.GetString(Resource.String.profile_choose_photo)));
     }
 
     protected void PopulateHistory(ViewGroup root)
     {
-      UserPortal.GetFullHistory(LocalUser.Get(this.Ctx).Id, (Action<List<WatchedMediaExt>>) (res => this.Ctx.ExecuteOnUIThread((Action) (() =>
+      UserPortal.GetFullHistory(LocalUser.Get(this.Ctx).Id, res => this.Ctx.ExecuteOnUIThread(() =>
       {
         this.History = res;
         // The calendar receives only the local dates of the sessions. The full records are kept in
         // History so a day tap can list them.
-        this.SetupActivityCallendar(((IEnumerable<WatchedMediaExt>) this.History).Select<WatchedMediaExt, DateTime>((Func<WatchedMediaExt, DateTime>) (h => h.Created.ToLocalTime())).ToList<DateTime>(), root);
-      }))), (IBaseView) this.Ctx);
+        this.SetupActivityCallendar(this.History.Select(h => h.Created.ToLocalTime()).ToList(), root);
+      }), this.Ctx);
     }
 
     protected CalendarView SetupActivityCallendar(List<DateTime> sessions, ViewGroup root)
     {
-      CalendarView calendarView = ((View) root).FindViewById<CalendarView>(Resource.Id.profileCalendar);
+      CalendarView calendarView = root.FindViewById<CalendarView>(Resource.Id.profileCalendar);
       calendarView.Build(sessions);
-      ((View) calendarView).Clickable = true;
+      calendarView.Clickable = true;
       calendarView.CalendarDaySelected -= new CalendarDayClicked(this.Callendar_CalendarDaySelected);
       calendarView.CalendarDaySelected += new CalendarDayClicked(this.Callendar_CalendarDaySelected);
       return calendarView;
@@ -388,7 +388,7 @@ namespace mindfullness.src.Fragments.Landing
       // The tapped day is matched against each record's creation time in local time, by year,
       // month and day. This is the same conversion used to build the calendar, so the marks and
       // the list agree across midnight in UTC.
-      List<WatchedMediaExt> res = ((IEnumerable<WatchedMediaExt>) this.History).Where<WatchedMediaExt>((Func<WatchedMediaExt, bool>) (h =>
+      List<WatchedMediaExt> res = this.History.Where(h =>
       {
         DateTime localTime = h.Created.ToLocalTime();
         if (localTime.Year == dt.Year)
@@ -402,7 +402,7 @@ namespace mindfullness.src.Fragments.Landing
           }
         }
         return false;
-      })).ToList<WatchedMediaExt>();
+      }).ToList();
       // The config is awaited before the empty check, so a tap on a day with no sessions still
       // waits for it and then shows nothing.
       string str = (await this.Ctx.GetConfig()).CdnUrl;
@@ -410,8 +410,8 @@ namespace mindfullness.src.Fragments.Landing
         return;
       // The presenting view is taken from the first available media type for the CDN. At least one
       // media type must exist, or ElementAt(0) throws.
-      List<MenueItem> items = MenueItem.FromWatchedMediaWithTrainings(res, (BaseActivity) this.Ctx, new Action<long>(this.HandleTrainingAsMenuItem), ((IEnumerable<MediaTypeDecoration>) MediaTypeGenerator.GetExistingMediaTypes(str)).ElementAt<MediaTypeDecoration>(0).GetPresentingViewByTypeId((Context) this.Ctx), this.GetType());
-      MeditationListDialog meditationListDialog = new MeditationListDialog((Context) this.Ctx);
+      List<MenueItem> items = MenueItem.FromWatchedMediaWithTrainings(res, this.Ctx, new Action<long>(this.HandleTrainingAsMenuItem), MediaTypeGenerator.GetExistingMediaTypes(str).ElementAt(0).GetPresentingViewByTypeId(this.Ctx), this.GetType());
+      MeditationListDialog meditationListDialog = new MeditationListDialog(this.Ctx);
       meditationListDialog.SelectedDate = dt;
       meditationListDialog.Create();
       meditationListDialog.Show(items, this.Ctx);
@@ -419,50 +419,50 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void HandleTrainingAsMenuItem(long mediaId)
     {
-      TrainingPortal.DetailsByMediaIntrolId((Action<Training>) (tr => this.Ctx.RunOnUiThreadSafe((Action) (() =>
+      TrainingPortal.DetailsByMediaIntrolId(tr => this.Ctx.RunOnUiThreadSafe(() =>
       {
         // A null training is reported in a dialog rather than opening an empty details screen.
         if (tr != null)
         {
           Dictionary<string, string> parameters = new Dictionary<string, string>();
-          parameters.Add("object", JsonConvert.SerializeObject((object) tr));
+          parameters.Add("object", JsonConvert.SerializeObject(tr));
           parameters.Add("trainingid", tr.Id.ToString());
           Type type = ActivityPicker.TrainingDetailsPicker(this.Ctx);
-          Navigation.GoTo((Context) this.Ctx, type, parameters);
+          Navigation.GoTo(this.Ctx, type, parameters);
         }
         else
-          GeneralDialog.CreateInfoDialog(this.Ctx, ((Context) this.Ctx).Resources.GetString(Resource.String.training_not_found_title), ((Context) this.Ctx).Resources.GetString(Resource.String.training_not_found_message), (Action) (() => { })).Show();
-      }))), (IBaseView) this.Ctx, mediaId, (Action<HttpStatusCode, string>) ((code, result) =>
+          GeneralDialog.CreateInfoDialog(this.Ctx, this.Ctx.Resources.GetString(Resource.String.training_not_found_title), this.Ctx.Resources.GetString(Resource.String.training_not_found_message), () => { }).Show();
+      }), this.Ctx, mediaId, (code, result) =>
       {
         // Only 403 is handled here, by offering a subscription. Other error codes show nothing.
         if (code != HttpStatusCode.Forbidden)
           return;
-        this.Ctx.RunOnUiThreadSafe((Action) (() => SubscriptionActivityPicker.GetDialog(2, this.Ctx)));
-      }));
+        this.Ctx.RunOnUiThreadSafe(() => SubscriptionActivityPicker.GetDialog(2, this.Ctx));
+      });
     }
 
     protected void CheckPermissions(ViewGroup root)
     {
-      AdvButton advButton = ((View) root).FindViewById<AdvButton>(Resource.Id.btnChangePhoto);
-      if (ContextCompat.CheckSelfPermission((Context) this.Ctx, "android.permission.READ_EXTERNAL_STORAGE") != Android.Content.PM.Permission.Granted)
+      AdvButton advButton = root.FindViewById<AdvButton>(Resource.Id.btnChangePhoto);
+      if (ContextCompat.CheckSelfPermission(this.Ctx, "android.permission.READ_EXTERNAL_STORAGE") != Android.Content.PM.Permission.Granted)
       {
         // The photo button is disabled until the permission prompt returns. It is then re-enabled
         // whatever the user chose.
-        this.RegisterForActivityResult((ActivityResultContract) new ActivityResultContracts.RequestPermission(), (IActivityResultCallback) new PermissionRequestCallback((Action<bool>) (res => ((View) ((View) root).FindViewById<AdvButton>(Resource.Id.btnChangePhoto)).Enabled = true))).Launch((Java.Lang.Object) "android.permission.READ_EXTERNAL_STORAGE");
-        ((View) advButton).Enabled = false;
+        this.RegisterForActivityResult(new ActivityResultContracts.RequestPermission(), new PermissionRequestCallback(res => root.FindViewById<AdvButton>(Resource.Id.btnChangePhoto).Enabled = true)).Launch((Java.Lang.Object) "android.permission.READ_EXTERNAL_STORAGE");
+        advButton.Enabled = false;
       }
       else
-        ((View) advButton).Enabled = true;
+        advButton.Enabled = true;
     }
 
     protected void SetupSeparator(ViewGroup root)
     {
-      ((View) root).FindViewById<TextView>(Resource.Id.profileSeparator).SetTextSize(Android.Util.ComplexUnitType.Px, ((Context) this.Ctx).Resources.GetDimension(Resource.Dimension.profile_text_size));
+      root.FindViewById<TextView>(Resource.Id.profileSeparator).SetTextSize(Android.Util.ComplexUnitType.Px, this.Ctx.Resources.GetDimension(Resource.Dimension.profile_text_size));
     }
 
     protected void SetupLogoutButton(ViewGroup root)
     {
-      View view = ((View) root).FindViewById<AdvButton>(Resource.Id.btnLogout);
+      View view = root.FindViewById<AdvButton>(Resource.Id.btnLogout);
       view.Click -= new EventHandler(this.LogOut_Click);
       view.Click += new EventHandler(this.LogOut_Click);
     }
@@ -472,62 +472,62 @@ namespace mindfullness.src.Fragments.Landing
       // Same deferred-capture pattern: dialog1 is filled in before Show, so the dismiss action can
       // reach it.
       Android.App.Dialog dialog1 = null;
-      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_logout_title), this.Resources.GetString(Resource.String.profile_logout_message), Resource.String.profile_dialog_ok, Resource.String.profile_dialog_cancel, (Action) (() =>
+      Android.App.Dialog dialog2 = GeneralDialog.CreateDualOptionsInfoDialog(this.Ctx, this.Resources.GetString(Resource.String.profile_logout_title), this.Resources.GetString(Resource.String.profile_logout_message), Resource.String.profile_dialog_ok, Resource.String.profile_dialog_cancel, () =>
       {
         this.GHelper.SignOut();
         this.Ctx.LogOut();
-      }), (Action) (() => dialog1.Dismiss()));
+      }, () => dialog1.Dismiss());
       dialog1 = dialog2;
       dialog2.Show();
     }
 
     protected void SetupPromoCodeButton(ViewGroup root)
     {
-      View view = ((View) root).FindViewById<AdvButton>(Resource.Id.btnRedeemCode);
+      View view = root.FindViewById<AdvButton>(Resource.Id.btnRedeemCode);
       view.Click -= new EventHandler(this.PromoCode_Click);
       view.Click += new EventHandler(this.PromoCode_Click);
     }
 
     private void PromoCode_Click(object sender, EventArgs e)
     {
-      EditText editText = ((View) this.RootView).FindViewById<EditText>(Resource.Id.promoCodeInput);
+      EditText editText = this.RootView.FindViewById<EditText>(Resource.Id.promoCodeInput);
       // Blank or whitespace-only input is not sent. The keyboard is hidden in both cases.
-      if (!string.IsNullOrWhiteSpace(((TextView) editText).Text))
-        CodesPortal.PutCode(((TextView) editText).Text, new Action<CodeRedeemResult>(this.HandleCodeSuccess), (IBaseView) this.Ctx, new Action<HttpStatusCode, string>(this.HandleError));
+      if (!string.IsNullOrWhiteSpace(editText.Text))
+        CodesPortal.PutCode(editText.Text, new Action<CodeRedeemResult>(this.HandleCodeSuccess), this.Ctx, new Action<HttpStatusCode, string>(this.HandleError));
       View focus = this.Ctx.CurrentFocus;
       if (focus == null)
         return;
-      ((InputMethodManager) ((Context) this.Ctx).GetSystemService("input_method")).HideSoftInputFromWindow(focus.WindowToken, HideSoftInputFlags.None);
+      ((InputMethodManager) this.Ctx.GetSystemService("input_method")).HideSoftInputFromWindow(focus.WindowToken, HideSoftInputFlags.None);
     }
 
     /// <summary>
     /// Redeeming a code returns to the authentication screen with the back stack cleared once the
     /// dialog closes, so the session reloads with the new benefits.
     /// </summary>
-    private void HandleCodeSuccess(CodeRedeemResult result) => this.Ctx.ExecuteOnUIThread((Action) (() => GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", result.Message, (Action) (() => Navigation.GoToClearHistory((Context) this.Ctx, typeof (mindfullness.src.Activity.AuthenticateActivity), true))).Show()));
+    private void HandleCodeSuccess(CodeRedeemResult result) => this.Ctx.ExecuteOnUIThread(() => GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", result.Message, () => Navigation.GoToClearHistory(this.Ctx, typeof (mindfullness.src.Activity.AuthenticateActivity), true)).Show());
 
-    private void HandleError(HttpStatusCode sCode, string str) => this.Ctx.ExecuteOnUIThread((Action) (() =>
+    private void HandleError(HttpStatusCode sCode, string str) => this.Ctx.ExecuteOnUIThread(() =>
     {
       // Only 404, 406 and 409 show a message. Any other status is ignored silently.
       switch (sCode)
       {
         case HttpStatusCode.NotFound:
-          GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Промокод не знайдений", (Action) (() => { })).Show();
+          GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Промокод не знайдений", () => { }).Show();
           break;
         case HttpStatusCode.NotAcceptable:
-          GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Ви не можете використати власний промокод", (Action) (() => { })).Show();
+          GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Ви не можете використати власний промокод", () => { }).Show();
           break;
         case HttpStatusCode.Conflict:
-          GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Промокод уже використаний", (Action) (() => { })).Show();
+          GeneralDialog.CreateInfoDialog(this.Ctx, "Промокод", "Промокод уже використаний", () => { }).Show();
           break;
       }
-    }));
+    });
 
     protected void SetupPromoEditText(ViewGroup root)
     {
-      AppCompatEditText appCompatEditText = ((View) root).FindViewById<AppCompatEditText>(Resource.Id.promoCodeInput);
+      AppCompatEditText appCompatEditText = root.FindViewById<AppCompatEditText>(Resource.Id.promoCodeInput);
       PorterDuffColorFilter porterDuffColorFilter = new PorterDuffColorFilter(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(this.Ctx), PorterDuff.Mode.SrcIn);
-      ((View) appCompatEditText).Background.SetColorFilter((ColorFilter) porterDuffColorFilter);
+      appCompatEditText.Background.SetColorFilter(porterDuffColorFilter);
       ((TextView) appCompatEditText).SetHintTextColor(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColors(this.Ctx));
       this.SetTextColor(appCompatEditText, this.Ctx);
     }
@@ -542,11 +542,11 @@ namespace mindfullness.src.Fragments.Landing
       catch (InvalidTokenException ex)
       {
         // An invalid token is logged and ends the session after the user acknowledges the message.
-        ba.ShowFinalActionableMessage((Action) (() =>
+        ba.ShowFinalActionableMessage(() =>
         {
           ba.HandleBaseError((Exception) ex);
           ba.LogOut();
-        }));
+        });
         return;
       }
       // A null type from the picker means there is nothing to open, so the tap is ignored.
@@ -580,14 +580,14 @@ namespace mindfullness.src.Fragments.Landing
           ErrorHandler.AddKey("SelectedImageUri", this.SelectedImageUri.ToString());
         ErrorHandler.AddKey("FileExtension", this.FileExtension);
         byte[] imageBytes = null;
-        EditText txtAuthorName = ((View) this.RootView).FindViewById<EditText>(Resource.Id.profileName);
+        EditText txtAuthorName = this.RootView.FindViewById<EditText>(Resource.Id.profileName);
         if (this.SelectedImageUri != null)
         {
           this.Ctx.ShowLoading();
           // The local name is updated before the upload, so it already holds the new value even if
           // the upload fails.
-          LocalUser.Get(this.Ctx).Name = ((TextView) txtAuthorName).Text.Trim();
-          using (Stream inputStream = ((Context) this.Ctx).ContentResolver.OpenInputStream(this.SelectedImageUri))
+          LocalUser.Get(this.Ctx).Name = txtAuthorName.Text.Trim();
+          using (Stream inputStream = this.Ctx.ContentResolver.OpenInputStream(this.SelectedImageUri))
           {
             ErrorHandler.AddKey("str: read image", (inputStream == null).ToString());
             // The uploaded image is cropped to 1024 x 1024 whatever the source size.
@@ -604,26 +604,26 @@ namespace mindfullness.src.Fragments.Landing
           // The file name is random and keeps the extension derived from FileExtension. On failure
           // the loading indicator is hidden here, because Save is never reached.
           string extension = this.FileExtension != null && this.FileExtension.Contains('/') ? MediaFormats.GetExtensionForString(this.FileExtension) : this.FileExtension;
-          await AzureHelper.Instance.CheckPermissionsAndUploadPicture(LocalUser.Get(this.Ctx).Email, imageBytes, StringHelper.GenerateRandomFileName(extension), (Action<string>) (url => this.Save(this.CloneUser(((TextView) txtAuthorName).Text.Trim(), url, LocalUser.Get(this.Ctx).Email))), (Action) (() =>
+          await AzureHelper.Instance.CheckPermissionsAndUploadPicture(LocalUser.Get(this.Ctx).Email, imageBytes, StringHelper.GenerateRandomFileName(extension), url => this.Save(this.CloneUser(txtAuthorName.Text.Trim(), url, LocalUser.Get(this.Ctx).Email)), () =>
           {
             this.Ctx.HideLoading();
-            SnackBarMessages.ShowGenericError((BaseActivity) this.Ctx);
-          }), cdnUrl);
+            SnackBarMessages.ShowGenericError(this.Ctx);
+          }, cdnUrl);
         }
         else
         {
           // An empty or unchanged name returns before ShowLoading, so no loading indicator is left
           // hanging.
-          if (((TextView) txtAuthorName).Text.Trim().Length <= 0 || LocalUser.Get(this.Ctx).Name.Equals(((TextView) txtAuthorName).Text.Trim()))
+          if (txtAuthorName.Text.Trim().Length <= 0 || LocalUser.Get(this.Ctx).Name.Equals(txtAuthorName.Text.Trim()))
             return;
           this.Ctx.ShowLoading();
-          this.Save(this.CloneUser(((TextView) txtAuthorName).Text.Trim(), LocalUser.Get(this.Ctx).AuthorPick, LocalUser.Get(this.Ctx).Email));
+          this.Save(this.CloneUser(txtAuthorName.Text.Trim(), LocalUser.Get(this.Ctx).AuthorPick, LocalUser.Get(this.Ctx).Email));
         }
       }
       catch (Exception ex)
       {
         ErrorHandler.HandleBaseError(ex, (string) null);
-        SnackBarMessages.ShowInfiniteMessage((BaseActivity) this.Ctx, ((Context) this.Ctx).Resources.GetString(Resource.String.profile_error_title));
+        SnackBarMessages.ShowInfiniteMessage(this.Ctx, this.Ctx.Resources.GetString(Resource.String.profile_error_title));
       }
     }
 
@@ -640,58 +640,58 @@ namespace mindfullness.src.Fragments.Landing
 
     protected void Save(User u)
     {
-      UserPortal.SaveUser(u, (Action<User>) (usr =>
+      UserPortal.SaveUser(u, usr =>
       {
         // Only the name and picture returned by the server are copied onto the stored user object.
         // The other fields keep their local values.
         LoggedInUser o = new LoggedInUser(LocalUser.Get(this.Ctx));
         o.Name = usr.Name;
         o.AuthorPick = usr.AuthorPick;
-        PreferencesHelper.SaveValue((Context) this.Ctx, "UserObject", JsonConvert.SerializeObject((object) o));
+        PreferencesHelper.SaveValue(this.Ctx, "UserObject", JsonConvert.SerializeObject(o));
         // The save callback may run off the UI thread, so the snackbar is posted back to it.
-        this.Ctx.RunOnUiThreadSafe((Action) (() => SnackBarMessages.ShowMessage((BaseActivity) this.Ctx, ((Context) this.Ctx).Resources.GetString(Resource.String.profile_saved))));
-      }), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((httpStatus, err) => this.Ctx.RunOnUiThreadSafe((Action) (() => SnackBarMessages.ShowGenericError((BaseActivity) this.Ctx)))));
+        this.Ctx.RunOnUiThreadSafe(() => SnackBarMessages.ShowMessage(this.Ctx, this.Ctx.Resources.GetString(Resource.String.profile_saved)));
+      }, this.Ctx, (httpStatus, err) => this.Ctx.RunOnUiThreadSafe(() => SnackBarMessages.ShowGenericError(this.Ctx)));
     }
 
-    protected void PopulateCharts() => QuestionaryHistory.GetResults((Action<SurveyHistoryResult>) (res => this.Ctx.ExecuteOnUIThread((Action) (() =>
+    protected void PopulateCharts() => QuestionaryHistory.GetResults(res => this.Ctx.ExecuteOnUIThread(() =>
     {
       // A null result hides the chart section. It is shown only once the survey details load.
       if (res == null)
       {
-        ((View) ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer)).Visibility = ViewStates.Gone;
+        this.RootView.FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer).Visibility = ViewStates.Gone;
       }
       else
       {
-        SurveyPortal.Details((Action<CompleteSurvey>) (cs => this.Ctx.ExecuteOnUIThread((Action) (() =>
+        SurveyPortal.Details(cs => this.Ctx.ExecuteOnUIThread(() =>
         {
-          RelativeLayout chartContainer = ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
-          ((View) chartContainer).Visibility = ViewStates.Visible;
-          TextView chartTitle = (TextView) ((View) this.RootView).FindViewById<DayNightTextView>(Resource.Id.profileChartTitle);
+          RelativeLayout chartContainer = this.RootView.FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
+          chartContainer.Visibility = ViewStates.Visible;
+          TextView chartTitle = this.RootView.FindViewById<DayNightTextView>(Resource.Id.profileChartTitle);
           chartTitle.SetTypeface(chartTitle.Typeface, TypefaceStyle.Bold);
           List<ChartEntry> entries = this.PopulateChartData(res);
           // The radar chart's upper bound is the highest single answer score of the survey. For
           // answer scores 1, 3 and 2 it is 3. With no answers, FirstOrDefault gives 0.
-          int maxValue = ((IEnumerable<Answer>) cs.Answers).Select<Answer, int>((Func<Answer, int>) (a => a.Score)).OrderByDescending<int, int>((Func<int, int>) (a => a)).Take<int>(1).FirstOrDefault<int>();
+          int maxValue = cs.Answers.Select(a => a.Score).OrderByDescending(a => a).Take(1).FirstOrDefault();
           Chart chart = this.GetChart(res, entries, maxValue);
-          ChartView chartView = new ChartView((Context) this.Ctx);
-          ((View) chartView).LayoutParameters = (ViewGroup.LayoutParams) new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ((BaseActivity) this.Ctx).GetPxFromDP(300.0));
-          (((View) chartView).LayoutParameters as RelativeLayout.LayoutParams).AddRule(LayoutRules.Below, Resource.Id.profileChartHeader);
+          ChartView chartView = new ChartView(this.Ctx);
+          chartView.LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, this.Ctx.GetPxFromDP(300.0));
+          (chartView.LayoutParameters as RelativeLayout.LayoutParams).AddRule(LayoutRules.Below, Resource.Id.profileChartHeader);
           chartView.Chart = chart;
-          ((View) chartView).SetBackgroundColor(Color.Transparent);
-          ((ViewGroup) chartContainer).AddView((View) chartView);
-        }))), (IBaseView) this.Ctx, res.SurveyId, (Action<HttpStatusCode, string>) ((code, str) => this.Ctx.ExecuteOnUIThread((Action) (() =>
+          chartView.SetBackgroundColor(Color.Transparent);
+          chartContainer.AddView(chartView);
+        }), this.Ctx, res.SurveyId, (code, str) => this.Ctx.ExecuteOnUIThread(() =>
         {
-          RelativeLayout chartContainer = ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
-          ((View) chartContainer).Visibility = ViewStates.Gone;
-          ((Java.Lang.Object) chartContainer).Dispose();
-        }))));
+          RelativeLayout chartContainer = this.RootView.FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
+          chartContainer.Visibility = ViewStates.Gone;
+          chartContainer.Dispose();
+        }));
       }
-    }))), (IBaseView) this.Ctx, (Action<HttpStatusCode, string>) ((code, res) => this.Ctx.ExecuteOnUIThread((Action) (() =>
+    }), this.Ctx, (code, res) => this.Ctx.ExecuteOnUIThread(() =>
     {
-      RelativeLayout chartContainer = ((View) this.RootView).FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
-      ((View) chartContainer).Visibility = ViewStates.Gone;
-      ((Java.Lang.Object) chartContainer).Dispose();
-    }))));
+      RelativeLayout chartContainer = this.RootView.FindViewById<RelativeLayout>(Resource.Id.profileChartsContainer);
+      chartContainer.Visibility = ViewStates.Gone;
+      chartContainer.Dispose();
+    }));
 
     protected List<ChartEntry> PopulateChartData(SurveyHistoryResult shr)
     {
@@ -699,7 +699,7 @@ namespace mindfullness.src.Fragments.Landing
       // History is sorted oldest to newest, then only the newest 10 passes are kept. For 15
       // passes, passes 6 to 15 remain, still in date order, so the line chart reads left to right
       // in time.
-      List<SurveyHistoryResult.PastHistory> list = ((IEnumerable<SurveyHistoryResult.PastHistory>) shr.History.OrderBy<SurveyHistoryResult.PastHistory, DateTime>((Func<SurveyHistoryResult.PastHistory, DateTime>) (h => h.PassingTime)).TakeLast<SurveyHistoryResult.PastHistory>(10)).ToList<SurveyHistoryResult.PastHistory>();
+      List<SurveyHistoryResult.PastHistory> list = shr.History.OrderBy(h => h.PassingTime).TakeLast(10).ToList();
       if (shr.SurveyType == 2)
       {
         foreach (SurveyHistoryResult.PastHistory pastHistory in list)
@@ -717,7 +717,7 @@ namespace mindfullness.src.Fragments.Landing
       {
         // The radar chart narrows the 10 kept passes again to the newest 6. Each pass adds one
         // entry per score set, so 6 passes with 4 scales each give 24 entries.
-        foreach (SurveyHistoryResult.PastHistory pastHistory in ((IEnumerable<SurveyHistoryResult.PastHistory>) list).TakeLast<SurveyHistoryResult.PastHistory>(6).ToList<SurveyHistoryResult.PastHistory>())
+        foreach (SurveyHistoryResult.PastHistory pastHistory in list.TakeLast(6).ToList())
         {
           foreach (SurveyHistoryResult.ScoreSet scoreSet in pastHistory.Score)
           {
@@ -733,7 +733,7 @@ namespace mindfullness.src.Fragments.Landing
             // The pass time is stored on each radar entry, so entries from the same pass can be
             // grouped by date.
             customChartEntry.RecordCreated = pastHistory.PassingTime;
-            entries.Add((ChartEntry) customChartEntry);
+            entries.Add(customChartEntry);
           }
         }
       }
@@ -747,21 +747,21 @@ namespace mindfullness.src.Fragments.Landing
       // values produce a chart object.
       if (shr.SurveyType == 2)
       {
-        chart = (Chart) new LineChart()
+        chart = new LineChart()
         {
-          Entries = (IEnumerable<ChartEntry>) l
+          Entries = l
         };
         ((LineChart) chart).LineSize = 5f;
-        chart.LabelTextSize = (float) ((BaseActivity) this.Ctx).GetPxFromDP(10.0);
-        chart.Margin = ((Context) this.Ctx).Resources.GetDimension(Resource.Dimension.chart_margin);
+        chart.LabelTextSize = (float) this.Ctx.GetPxFromDP(10.0);
+        chart.Margin = this.Ctx.Resources.GetDimension(Resource.Dimension.chart_margin);
         ((LineChart) chart).PointSize = 8f;
         chart.LabelColor = SKColor.Parse(TextBackgroundHelper.GetRegularDarkOnFrontDuringDayColorsAsString(this.Ctx));
       }
       if (shr.SurveyType == 1)
       {
-        chart = (Chart) new CustomRadarChart(NightModeHelper.ShouldShowNightMode((Context) this.Ctx), this.Ctx)
+        chart = new CustomRadarChart(NightModeHelper.ShouldShowNightMode(this.Ctx), this.Ctx)
         {
-          Entries = (IEnumerable<ChartEntry>) l
+          Entries = l
         };
         ((RadarChart) chart).LineSize = 5f;
         chart.LabelTextSize = 20f;
