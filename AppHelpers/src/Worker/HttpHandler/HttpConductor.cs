@@ -23,8 +23,6 @@ namespace App.Helpers.Worker.HttpHandler
 
         #region Instance varialbes
 
-        private static HttpConductor _instance;
-
         private static readonly Lazy<HttpConductor> _lazyInstance = new Lazy<HttpConductor>(true);
 
         private readonly ConcurrentQueue<HttpQueueObject> _httpQueue;
@@ -62,16 +60,10 @@ namespace App.Helpers.Worker.HttpHandler
         #region Singleton properties
 
         /// <summary>
-        /// One Lazy shared by all callers builds the conductor once, even when two threads see
-        /// null at once.
+        /// One Lazy shared by all callers builds the conductor once, even when two threads ask
+        /// at once.
         /// </summary>
-        public static HttpConductor Instance {
-            get {
-                if (_instance == null) { _instance = _lazyInstance.Value; }
-
-                return _instance;
-            }
-        }
+        public static HttpConductor Instance => _lazyInstance.Value;
 
         #endregion
 
